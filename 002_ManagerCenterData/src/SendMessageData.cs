@@ -1,0 +1,12 @@
+namespace ManagerCenter.Data
+{
+    /// <summary>
+    /// Has no members; instances carry no data.
+    /// </summary>
+    public class SendMessageData
+    {
+        public SendMessageData()
+        { }
+
+    }
+}
