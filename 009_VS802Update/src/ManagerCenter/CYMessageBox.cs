@@ -10,7 +10,7 @@ namespace ManagerCenter
     /// Tag and in the Tag of each of its buttons, so that one set of static click handlers can find
     /// and close the right box.
     /// </summary>
-    class CYMessageBox : System.Windows.Forms.Form
+    public class CYMessageBox : System.Windows.Forms.Form
     {
         /// <summary>
         /// Guards CYMessageBox_list. The key list has its own lock, and no method here holds both

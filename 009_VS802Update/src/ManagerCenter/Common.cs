@@ -3,7 +3,6 @@ using AppLibrary;
 using Reasee.Common;
 using Reasee.Common.IO;
 using ResxEdit;
-using MySql.Data.MySqlClient;
 using System.Windows.Forms;
 namespace ManagerCenter
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MySql.Data.MySqlClient;
 using System.Windows.Forms;
 using VS802_Update.Cls;
 

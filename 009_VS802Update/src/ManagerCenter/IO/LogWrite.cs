@@ -7,7 +7,7 @@ namespace ManagerCenter.IO
     /// <summary>
     /// All three methods do nothing unless enableflag is true, and it starts false.
     /// </summary>
-    class LogWrite
+    public class LogWrite
     {
         private static readonly Object obj_lock = new Object();
 
