@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Com.Zendavo;
 using System.Threading;
-using Mivitix.Instrument.Setting;
 using System.IO;
 using System.Windows;
-using ManagerCenter.ConfigManager;
 using VS802_Update;
 
 namespace VS802_Update
@@ -80,7 +77,7 @@ namespace VS802_Update
             public string sec_code;
             public string version;
             public UInt32 block_size = 0;
-            public Com.Zendavo.Protocol.FILE_CHECK_TYPE check_type = Com.Zendavo.Protocol.FILE_CHECK_TYPE.TYPE_NONE;
+            public Protocol.FILE_CHECK_TYPE check_type = Protocol.FILE_CHECK_TYPE.TYPE_NONE;
             public UInt32 time_out = 0;
             public UInt32 resend_delay = 0;
             public UInt32 task_max = 0;
@@ -102,12 +99,12 @@ namespace VS802_Update
         /// <summary>
         /// 升级文件1的路径
         /// </summary>
-        public static string file_path1 = MainWindow.baseDirectory + "temp\\loader\\";
+        public static string file_path1 = AppDomain.CurrentDomain.BaseDirectory + "temp\\loader\\";
 
         /// <summary>
         /// 升级文件2的路径
         /// </summary>
-        public static string file_path2 = MainWindow.baseDirectory + "temp\\files\\";
+        public static string file_path2 = AppDomain.CurrentDomain.BaseDirectory + "temp\\files\\";
         /// <summary>
         /// TIMEOUT默认最大倍数
         /// </summary>
@@ -204,7 +201,7 @@ namespace VS802_Update
             }
 
             // The check type is always forced to none, so whatever the caller set is overwritten.
-            desc.check_type = Com.Zendavo.Protocol.FILE_CHECK_TYPE.TYPE_NONE;
+            desc.check_type = Protocol.FILE_CHECK_TYPE.TYPE_NONE;
             return;
         }
 
@@ -1137,7 +1134,7 @@ namespace VS802_Update
         /// </summary>
         /// <param name="task_desc">完成的任务</param>
         /// <param name="result">任务执行结果</param>
-        private void FileTask_Finish_CallBack(FileTask.FILE_TASK_DESC task_desc, Com.Zendavo.Protocol.FILE_FLAG result)
+        private void FileTask_Finish_CallBack(FileTask.FILE_TASK_DESC task_desc, Protocol.FILE_FLAG result)
         {
             try
             {
@@ -1172,7 +1169,7 @@ namespace VS802_Update
                 }
 
                 /* transfer success*/
-                if (result == Com.Zendavo.Protocol.FILE_FLAG.FILE_FLAG_OK)
+                if (result == Protocol.FILE_FLAG.FILE_FLAG_OK)
                 {
                     if (file_info.stat == FILE_TASK_STATE.STA_FINISHED)
                     {
@@ -1200,7 +1197,7 @@ namespace VS802_Update
                         file_info.result = false;
                         file_task_list.Remove(file_task);
 
-                        task_result = Com.Zendavo.Protocol.UPDATE_FLAG.UPDATE_FLAG_ERRO;
+                        task_result = Protocol.UPDATE_FLAG.UPDATE_FLAG_ERRO;
                         // While the task is already exiting, a failed file does not queue another
                         // destroy. Control falls through to the exit check, so the last task still
                         // triggers the end request.
