@@ -82,9 +82,9 @@ public class UdpConfig_Connect
     public delegate void Udp_Pack_Delegate(int sendtime);
     public delegate void Udp_Pack_ReceiveSuccess(UdpConfig_Pack pack, string destip = null, byte[] buff = null, int len = 0);//接收成功判断委托，destip=null表示直接通过sendIp收消息。反之则需要特殊对待
 
-    private static Object send_locker;
-    private static Object instant_send_locker;
-    private static Object server_locker;
+    private Object send_locker;
+    private Object instant_send_locker;
+    private Object server_locker;
 
     //发送时钟
     private System.Timers.Timer timer;
@@ -92,8 +92,8 @@ public class UdpConfig_Connect
     private Stopwatch stopwatch;
 
     //信号量和信号量状态
-    private static AutoResetEvent recvEvent;
-    private static AutoResetEvent sendEvent;
+    private AutoResetEvent recvEvent;
+    private AutoResetEvent sendEvent;
 
     private bool open_flag;
 
