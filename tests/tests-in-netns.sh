@@ -5,7 +5,7 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all
 OUT=bin/Debug
 rm -f "$OUT/results.xml"
-xvfb-run -a mono "$OUT/xunit.console.exe" "$OUT/Intercom.Tests.dll" -parallel none -noshadow -xml "$OUT/results.xml" "$@"
+xvfb-run -a mono "$OUT/xunit.console.exe" "$OUT/Intercom.Tests.dll" -parallel none -noshadow -appdomains denied -xml "$OUT/results.xml" "$@"
 rc=$?
 python3 - "$OUT/results.xml" <<'PY'
 import sys, xml.etree.ElementTree as ET

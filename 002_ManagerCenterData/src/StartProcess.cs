@@ -63,11 +63,10 @@ namespace ManagerCenter.Data
         {
             // BeginOutputReadLine needs the process started with stdout redirected, which the
             // constructor sets up.
+            // The handler is attached before reading begins, so no line is lost.
+            myprocess.OutputDataReceived += new DataReceivedEventHandler(this.myprocess_OutputDataReceived);
             myprocess.Start();
             myprocess.BeginOutputReadLine();
-            // The handler is attached after reading begins, so lines that arrive before this point
-            // can be lost.
-            myprocess.OutputDataReceived += new DataReceivedEventHandler(this.myprocess_OutputDataReceived);
         }
         /// 输出处理事件
         private void myprocess_OutputDataReceived(object sender, DataReceivedEventArgs e)
