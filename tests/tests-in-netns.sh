@@ -5,6 +5,10 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all
 OUT=bin/Debug
 rm -f "$OUT/results.xml"
+# Mono 6.8 cannot open a pty as a serial port on Linux >= 5.13 (its set_signal accepts EINVAL, the kernel now
+# gives ENOTTY): for the keypad-panel tests its DTR/RTS call is mapped to a harmless libc call.
+sed 's#^\(\s*<dllmap dll="MonoPosixHelper" target\)#<dllmap dll="MonoPosixHelper"><dllentry dll="libc.so.6" name="set_signal" target="getpid"/></dllmap>\n\1#' /etc/mono/config > "$OUT/mono-pty.config"
+export MONO_CONFIG="$PWD/$OUT/mono-pty.config"
 xvfb-run -a mono "$OUT/xunit.console.exe" "$OUT/Intercom.Tests.dll" -parallel none -noshadow -appdomains denied -xml "$OUT/results.xml" "$@"
 rc=$?
 python3 - "$OUT/results.xml" <<'PY'
