@@ -1,8 +1,10 @@
 #!/usr/bin/env bash
-# The part of run.sh that runs inside the private network namespace.
+# The part of run.sh that runs inside the private network namespace, with MariaDB (mariadb.sh) up meanwhile.
 set -u
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
+db=$(bash mariadb.sh start) || { echo "0 passed, 1 failed"; exit 1; }
+trap 'bash mariadb.sh stop "$db"' EXIT
 OUT=bin/Debug
 rm -f "$OUT/results.xml"
 xvfb-run -a mono "$OUT/xunit.console.exe" "$OUT/Intercom.Tests.dll" -parallel none -noshadow -xml "$OUT/results.xml" "$@"
