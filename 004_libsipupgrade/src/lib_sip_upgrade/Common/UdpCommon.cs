@@ -169,26 +169,26 @@ namespace lib_sip_upgrade.Common
                         {
                             case Command.FuncConfig.SearchDevices:
                                 // 搜索设备
-                                ThreadPool.QueueUserWorkItem(new WaitCallback(UpgradeBase.ReceiveSearch),
+                                ThreadPool.QueueUserWorkItem(new WaitCallback(ResourceBase.ReceiveSearch),
                                     new MyObjectModel { myIP = remoteIPEndPoint.Address.ToString(), port = remoteIPEndPoint.Port, mybuff = receivedText, data = data });
                                 break;
                             case Command.FuncConfig.UpdateRequest:
 
                                 MyObjectModel myObjModel = new MyObjectModel { myIP = remoteIPEndPoint.Address.ToString(), port = remoteIPEndPoint.Port, mybuff = receivedText, data = data };
-                                UpgradeBase.ReceiveUpdateRequest(myObjModel);
+                                ResourceBase.ReceiveUpdateRequest(myObjModel);
 
                                 break;
 
                             case Command.FuncConfig.UpdateFileStart:
 
                                 MyObjectModel updateFileObjModel = new MyObjectModel { myIP = remoteIPEndPoint.Address.ToString(), port = remoteIPEndPoint.Port, mybuff = receivedText, data = data };
-                                UpgradeBase.ReceiveUpdateFileStart(updateFileObjModel);
+                                ResourceBase.ReceiveUpdateFileStart(updateFileObjModel);
 
                                 break;
 
                             case Command.FuncConfig.UpdateFileFinish:
                                 MyObjectModel updateFileFinishModel = new MyObjectModel { myIP = remoteIPEndPoint.Address.ToString(), port = remoteIPEndPoint.Port, mybuff = receivedText, data = data };
-                                UpgradeBase.ReceiveUpdateFileFinish(updateFileFinishModel);
+                                ResourceBase.ReceiveUpdateFileFinish(updateFileFinishModel);
                                 break;
 
                             default:
@@ -201,17 +201,17 @@ namespace lib_sip_upgrade.Common
                         {
                             case Command.FuncConfig.UpdateFileStop:
                                 MyObjectModel updateFileStopModel = new MyObjectModel { myIP = remoteIPEndPoint.Address.ToString(), port = remoteIPEndPoint.Port, mybuff = receivedText, data = data };
-                                UpgradeBase.ReceiveUpdateFileStop(updateFileStopModel);
+                                ResourceBase.ReceiveUpdateFileStop(updateFileStopModel);
                                 break;
 
                             case Command.FuncConfig.ReportUpdateState:
                                 MyObjectModel reportUpdateModel = new MyObjectModel { myIP = remoteIPEndPoint.Address.ToString(), port = remoteIPEndPoint.Port, mybuff = receivedText, data = data };
-                                UpgradeBase.ReceiveReportUpdateState(reportUpdateModel);
+                                ResourceBase.ReceiveReportUpdateState(reportUpdateModel);
                                 break;
 
                             case Command.FuncConfig.UpdateStop:
                                 MyObjectModel updateStopModel = new MyObjectModel { myIP = remoteIPEndPoint.Address.ToString(), port = remoteIPEndPoint.Port, mybuff = receivedText, data = data };
-                                UpgradeBase.ReceiveUpdateStop(updateStopModel);
+                                ResourceBase.ReceiveUpdateStop(updateStopModel);
                                 break;
 
                             default:

@@ -31,6 +31,14 @@ namespace lib_sip_upgrade.Enum
         /// 进行中
         /// </summary>
         Ongoing = 2,
+
+        /// <summary>
+        /// 失败: the names 005 reads are the library's own results, so its failure branch fires
+        /// on Error and its countdown runs while the upgrade is Ongoing (also during the transfer).
+        /// </summary>
+        Failed = Error,
+        TFTP_TRANSFER_WIATING = Ongoing,
+        Upgrading = Ongoing,
     }
 
     /// <summary>
@@ -112,5 +120,7 @@ namespace lib_sip_upgrade.Enum
 
         [Description("lang2023062601")]
         NameList = 19, //名单库文件(名单数据库、语音数据库、名单图片压缩包)
+
+        Firmware = 20, //固件
     }
 }

@@ -1,9 +1,9 @@
 namespace PrivaLor.Model.SIP
 {
     /// <summary>
-    /// Adds no members, so a response has the same shape as BaseReq&lt;T&gt;.
+    /// Adds no members, so a response has the same shape as BaseModel&lt;T&gt;.
     /// </summary>
-    public class BaseResp<T> : BaseReq<T>
+    public class BaseResp<T> : lib_sip_upgrade.Model.BaseModel<T>
     {
 
 

@@ -1,13 +1,13 @@
 using Newtonsoft.Json;
 using lib_sip_upgrade.Enum;
 
-namespace PrivaLor.Model.SIP
+namespace lib_sip_upgrade.Model
 {
     /// <summary>
     /// Shared body of request and response frames: cmd and data are always written, while
     /// resultCode and message are left out when unset.
     /// </summary>
-    public class Payload<T>
+    public class PayloadModel<T>
     {
         /// <summary>
         /// 响应码
@@ -38,7 +38,7 @@ namespace PrivaLor.Model.SIP
     /// left out when null.
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
-    public class SearchDevicesReqData
+    public class SearchDeviceModel
     {
         /// <summary>
         /// 设备ID
@@ -76,5 +76,10 @@ namespace PrivaLor.Model.SIP
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore, NullValueHandling = NullValueHandling.Ignore)]
 
         public string mac { get; set; }
+        /// <summary>
+        /// IP地址
+        /// </summary>
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore, NullValueHandling = NullValueHandling.Ignore)]
+        public string ip { get; set; }
     }
 }

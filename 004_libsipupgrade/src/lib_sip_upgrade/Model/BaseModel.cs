@@ -1,13 +1,13 @@
 using Newtonsoft.Json;
 using System;
 
-namespace PrivaLor.Model.SIP
+namespace lib_sip_upgrade.Model
 {
     /// <summary>
     /// Envelope for a device-discovery request frame; the generic parameter is the type carried in
     /// payload.data.
     /// </summary>
-    public class BaseReq<T>
+    public class BaseModel<T>
     {
         /// <summary>
         /// Left out of the JSON when null, so unsigned frames carry no signature or signMethod
@@ -26,7 +26,7 @@ namespace PrivaLor.Model.SIP
         public Int64 timestamp { get; set; }
         public lib_sip_upgrade.Enum.EnumFrameType type { get; set; }
 
-        public Payload<T> payload { get; set; }
+        public PayloadModel<T> payload { get; set; }
 
         /// <summary>
         /// With DefaultValueHandling.Ignore, an encrypt value of 0 is dropped from the JSON rather
