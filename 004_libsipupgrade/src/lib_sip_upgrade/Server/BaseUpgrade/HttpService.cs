@@ -35,15 +35,14 @@ namespace lib_sip_upgrade.Server.BaseUpgrade
         {
             try
             {
-                // Calling again with the same endpoint keeps the old filePath; a new path is not
-                // applied.
+                filePath = path;
+                // Calling again with the same endpoint keeps the running listener.
                 if (listener != null && currentIp == ip && currentPort == port)
                 {
                     return true;
                 }
 
                 StopHttpService();//停止Http服务
-                filePath = path;
                 listener = new HttpListener();
                 // HttpListener requires the trailing slash in the prefix. Binding a specific IP
                 // may need URL ACL rights on Windows.
