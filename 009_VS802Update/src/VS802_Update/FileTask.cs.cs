@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Collections.Generic;
 using System.Reflection;
-using Fs_agency;
+using static VS802_Update.Fs_agency;
 using ManagerCenter.IO;
 using System.Net.Sockets;
 using System.Net;

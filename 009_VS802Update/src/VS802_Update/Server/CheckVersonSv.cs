@@ -6,7 +6,7 @@ using VS802_Update.Cls;
 using System.Windows.Controls;
 using static System.Windows.Forms.Control;
 using ManagerCenter;
-using static VS802_Update.Cls.ResourceCulture;
+using Common = ManagerCenter.Common;
 
 
 
