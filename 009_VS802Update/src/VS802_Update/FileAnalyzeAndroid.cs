@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Windows;
 
@@ -7,9 +8,9 @@ namespace VS802_Update
     {
         public override bool Aanalyze()
         {
-            FileDeal.DeleteFolder(MainWindow.baseDirectory + "temp\\loader");
-            FileDeal.DeleteFolder(MainWindow.baseDirectory + "temp\\files");
-            File.Copy(import_file_name, MainWindow.baseDirectory + "temp\\files\\" + import_safefile_name);
+            FileDeal.DeleteFolder(AppDomain.CurrentDomain.BaseDirectory + "temp\\loader");
+            FileDeal.DeleteFolder(AppDomain.CurrentDomain.BaseDirectory + "temp\\files");
+            File.Copy(import_file_name, AppDomain.CurrentDomain.BaseDirectory + "temp\\files\\" + import_safefile_name);
             return true;
         }
     }

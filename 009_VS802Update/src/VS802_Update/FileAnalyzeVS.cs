@@ -79,8 +79,8 @@ namespace VS802_Update
         public override bool Aanalyze()
         {
 
-            FileDeal.DeleteFolder(MainWindow.baseDirectory + "temp\\loader");
-            FileDeal.DeleteFolder(MainWindow.baseDirectory + "temp\\files");
+            FileDeal.DeleteFolder(AppDomain.CurrentDomain.BaseDirectory + "temp\\loader");
+            FileDeal.DeleteFolder(AppDomain.CurrentDomain.BaseDirectory + "temp\\files");
             if (upgrade_type_combo == 0)
             {
                 //解析单文件，将loader和文件系统分离出来
@@ -100,7 +100,7 @@ namespace VS802_Update
                         CYMessageBox.Show(ResourceCulture.GetString("unzip_file_error"));
                         return false;
                     }
-                    string loader_path = MainWindow.baseDirectory + "temp\\loader\\bootloader.bin";
+                    string loader_path = AppDomain.CurrentDomain.BaseDirectory + "temp\\loader\\bootloader.bin";
                     FileStream fs_loader = new FileStream(loader_path, FileMode.Create);
                     BinaryWriter bw_loader = new BinaryWriter(fs_loader); 
                     bw_loader.Write(loader_bytes);
@@ -156,7 +156,7 @@ namespace VS802_Update
                         CYMessageBox.Show(ResourceCulture.GetString("unzip_file_error"));
                         return false;
                     }
-                    string recovery_path = MainWindow.baseDirectory + "temp\\loader\\recovery.bin";
+                    string recovery_path = AppDomain.CurrentDomain.BaseDirectory + "temp\\loader\\recovery.bin";
                     FileStream fs_recovery = new FileStream(recovery_path, FileMode.Create);
                     BinaryWriter bw_recovery = new BinaryWriter(fs_recovery);
                     bw_recovery.Write(recovery_bytes);
@@ -175,7 +175,7 @@ namespace VS802_Update
                     CYMessageBox.Show(ResourceCulture.GetString("unzip_file_error"));
                     return false;
                 }
-                string partition_path = MainWindow.baseDirectory + "temp\\loader\\partition_table.bin";
+                string partition_path = AppDomain.CurrentDomain.BaseDirectory + "temp\\loader\\partition_table.bin";
                 FileStream fs_partition = new FileStream(partition_path, FileMode.Create);
                 BinaryWriter bw_partition = new BinaryWriter(fs_partition);
                 bw_partition.Write(partition_bytes);
@@ -190,7 +190,7 @@ namespace VS802_Update
                     CYMessageBox.Show(ResourceCulture.GetString("unzip_file_error"));
                     return false;
                 }
-                string app_info_path = MainWindow.baseDirectory + "temp\\files\\app_info.bin";
+                string app_info_path = AppDomain.CurrentDomain.BaseDirectory + "temp\\files\\app_info.bin";
                 FileStream fs_app_info = new FileStream(app_info_path, FileMode.Create);
                 BinaryWriter bw_app_info = new BinaryWriter(fs_app_info);
                 bw_app_info.Write(app_bytes);
@@ -216,7 +216,7 @@ namespace VS802_Update
                     CYMessageBox.Show(ResourceCulture.GetString("unzip_file_error"));
                     return false;
                 }
-                string app_path = MainWindow.baseDirectory + "temp\\files\\app.bin";
+                string app_path = AppDomain.CurrentDomain.BaseDirectory + "temp\\files\\app.bin";
                 FileStream fs_app = new FileStream(app_path, FileMode.Create);
                 BinaryWriter bw_app = new BinaryWriter(fs_app);
                 bw_app.Write(app_file_bytes);
@@ -244,7 +244,7 @@ namespace VS802_Update
             {
                 //解析双文件
                 full_update_flag = true;
-                File.Copy(import_file_name, MainWindow.baseDirectory + "temp\\files\\VS802_Full_Update.bin");
+                File.Copy(import_file_name, AppDomain.CurrentDomain.BaseDirectory + "temp\\files\\VS802_Full_Update.bin");
 
 
             }
@@ -276,7 +276,7 @@ namespace VS802_Update
                 {
                     Array.Copy(partition, 53 + 34 * i, partition_buff, 0, 2);
                     partition_name_array[i] = Encoding.Default.GetString(partition_buff);
-                    string partition_folder = MainWindow.baseDirectory + "temp\\files\\" + partition_name_array[i].Replace(":", "").Replace("/", "\\");
+                    string partition_folder = AppDomain.CurrentDomain.BaseDirectory + "temp\\files\\" + partition_name_array[i].Replace(":", "").Replace("/", "\\");
                     if (!Is_inside_local_path(partition_folder))
                     {
                         CYMessageBox.Show(ResourceCulture.GetString("unzip_file_error"));
@@ -339,7 +339,7 @@ namespace VS802_Update
                 if (atr_list[i].Equals("1"))//目录
                 {
                     string folder_path = local_path + "\\" + path + "\\" + name_list[i];
-                    string full_folder_path = MainWindow.baseDirectory + folder_path.Replace(":", "").Replace("/", "\\");
+                    string full_folder_path = AppDomain.CurrentDomain.BaseDirectory + folder_path.Replace(":", "").Replace("/", "\\");
                     if (!Is_inside_local_path(full_folder_path))
                     {
                         CYMessageBox.Show(ResourceCulture.GetString("unzip_file_error"));
@@ -365,7 +365,7 @@ namespace VS802_Update
 
         private bool Is_inside_local_path(string full_path)
         {
-            string base_path = Path.GetFullPath(MainWindow.baseDirectory + local_path);
+            string base_path = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + local_path);
             if (!base_path.EndsWith("\\"))
             {
                 base_path += "\\";
@@ -406,7 +406,7 @@ namespace VS802_Update
                     if ((f_open_result == 0) && (read_len == file_size))
                     {
                         string folder_file_path = local_path + "\\" + file_name;
-                        string full_file_path = MainWindow.baseDirectory + folder_file_path.Replace(":", "").Replace(":", "").Replace("/", "\\");
+                        string full_file_path = AppDomain.CurrentDomain.BaseDirectory + folder_file_path.Replace(":", "").Replace(":", "").Replace("/", "\\");
                         if (!Is_inside_local_path(full_file_path))
                         {
                             f_close();

@@ -20,7 +20,6 @@ namespace VS802_Update
     /// </summary>
     public partial class MainWindow : Window
     {
-        public static string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
         public static int transfer_limit_devices = 50;
         public static int language_flag = 0;
         public static bool abort = false;
@@ -57,16 +56,11 @@ namespace VS802_Update
             return returnBytes;
         }
 
-        public static string ToHexString2(byte[] bytes, int offset, int len)
-        {
-            return Common.ToHexString2(bytes, offset, len);
-        }
-
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            Directory.CreateDirectory(baseDirectory + "temp\\loader");
-            Directory.CreateDirectory(baseDirectory + "temp\\files");
-            Directory.CreateDirectory(baseDirectory + "data");
+            Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "temp\\loader");
+            Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "temp\\files");
+            Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "data");
             ResxEdit.Lang.Init();
             int.TryParse(ManagerCenter.Common.ReadXmlConfig("language_flag"), out language_flag);
             if (Config.PCUpdateFlag)
@@ -299,6 +293,8 @@ namespace VS802_Update
                 if (device_task_list.Count == 0)
                 {
                     new Update_historyAgency().Del_exceed_5000_records();
+                    DeviceTask.get_all_files(DeviceTask.file_path1).ForEach(Fs_agency.Fs_agencySingle.remove_file_buff);
+                    DeviceTask.get_all_files(DeviceTask.file_path2).ForEach(Fs_agency.Fs_agencySingle.remove_file_buff);
                     Dispatcher.BeginInvoke(new Action(update_finish));
                 }
             }

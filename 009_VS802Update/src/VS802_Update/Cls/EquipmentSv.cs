@@ -48,7 +48,7 @@ namespace VS802_Update.Cls
             DBHelper MysqlHelper = new DBHelper();
             MysqlHelper.operateMySql(myQuery,
                 new MySqlParameter("@equip_type", dev_info.dest_addr[0].ToString("X2")),
-                new MySqlParameter("@equip_number", global::VS802_Update.MainWindow.ToHexString2(dev_info.dest_addr, 1, 5)),
+                new MySqlParameter("@equip_number", Common.ToHexString2(dev_info.dest_addr, 1, 5)),
                 new MySqlParameter("@equip_xinghao", dev_info.dev_model.Trim()),
                 new MySqlParameter("@hardware_version", ParamText(dev_info.hardware_version)),
                 new MySqlParameter("@software_version", ParamText(dev_info.software_version)),

@@ -115,9 +115,8 @@ namespace VS802_Update.Cls
             return GetListMethod(myselectQuery, new MySqlParameter("@equip_number", equip_number));
         }
         /// <summary>
-        /// Rows come newest first, so devlist[5000] is the 5001st. Everything strictly older than
-        /// it is deleted. Rows sharing that exact time survive, so more than 5000 can remain.
-        /// Returns false only when the select fails.
+        /// Rows come newest first, so devlist[5000] is the 5001st. It and everything older are
+        /// deleted, leaving the newest 5000. Returns false only when the select fails.
         /// </summary>
         public override bool Del_exceed_5000_records()
         {
@@ -127,7 +126,7 @@ namespace VS802_Update.Cls
                 return false;
             if (devlist.Count > 5000)
             {
-                string myQuery = "delete from update_history where time<@time";
+                string myQuery = "delete from update_history where time<=@time";
                 DBHelper MysqlHelper = new DBHelper();
                 MysqlHelper.operateMySql(myQuery, new MySqlParameter("@time", devlist[5000].time));
             }
@@ -141,7 +140,7 @@ namespace VS802_Update.Cls
         public override void Add(VS802_Update.Cls.DEVICE_INFO dev_info)
         {
             string myQuery = "insert ignore into update_history (equip_type,equip_number,time,success) values ('{0}','{1}','{2}','{3}')";
-            myQuery = string.Format(myQuery, dev_info.dest_addr[0].ToString("X2"), global::VS802_Update.MainWindow.ToHexString2(dev_info.dest_addr, 1,5), System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), dev_info.result ? "1" : "0");
+            myQuery = string.Format(myQuery, dev_info.dest_addr[0].ToString("X2"), Common.ToHexString2(dev_info.dest_addr, 1,5), System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), dev_info.result ? "1" : "0");
             DBHelper MysqlHelper = new DBHelper();
             MysqlHelper.operateMySql(myQuery);
         }
