@@ -15,7 +15,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Windows.Forms;
 using VS802_Update.Cls;
-using VS802_Update.cshap_ui;
 
 namespace GalvaNo
 {

@@ -41,6 +41,9 @@ namespace VS802_Update
             public Protocol.FILE_CHECK_TYPE check_type;
             public UInt32 time_out;
             public UInt32 resend_delay;
+            public UInt32 file_framelen;                           // set by 009's DeviceTask; this copy sends UDP in V0.0
+            public string protocol = "V0.0";
+            public string Transport = "UDP";
 
             public override String ToString()
             {

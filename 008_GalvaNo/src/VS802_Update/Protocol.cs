@@ -602,5 +602,10 @@ namespace VS802_Update
 
             return buf;
         }
+        // 009's DeviceTask names the device's protocol version; this copy builds V0.0 packets for every version.
+        public static bool check_protocol_version(string str) { return str.Contains("V1."); }
+        public static SEND_BUFF Creat_UpdateProtocolAsk_Pack(byte[] cid, string sdp_info, string protocol) { return Creat_UpdateProtocolAsk_Pack(cid, sdp_info); }
+        public static SEND_BUFF Creat_UpdateStartAsk_Pack(byte[] cid, byte[] dest_addr, string dev_model, string version, string protocol) { return Creat_UpdateStartAsk_Pack(cid, dest_addr, dev_model, version); }
+        public static SEND_BUFF Creat_UpdateEndAsk_Pack(byte[] cid, byte[] dest_addr, string dev_model, UPDATE_FLAG flag, string version, string protocol) { return Creat_UpdateEndAsk_Pack(cid, dest_addr, dev_model, flag, version); }
     }
 }

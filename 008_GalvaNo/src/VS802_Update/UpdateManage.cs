@@ -485,7 +485,7 @@ namespace VS802_Update
             for (int i = 0; i < list.Count; i++)
             {
                 list[i].local_port = COMMON_PORT;
-                list[i].stat = DEVICE_STATE.STAT_IDLE;
+                list[i].stat = DEVICE_STATE.STA_IDEL;
                 list[i].result = false;
                 list[i].progress = 0;
                 list[i].try_count = 0;
@@ -505,7 +505,7 @@ namespace VS802_Update
                         {
                             return 0;
                         }
-                        device_info.stat = DEVICE_STATE.STAT_UPDATING;
+                        device_info.stat = DEVICE_STATE.STA_UPDATING;
                         device_info.progress = 0;
 
                         DeviceTask.DEVICE_TASK_DESC device_task_desc = new DeviceTask.DEVICE_TASK_DESC();
@@ -552,19 +552,19 @@ namespace VS802_Update
                 device_info_list[j].try_count++;
                 if (result == Protocol.UPDATE_FLAG.UPDATE_FLAG_OK)
                 {
-                    device_info_list[j].stat = DEVICE_STATE.STAT_FINISHED;
+                    device_info_list[j].stat = DEVICE_STATE.STA_FINISHED;
                     device_info_list[j].result = true;
                 }
                 else //视为bind失败,结束升级
                 {
                     if (device_info_list[j].try_count < UPDATE_TRY_MAX)
                     {
-                        device_info_list[j].stat = DEVICE_STATE.STAT_IDLE;
+                        device_info_list[j].stat = DEVICE_STATE.STA_IDEL;
                         device_info_list[j].result = false;
                     }
                     else
                     {
-                        device_info_list[j].stat = DEVICE_STATE.STAT_FINISHED;
+                        device_info_list[j].stat = DEVICE_STATE.STA_FINISHED;
                         device_info_list[j].result = false;
                     }
                 }
@@ -1211,7 +1211,7 @@ namespace VS802_Update
         {
             for (int i = 0; i < device_info_list.Count; i++)
             {
-                if (device_info_list[i].stat == DEVICE_STATE.STAT_IDLE)
+                if (device_info_list[i].stat == DEVICE_STATE.STA_IDEL)
                 {
                     return device_info_list[i];
                 }
@@ -1224,7 +1224,7 @@ namespace VS802_Update
             int count = 0;
             for (int i = 0; i < device_info_list.Count; i++)
             {
-                if (device_info_list[i].stat == DEVICE_STATE.STAT_IDLE)
+                if (device_info_list[i].stat == DEVICE_STATE.STA_IDEL)
                 {
                     count++;
                 }
@@ -1237,7 +1237,7 @@ namespace VS802_Update
             int count = 0;
             for (int i = 0; i < device_info_list.Count; i++)
             {
-                if (device_info_list[i].stat != DEVICE_STATE.STAT_FINISHED)
+                if (device_info_list[i].stat != DEVICE_STATE.STA_FINISHED)
                 {
                     count++;
                 }
@@ -1259,7 +1259,7 @@ namespace VS802_Update
         }
 
         //十六进制字符串转字节数组
-        private static byte[] strToToHexByte(string hexString)
+        public static byte[] strToToHexByte(string hexString)
         {
             hexString = hexString.Replace(" ", "");
             if ((hexString.Length % 2) != 0)

@@ -33,3 +33,7 @@ public class Udp_Connect : UdpConfig_Connect
         return creat_udp_pack(destip, port, buff, len, sendtime, timemap, timemap_val, fun, magic);
     }
 }
+
+/// <summary>Arguments of creat_udp_pack as 008's FileTask names them: four sends (the 4th is the timeout), the first after 10 ms.</summary>
+public enum Udp_Pack_Type { REASEE_MSG = 4 }
+public enum Udp_Pack_Flag { NEED_RELY = 10 }

@@ -1464,8 +1464,8 @@ namespace VS802_Update
                 FILE_INFO file_info = new FILE_INFO();
                 file_info.local_file_name = file_name_arg[i];
                 // Both base paths are removed so names are relative to the loader or files folder.
-                string file_name0 = file_info.local_file_name.Replace(file_path1, "");
-                file_name0 = file_name0.Replace(file_path2, "");
+                string file_name0 = file_info.local_file_name.Replace(@"\", "/").Replace(file_path1.Replace(@"\", "/"), "");
+                file_name0 = file_name0.Replace(file_path2.Replace(@"\", "/"), "");
                 //将//形式转化为/分割形式
                 file_name0 = file_name0.Replace(@"\", "/");
                 // A file at the top of the folder is given the "0:" prefix. For a nested file only
