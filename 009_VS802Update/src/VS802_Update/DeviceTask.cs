@@ -1564,7 +1564,7 @@ namespace VS802_Update
         /// 16进制字符串转化16进制数
         /// </summary>
         /// <param name="hexString"></param>
-        private static byte[] strToToHexByte(string hexString)
+        public static byte[] strToToHexByte(string hexString)
         {
             hexString = hexString.Replace(" ", "");
             // An odd length is padded with a space, so the last pair is a digit followed by a

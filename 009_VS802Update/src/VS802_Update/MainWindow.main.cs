@@ -47,13 +47,7 @@ namespace VS802_Update
 
         public static byte[] strToToHexByte(string hexString)
         {
-            hexString = hexString.Replace(" ", "");
-            if ((hexString.Length % 2) != 0)
-                hexString += " ";
-            byte[] returnBytes = new byte[hexString.Length / 2];
-            for (int i = 0; i < returnBytes.Length; i++)
-                returnBytes[i] = Convert.ToByte(hexString.Substring(i * 2, 2), 16);
-            return returnBytes;
+            return DeviceTask.strToToHexByte(hexString);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
