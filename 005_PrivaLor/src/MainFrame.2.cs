@@ -1,6 +1,5 @@
-using Crc802;
 using Common;
-using LogUtil;
+using GalvaNo.Data;
 using ResxEdit;
 using System;
 using System.Collections.Generic;
@@ -21,19 +20,14 @@ using System.Linq;
 using System.IO.Ports;
 using System.Windows.Interop;
 using PrivaLor.Common;
-using PrivaLor.Common.Excel;
 using PrivaLor.Model;
 using PrivaLor.ViewModel;
 using PrivaLor.Service;
 using System.ComponentModel;
 using PrivaLor.ComEnum;
 using System.Windows.Threading;
-using ManagerCenter.Cls.Defs;
-using ManagerCenter.Cls.Service;
 using System.Diagnostics;
 using ManagerCenter.Cls;
-using MyORM.Core;
-using MyORM.Designs;
 using System.Management;
 
 namespace PrivaLor

@@ -1,23 +1,13 @@
 using PrivaLor.Common;
 using PrivaLor.ComEnum;
 using PrivaLor.Data;
-using PrivaLor.JPush.Model;
 using PrivaLor.Model;
 using PrivaLor.Properties;
 using PrivaLor.Service;
-using PrivaLor.Service.BackSet;
-using PrivaLor.Service.Cards;
-using PrivaLor.Service.Face;
-using PrivaLor.Service.ImportAndExport;
 using PrivaLor.Service.Relay;
 using PrivaLor.Update;
 using PrivaLor.ViewModel;
-using PrivaLor.Views.CustomComponents.base_c115;
-using PrivaLor.Views.FaceView;
-using PrivaLor.Views.SettingsWindow;
 using LightningUpgrade;
-using LightningUpgrade.Common;
-using ManagerCenter.Base;
 using ManagerCenter.Cls;
 using ManagerCenter.Data;
 using Microsoft.Win32;
@@ -33,12 +23,6 @@ using System.Windows.Input;
 using System.Windows.Media.Effects;
 using System.Runtime.Serialization.Formatters.Binary;
 using VS802_Update.Cls;
-using ManagerCenter.Sv;
-using ManagerCenter.Data.Data3.BegModel;
-using ManagerCenter.Data.Data3;
-using MyDAO;
-using PrivaLor.Service.PhysicalButton.RelayAssociateBtn;
-using PrivaLor.Service.PhysicalButton.BtnRelayCommon;
 using ManagerCenter.Confige;
 using System.Diagnostics;
 using Equipment = ManagerCenter.Cls.Equipment;
@@ -48,18 +32,8 @@ namespace PrivaLor
 {
     public partial class MainFrame
     {
-        MainModel mainModel;
-        MainVM mainVM;
-        public DeviceViewModel deviceViewModel;
 
         #region 窗口加载
-        public const int port = 10000;
-        private UdpConfig_Connect udpConnect;
-        private bool udpConnect_flag = false;
-        public DEV_INFO udpCurrentDevice = null;
-        public static DEV_INFO CurrentDevice;
-        private string local_ip = "";
-        private string str_Please_connect_first;
         #endregion
 
         #region 是否选择及选中设备触发的方法 data grid
@@ -623,7 +597,7 @@ namespace PrivaLor
                         up.Title = item.IP + "      " + Lang.ReadResxBystrKey("ShowProgressBar_label1");
                         up.SetTitle(up.Title);
                         bool? whymainrequrstapp = up.ShowDialog();
-                        LogWrite.Add_log_upgrade("升级窗口结果:" + whymainrequrstapp);
+                        ManagerCenter.IO.LogWrite.Add_log_upgrade("升级窗口结果:" + whymainrequrstapp);
                         if (resutl)
                         {
                             successList.Add(item);
@@ -774,7 +748,7 @@ namespace PrivaLor
                     up.Title = item.IP + "      " + Lang.ReadResxBystrKey("ShowProgressBar_label1");
                     up.SetTitle(up.Title);
                     bool? whymainrequrstapp = up.ShowDialog();
-                    LogWrite.Add_log_upgrade("升级窗口结果:" + whymainrequrstapp);
+                    ManagerCenter.IO.LogWrite.Add_log_upgrade("升级窗口结果:" + whymainrequrstapp);
                     if (resutl)
                     {
                         successList.Add(item);
@@ -879,7 +853,7 @@ namespace PrivaLor
             Process SenderProcess = (Process)sender;
             if (!string.IsNullOrEmpty(e.Data))
             {
-                LogWrite.Add_log_upgrade(e.Data);
+                ManagerCenter.IO.LogWrite.Add_log_upgrade(e.Data);
                 string keyString = "UpdateSuccess:";
                 if (e.Data.StartsWith(keyString))//升级成功
                 {
@@ -940,10 +914,6 @@ namespace PrivaLor
             }
         }
 
-        /// <summary>
-        /// VS802_Update.Cls.Equipment 升级设备列表
-        /// </summary>
-        private List<ManagerCenter.Cls.Equipment> realUpdateList;
         #endregion
 
     }

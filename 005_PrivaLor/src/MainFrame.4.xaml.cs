@@ -1,16 +1,12 @@
 using PrivaLor;
-using PrivaLor.Dravevio.Data.Interface;
 using PrivaLor.Dravevio.Global;
 using PrivaLor.Dravevio.Tool.Protocol;
 using PrivaLor.ComEnum;
-using PrivaLor.Dialogs;
 using PrivaLor.Model;
 using PrivaLor.Service;
-using PrivaLor.Todo;
 using PrivaLor.Util;
 using PrivaLor.ViewModel;
 using ManagerCenter.Cls;
-using ManagerCenter.Cls.Equipment;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
@@ -24,7 +20,6 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
-using static PrivaLor.Service.LanguageDataDealer;
 using MessageBox = System.Windows.MessageBox;
 
 namespace PrivaLor

@@ -9,9 +9,6 @@ using System.Windows;
 using System.Windows.Threading;
 using PrivaLor.Model;
 using PrivaLor.Service;
-using CommonFunc;
-using ReasonCommon;
-using ManagerCenter.Sv;
 using lib_sip_upgrade.IServer;
 
 namespace PrivaLor

@@ -23,7 +23,6 @@ using PrivaLor.Service;
 using PrivaLor.Common;
 using PrivaLor.Dravevio.Tool.Protocol;
 using PrivaLor.Server;
-using ManagerCenter.Base;
 
 namespace PrivaLor
 {

@@ -1,4 +1,3 @@
-using ManagerCenter.Base;
 using System;
 using System.Diagnostics;
 using System.IO;

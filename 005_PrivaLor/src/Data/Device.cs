@@ -1,6 +1,4 @@
-using PrivaLor.Datas.TFTP;
 using ManagerCenter.Data;
-using ReaseeMyORM.DB;
 using System;
 
 namespace PrivaLor.Data

@@ -1,4 +1,3 @@
-using ManagerCenter.Sv;
 using System.Linq;
 using System.Security.Cryptography;
 

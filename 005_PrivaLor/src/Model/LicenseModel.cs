@@ -1,4 +1,3 @@
-using MyORM.Attribute;
 using System;
 
 namespace PrivaLor.Model

@@ -1,15 +1,11 @@
 using PrivaLor.ComEnum;
-using PrivaLor.Helper;
-using PrivaLor.Ulits;
 using PrivaLor.Update;
-using PrivaLor.Upgrade;
 using lib_sip_upgrade.Common;
 using lib_sip_upgrade.Enum;
 using lib_sip_upgrade.IServer;
 using lib_sip_upgrade.Model;
 using lib_sip_upgrade.Server;
 using lib_sip_upgrade.Server.BaseUpgrade;
-using lib_sip_upgrade.Share;
 using System;
 using System.IO;
 using System.Threading.Tasks;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Documents;
 using ManagerCenter.Cls;
-using LightningUpgrade.Class;
 using LightningUpgrade;
 using PrivaLor.Data;
 using System.Web;

@@ -5,10 +5,8 @@ using ManagerCenter.Confige;
 using VS802_Update.Cls;
 using System.IO;
 using System.Windows.Forms;
-using PrivaLor.Data.Device;
 using PrivaLor;
-using ManagerCenter.Base;
-using ManagerCenter.Sv;
+using Equipment = ManagerCenter.Cls.Equipment;
 
 namespace PrivaLor.Update
 {
@@ -121,8 +119,8 @@ namespace PrivaLor.Update
             _Updatetype3List.Clear();
             // The root path is set before the read so ReadXmlConfig resolves the configuration
             // next to the running executable.
-            ManagerCenter.Base.Config.RootPath = AppDomain.CurrentDomain.BaseDirectory;
-            string tem = Common.ReadXmlConfig("updatetype3");
+            ManagerCenter.Config.RootPath = AppDomain.CurrentDomain.BaseDirectory;
+            string tem = ManagerCenter.Common.ReadXmlConfig("updatetype3");
             string[] tem1 = tem.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var var in tem1)
             {

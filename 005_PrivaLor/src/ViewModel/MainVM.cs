@@ -9,6 +9,7 @@ using PrivaLor.Model;
 using PrivaLor.ComEnum;
 using System.ComponentModel;
 using Common;
+using GalvaNo.Data;
 
 namespace PrivaLor.ViewModel
 {

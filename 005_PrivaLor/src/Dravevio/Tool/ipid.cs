@@ -195,7 +195,7 @@ namespace PrivaLor.Dravevio.Tool
         * @param IP 
         * @return 返回
         **/
-        byte Change_IPToID(byte[] IP)
+        public byte Change_IPToID(byte[] IP)
         {
             byte[] IDtemp = new byte[6];
             byte t;

@@ -1,6 +1,4 @@
 using MyORM;
-using MyORM.Attribute;
-using MyORM.Utils;
 using System.Security.Principal;
 
 namespace PrivaLor.SecurityExtend.Server

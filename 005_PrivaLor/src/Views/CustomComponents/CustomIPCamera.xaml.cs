@@ -1,9 +1,7 @@
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
-using LightningGenie.Utility.Foundation.Log;
 using ManagerCenter.Confige;
 using ManagerCenter.Data;
-using PrivaLor.Scan;
 using System;
 using System.IO;
 using System.Threading.Tasks;

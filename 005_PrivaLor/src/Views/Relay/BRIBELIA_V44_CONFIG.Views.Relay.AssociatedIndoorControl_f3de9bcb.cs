@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using PrivaLor.Common;
 using System.Security.Policy;
-using Lib_upgrade;
 
 namespace PrivaLor.Views.Relay
 {

@@ -1,5 +1,4 @@
 using System.Windows;
-using ManagerCenter.Data.WinVersionPro34;
 
 namespace PrivaLor.Dravevio.Tool.Protocol
 {

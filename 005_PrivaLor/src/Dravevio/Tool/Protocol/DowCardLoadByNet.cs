@@ -1,8 +1,6 @@
-using PrivaLor.Dravevio.Protocol;
 using PrivaLor.Server;
 using LightningUpgrade;
 using Newtonsoft.Json;
-using ManagerCenter.Data.WinVersionPro34;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;

@@ -1,7 +1,6 @@
 using PrivaLor.Server;
 using LightningUpgrade;
 using Newtonsoft.Json;
-using ManagerCenter.Data.WinVersionPro34;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

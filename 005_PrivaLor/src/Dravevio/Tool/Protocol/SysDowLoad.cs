@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using PrivaLor.Dravevio.Global;
-using PrivaLor.Dravevio.Pub;
 using PrivaLor.Dravevio.Tool.Common;
 using PrivaLor.Model;
 using LightningUpgrade;

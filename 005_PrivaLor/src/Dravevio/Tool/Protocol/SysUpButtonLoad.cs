@@ -6,8 +6,6 @@ using PrivaLor.Model;
 using LightningUpgrade;
 using System.Windows;
 using PrivaLor.Dravevio.Global;
-using PrivaLor.Dravevio.Protocol;
-using PrivaLor.Dravevio.Pub;
 
 namespace PrivaLor.Dravevio.Tool.Protocol
 {

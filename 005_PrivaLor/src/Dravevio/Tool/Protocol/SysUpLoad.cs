@@ -6,7 +6,7 @@ using System.Windows;
 using PrivaLor.Dravevio.Global;
 using PrivaLor.Dravevio.Tool.Common;
 using PrivaLor.Model;
-using Util;
+using PrivaLor.Util;
 
 namespace PrivaLor.Dravevio.Tool.Protocol
 {

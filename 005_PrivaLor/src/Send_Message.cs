@@ -1,0 +1,64 @@
+using System;
+
+namespace PrivaLor
+{
+    /// <summary>
+    /// The UDP 8300 command channel: one UdpConfig_Connect bound to Header.localIp:8300. A command is sent
+    /// sendnum times, delayMs apart, until the device answers with the same function byte (38) and the
+    /// sub-command byte (39) + 0x80; the answer goes to the success delegate, and the send delegate gets
+    /// sendnum + 1 when all sends went unanswered.
+    /// </summary>
+    public class Send_Message
+    {
+        public class UdpBuffer
+        {
+            public string remoteHost;
+            public string magic;
+        }
+
+        public delegate void Udp_Pack_Delegate(int sendCount);
+        public delegate void Udp_Pack_ReceiveSuccess(UdpBuffer pack, string destip, byte[] buff, int len);
+
+        public static bool isReadFinish;
+        public static long fileAllLength;
+        private static Send_Message instance;
+        private static readonly object sync = new object();
+        private readonly UdpConfig_Connect udp;
+
+        private Send_Message()
+        {
+            udp = new UdpConfig_Connect(Header.localIp, 8300);
+            udp.udp_recv_delegate = Recv;
+            udp.Start_recv();
+        }
+
+        public static Send_Message CreateInstance()
+        {
+            lock (sync)
+            {
+                return instance ?? (instance = new Send_Message());
+            }
+        }
+
+        public static void CreatUdpBuff(byte[] buff, int len, string ip, int port, int sendnum, int delayMs, int seq = 0,
+            Udp_Pack_Delegate fun = null, Udp_Pack_ReceiveSuccess fun_success = null)
+        {
+            string magic = Magic(buff[38], (byte)(buff[39] | 0x80));
+            CreateInstance().udp.creat_udp_pack(ip, port, buff, len, sendnum + 1, 1, delayMs, n => fun?.Invoke(n), magic,
+                (pack, destip, rbuff, rlen) => fun_success?.Invoke(new UdpBuffer { remoteHost = pack.destip, magic = pack.magic }, destip, rbuff, rlen));
+        }
+
+        private static string Magic(byte fun, byte cmd)
+        {
+            return fun.ToString("X2") + cmd.ToString("X2");
+        }
+
+        private void Recv(string ip, byte[] buff, int len)
+        {
+            if (len >= 42)
+            {
+                udp.remove_pack(ip, Magic(buff[38], buff[39]), ip, buff, len);
+            }
+        }
+    }
+}
