@@ -288,7 +288,7 @@ namespace PrivaLor
                 
                 Equipment findEq = deviceViewModel.Equip;
 
-                Device findDevice = new PrivaLor.Data.Device(findEq.Type);
+                Data.Device findDevice = new PrivaLor.Data.Device(findEq.Type);
 
                 if (kj.Key == (int)HouseTypeEnum.Villa)
                 {

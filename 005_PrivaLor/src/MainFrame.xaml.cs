@@ -70,7 +70,7 @@ namespace PrivaLor
 
         int hand_timeout_count = 0;
         //发送链路检测包定时器timer.  
-        System.Timers.Timer timer = kernal.g_FrmMain == null ? null : (System.Timers.Timer)kernal.g_FrmMain.toolStripButtonHand.Tag;
+        System.Timers.Timer timer;
         //自定义公共指令编码
         int custom_common_encode = 0;
         string custom_cmd = "";
@@ -733,7 +733,7 @@ namespace PrivaLor
                 cmd = "ID(xxx-xx):" + build + "-" + house;
 
                 var device = new Data.Device(this.deviceViewModel.Equip.Type);
-                if (cboWriteDeviceType.SelectedValue?.ToString() == ((int)DeviceTypeEnum.智能主机KM).ToString() && "VIIP-PE7T" == this.deviceViewModel.OtherName)
+                if (cboWriteDeviceType.SelectedValue?.ToString() == ((int)ComEnum.WriteDeviceTypeEnum.OS).ToString() && "VIIP-PE7T" == this.deviceViewModel.OtherName)
                 {
                     house = int.Parse(mainModel.HouseNum).ToString("D2");
                     cmd = "ID(xx):" + house;

@@ -109,7 +109,7 @@ namespace PrivaLor.Server
         /// <param name="remoteFileType"></param>
         /// <param name="dstIp"></param>
         /// <returns></returns>
-        public async Task<string> PublishResource(string filePath, RemoteFileType remoteFileType, string dstIp,string no)
+        public async Task<string> PublishResource(string filePath, RemoteFileType remoteFileType, string dstIp,string no = null)
         {
             ProgressMonitor dialog = null;
             try

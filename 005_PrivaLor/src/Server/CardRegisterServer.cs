@@ -30,7 +30,7 @@ namespace PrivaLor.Server
 
             if (lift != null)
             {
-                Equipment equip = Header.header.Change_IPToEquip(remoteIp);
+                var equip = Header.header.Change_IPToEquip(remoteIp);
             }
         }
 

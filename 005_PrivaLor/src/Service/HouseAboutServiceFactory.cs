@@ -20,7 +20,7 @@ namespace PrivaLor.Service
         {
             if (houseAboutServiceBase == null)
             {
-                if (Config.IPArithmeticType == Config.EnumIPArithmeticType.SR715)
+                if (ManagerCenter.Confige.Config.IPArithmeticType == ManagerCenter.Confige.Config.EnumIPArithmeticType.SR715)
                 {
                     houseAboutServiceBase = new HouseAboutService_SR715();
                 }

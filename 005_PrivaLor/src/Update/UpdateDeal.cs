@@ -10,6 +10,7 @@ using Equipment = ManagerCenter.Cls.Equipment;
 
 namespace PrivaLor.Update
 {
+    using Common = ManagerCenter.Common;
     /// <summary>
     /// 升级中所需要判断的工具方法
     /// </summary>
@@ -120,7 +121,7 @@ namespace PrivaLor.Update
             // The root path is set before the read so ReadXmlConfig resolves the configuration
             // next to the running executable.
             ManagerCenter.Config.RootPath = AppDomain.CurrentDomain.BaseDirectory;
-            string tem = ManagerCenter.Common.ReadXmlConfig("updatetype3");
+            string tem = Common.ReadXmlConfig("updatetype3");
             string[] tem1 = tem.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var var in tem1)
             {

@@ -53,7 +53,7 @@ namespace PrivaLor.ViewModel
             Dictionary<int, string> alllanguage = EnumHelper<DescriptionAttribute>.GetDescriptionDictionary<LanguageTypeEnum>();
             LanguageMenuModelList = new ObservableCollection<KeyValuePair<int, string>>()
             {
-                new KeyValuePair<int, string>((int)LanguageTypeEnum.Chinese,alllanguage[(int)LanguageTypeEnum.Chinese]),
+                new KeyValuePair<int, string>((int)LanguageTypeEnum.ZH_CN,alllanguage[(int)LanguageTypeEnum.ZH_CN]),
                 new KeyValuePair<int, string>((int)LanguageTypeEnum.EN_US,alllanguage[(int)LanguageTypeEnum.EN_US])
             };
 

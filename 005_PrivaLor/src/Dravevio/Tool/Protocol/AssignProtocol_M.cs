@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using PrivaLor.Dravevio.Tool.Common;
+using PrivaLor.Util;
 
 namespace PrivaLor.Dravevio.Tool.Protocol
 {

@@ -169,7 +169,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
             SendMsg[7] = 0x54;
             // Sends the fixed 8-byte handshake payload as command 0x30. The panel's reply carries
             // the command with its high bit set (0xB0), which is what the wait below looks for.
-            this.sendMsg(0x30, WelnonorCMD.DestAdd, SendMsg);
+            sendMsg(0x30, WelnonorCMD.DestAdd, SendMsg);
             aCode = AssignProtocol_M.getKeyValue(0xB0, 600, new Util.TimeSpanHelper().GetTimeSpanReturnInt64());
             // No 0xB0 reply was received, so the port opened but no panel answered. The port is
             // closed again so the next candidate can be tried.
