@@ -6,7 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Net.Sockets;
 using System.Threading;
-using Common;
+using PrivaLor.Common;
 using PrivaLor.Service;
 using PrivaLor.Model;
 using System.Configuration;

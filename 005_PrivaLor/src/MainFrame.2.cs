@@ -1,4 +1,3 @@
-using Common;
 using GalvaNo.Data;
 using ResxEdit;
 using System;

@@ -6,7 +6,6 @@ using ManagerCenter.Cls;
 using LightningUpgrade;
 using PrivaLor.Data;
 using System.Web;
-using Common;
 using VS802_Update.Cls;
 using static PrivaLor.Update.Update123.Config;
 

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using PrivaLor.Model;
 using PrivaLor.ComEnum;
-using Common;
+using PrivaLor.Common;
 
 
 namespace PrivaLor.ViewModel
