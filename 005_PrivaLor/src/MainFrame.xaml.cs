@@ -1,32 +1,11 @@
 using PrivaLor.Common;
-using PrivaLor.Core;
 using PrivaLor.Data;
-using PrivaLor.Device;
-using PrivaLor.DispatcherWindow;
-using PrivaLor.Helpers;
 using PrivaLor.Model;
-using PrivaLor.Resources;
-using PrivaLor.Resources.TableButtons;
 using PrivaLor.Service;
-using PrivaLor.Service.Enums;
-using PrivaLor.Services.Device;
-using PrivaLor.Services;
-using PrivaLor.TipWindow;
-using PrivaLor.Utils;
-using PrivaLor.View;
 using PrivaLor.ViewModel;
-using PrivaLor.ViewModels;
 using ICSharpCode.SharpZipLib.Zip;
-using ManagerCenter.BaseService;
 using ManagerCenter.Confige;
-using ManagerCenter.Data.Model;
-using ManagerCenter.Data.Service;
 using ManagerCenter.Data;
-using ManagerCenter.DataBase;
-using ManagerCenter.Resources;
-using ManagerCenter.Sv;
-using ManagerCenter.TipWindow;
-using ManagerCenter.Utils;
 using ManagerCenter;
 using NPOI.HSSF.UserModel;
 using Newtonsoft.Json;
@@ -47,15 +26,11 @@ using System.Timers;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows;
-using CaptureWindow;
-using DataManager;
 using LightningUpgrade;
-using ManagerCenter.Output;
 using Microsoft.Win32;
 using MyORM;
 using Newtonsoft.Json.Linq;
 using NPOI.HSSF.Util;
-using View3D;
 using System.Windows.Controls.Primitives;
 using VS802_Update.Cls;
 
@@ -95,7 +70,7 @@ namespace PrivaLor
 
         int hand_timeout_count = 0;
         //发送链路检测包定时器timer.  
-        System.Timers.Timer timer = kernal.g_FrmMain == null ? null : (System.Timers.Timer)kernal.g_FrmMain.toolStripButtonHand.Tag;
+        System.Timers.Timer timer;
         //自定义公共指令编码
         int custom_common_encode = 0;
         string custom_cmd = "";
@@ -758,7 +733,7 @@ namespace PrivaLor
                 cmd = "ID(xxx-xx):" + build + "-" + house;
 
                 var device = new Data.Device(this.deviceViewModel.Equip.Type);
-                if (cboWriteDeviceType.SelectedValue?.ToString() == ((int)DeviceTypeEnum.智能主机KM).ToString() && "VIIP-PE7T" == this.deviceViewModel.OtherName)
+                if (cboWriteDeviceType.SelectedValue?.ToString() == ((int)ComEnum.WriteDeviceTypeEnum.OS).ToString() && "VIIP-PE7T" == this.deviceViewModel.OtherName)
                 {
                     house = int.Parse(mainModel.HouseNum).ToString("D2");
                     cmd = "ID(xx):" + house;
