@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Documents;
 using ManagerCenter.Cls;
-using LightningUpgrade.Class;
 using LightningUpgrade;
 using PrivaLor.Data;
 using System.Web;
-using Common;
 using VS802_Update.Cls;
 using static PrivaLor.Update.Update123.Config;
 
