@@ -677,8 +677,8 @@ namespace PrivaLor
                 return;
             }
 
-            process.Start();
             process.OutputDataReceived += new DataReceivedEventHandler(process_OutputDataReceived);
+            process.Start();
             // The caller waits here until the upgrade process exits. Success lines reach
             // process_OutputDataReceived while it runs.
             process.WaitForExit();

@@ -61,6 +61,9 @@ namespace PrivaLor.Server
                     type = "http"
                 };
 
+                // Upgrade serves the file from the address the library's UDP side was started on; a SIP
+                // search starts it too, and a second start on the same address keeps the running sockets.
+                await sipUdpServer.StartUdp(localIp, "801801");
                 // Upgrade is not awaited. The outcome arrives later through UpgradeMessageEvent.
                 sipUdpServer.Upgrade(localIp, remoteIp, "801801", upadateFilePath, deviceId, deviceName,file, protocolsItem);
             }

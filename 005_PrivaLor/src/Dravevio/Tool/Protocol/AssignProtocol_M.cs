@@ -248,9 +248,9 @@ namespace PrivaLor.Dravevio.Tool.Protocol
         public CodeStruct popCode()
         {
             CodeStruct code = null;
-                // Blocks until signalled if the queue is empty. One signal can cover several
-                // frames; later ones are taken on later calls without waiting.
-                if (RecvQueue.Count == 0)
+                // Blocks until a frame is queued. One signal can cover several frames, so a signal
+                // can be left over when the queue is already empty; the loop waits again then.
+                while (RecvQueue.Count == 0)
                 {
                     try
                     {
