@@ -14,7 +14,7 @@ namespace ConfigDevice
 {
     public class ConfigDevice : IDisposable
     {
-        public string Ip, Name = "VIIP-OS", Software = "VIIP-OS_V50_SP1_240101_120000_RELEASE", Hardware = "HW_V1.0", Commands = "ID(xx):;Unlock2 timer(01-30s):;Call volume(0~2):";
+        public string Ip, DeviceId = "500102000301", Name = "VIIP-OS", Software = "VIIP-OS_V50_SP1_240101_120000_RELEASE", Hardware = "HW_V1.0", Commands = "ID(xx):;Unlock2 timer(01-30s):;Call volume(0~2):";
         public byte[] Mac = { 0x00, 0x11, 0x22, 0x33, 0x44, 0x55 };
         public List<string> Received = new List<string>();   // custom commands and hardware versions written
         readonly UdpClient udp, search, kc, kcSearch;
@@ -52,7 +52,7 @@ namespace ConfigDevice
             string text = Encoding.UTF8.GetString(b, 7, b.Length - 7).TrimEnd('\0');
             switch (cmd)
             {
-                case 0x13: data = Encoding.UTF8.GetBytes(Name + "\r\n{\"software\":\"" + Software + "\",\"hardware\":\"" + Hardware + "\",\"mac\":\"" + string.Join(":", Mac.Select(x => x.ToString("X2"))) + "\"}"); break;
+                case 0x13: data = Encoding.UTF8.GetBytes(Name + "\r\n{\"software\":\"" + Software + "\",\"hardware\":\"" + Hardware + "\",\"deviceId\":\"" + DeviceId + "\",\"mac\":\"" + string.Join(":", Mac.Select(x => x.ToString("X2"))) + "\"}"); break;
                 case 0x00: data = new[] { b[7] }; break;
                 case 0x10: data = new byte[0]; break;
                 case 0x06: data = Mac; break;

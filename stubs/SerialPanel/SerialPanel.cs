@@ -21,7 +21,7 @@ namespace SerialPanel
 
         public SerialPanel(string path)
         {
-            port = new SerialPort(path, 19200, Parity.None, 8, StopBits.One) { ReadTimeout = SerialPort.InfiniteTimeout };
+            port = new SerialPort(path, 19200, Parity.None, 8, StopBits.One) { ReadTimeout = 500 };
             port.Open();
             new Thread(Listen) { IsBackground = true }.Start();
         }
@@ -36,7 +36,8 @@ namespace SerialPanel
         byte[] Read(int n)
         {
             var b = new byte[n];
-            for (int i = 0; i < n;) i += port.Read(b, i, n - i);
+            for (int i = 0; i < n;)
+                try { i += port.Read(b, i, n - i); } catch (TimeoutException) { }
             return b;
         }
 
@@ -60,7 +61,8 @@ namespace SerialPanel
         {
             byte[] data = c;
             if (cmd == 0x50 && c.Length >= 3 && c[1] == 0x02) Areas[c[2]] = new List<byte[]>();
-            else if (cmd == 0x50 && c.Length > 3 && c[1] == 0x00 && !(c[3] == 4 && c[4] == 0xFF)) Store(c[2]).Add(c.Skip(3).ToArray());
+            else if (cmd == 0x50 && c.Length > 4 && c[1] == 0x00 && c[3] == 4 && c[4] == 0xFF) return;   // end of the list: the tool waits for no answer
+            else if (cmd == 0x50 && c.Length > 3 && c[1] == 0x00) Store(c[2]).Add(c.Skip(3).ToArray());
             else if (cmd == 0x50 && c.Length == 3 && c[1] == 0x03) { int n = Store(c[2] == 18 ? 16 : c[2] + 1).Count; data = new byte[] { 1, 3, c[2], 0, (byte)(n >> 8), (byte)n }; }
             else if (cmd == 0x50 && c.Length == 7 && c[1] == 0x03) { var r = Store(c[2]).ElementAtOrDefault((c[4] << 8 | c[5]) - 1) ?? new byte[0]; data = new byte[] { 1, 3, c[2] }.Concat(r).ToArray(); }
             if (cmd == 0x50 && data == c) data = new byte[] { 1, c[1], c.Length > 2 ? c[2] : (byte)0, 0, 0, 0, 0 };   // ack; byte 6 (frame byte 17) 0x04 would mean storage full
