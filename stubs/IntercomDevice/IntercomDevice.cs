@@ -2,8 +2,8 @@
 // UDP 8300, 42-byte head (public head, dst, src, random, cipher, cmd 38/39, length 40/41), reply = cmd | 0x80:
 //   0x04/0x04 clear cards; 0x04/REGISTER register cards (reply: seq, type, count, one code per card, 1 = ok);
 //   0x04/0x10 read cards (13-byte records), 0x04/0x13 read name list (zip of name_list/), 0x20/0x15 read IP camera list:
-//   after the reply the device pushes the file with 0x04/0x01 start (sequence, length, count, name),
-//   0x04/0x03 data (chunk count, chunk number, bytes) and 0x04/0x02 end (the file-transfer codes of 009's Protocol);
+//   after the reply the device pushes the file: 0x20/0x02 start (sequence, length, count, file name; "2002" in
+//   UpMulCardLoadByNet), then 0x20/0x03 data (chunk count, chunk number from 1, up to 1024 bytes), little-endian;
 //   0x20/0x04 resource ask (seq, type, JSON): fetches each URL from the tool's HTTP server (port 8903).
 // TFTP 6973: stores an upload (WRQ, RFC 1350); name_list.cnf is decoded (TftpFile) and unzipped into name_list/.
 using System;
@@ -21,7 +21,7 @@ namespace IntercomDevice
 {
     public class Device : IDisposable
     {
-        public const byte REGISTER = 0x05;
+        public const byte REGISTER = 0x01; // CmdMain.CmdEnum.CMD_ADMIN_CARD_REGISTER
         public readonly List<long> Cards = new List<long>();
         public readonly Dictionary<long, byte> Reject = new Dictionary<long, byte>();
         public bool Mute;
@@ -136,21 +136,20 @@ namespace IntercomDevice
             }
         }
 
-        // Answers the ask, then pushes the file: start, data chunks of 1024 bytes, end.
+        // Answers the ask, then pushes the file: start, then data chunks of 1024 bytes.
         void Push(byte[] ask, IPEndPoint to, string name, int count, byte[] file)
         {
             Send(ask, to, ask[38], (byte)(ask[39] | 0x80), new byte[] { 1 });
             Run(() =>
             {
                 Thread.Sleep(300);
-                Send(ask, to, 0x04, 0x01, BitConverter.GetBytes(1).Concat(BitConverter.GetBytes(file.Length))
+                Send(ask, to, 0x20, 0x02, BitConverter.GetBytes(1).Concat(BitConverter.GetBytes(file.Length))
                     .Concat(BitConverter.GetBytes(count)).Concat(Encoding.UTF8.GetBytes(name)).ToArray());
                 Thread.Sleep(300);
                 int chunks = (file.Length + 1023) / 1024;
                 for (int i = 0; i < chunks; i++, Thread.Sleep(2))
-                    Send(ask, to, 0x04, 0x03, BitConverter.GetBytes((ushort)chunks).Concat(BitConverter.GetBytes((ushort)(i + 1)))
+                    Send(ask, to, 0x20, 0x03, BitConverter.GetBytes((ushort)chunks).Concat(BitConverter.GetBytes((ushort)(i + 1)))
                         .Concat(file.Skip(i * 1024).Take(1024)).ToArray());
-                Send(ask, to, 0x04, 0x02, new byte[0]);
                 Log($"sent {name}: {file.Length} bytes, {count} records");
             });
         }
