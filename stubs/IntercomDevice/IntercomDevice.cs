@@ -5,7 +5,7 @@
 //   after the reply the device pushes the file: 0x20/0x02 start (sequence, length, count, file name; "2002" in
 //   UpMulCardLoadByNet), then 0x20/0x03 data (chunk count, chunk number from 1, up to 1024 bytes), little-endian;
 //   0x20/0x04 resource ask (seq, type, JSON): fetches each URL from the tool's HTTP server (port 8903).
-// TFTP 6973: stores an upload (WRQ, RFC 1350); name_list.cnf is decoded (TftpFile) and unzipped into name_list/.
+// TFTP 6973: stores an upload (WRQ, RFC 1350); name_list.cnf is decoded (005's TftpFile) and unzipped into name_list/.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -180,22 +180,34 @@ namespace IntercomDevice
                     byte[] d = s.Receive(ref client);
                     if (d[1] != 3 || (d[2] << 8 | d[3]) != (block & 0xFFFF)) { block--; continue; }
                     file.Write(d, 4, d.Length - 4);
+                    if (d.Length < 516) { Keep(name, file.ToArray()); s.Send(new byte[] { 0, 4, d[2], d[3] }, 4, client); return; }
                     s.Send(new byte[] { 0, 4, d[2], d[3] }, 4, client);
-                    if (d.Length < 516) break;
                 }
-                Log($"tftp {name}: {file.Length} bytes");
-                File.WriteAllBytes(Path.Combine(Store, name), file.ToArray());
-                if (name != "name_list.cnf") return;
-                string zip = Path.Combine(Store, "name_list.zip"), dir = Path.Combine(Store, "name_list"), tmp = Path.Combine(Store, "unzip");
-                File.WriteAllBytes(zip, Decode(file.ToArray()));
-                foreach (string d in new[] { dir, tmp }) if (Directory.Exists(d)) Directory.Delete(d, true);
-                ZipFile.ExtractToDirectory(zip, tmp);
-                Directory.Move(Directory.Exists(Path.Combine(tmp, "name_list")) ? Path.Combine(tmp, "name_list") : tmp, dir);
             }
         }
 
-        // Reverses TftpFile.Encrypt.
-        static byte[] Decode(byte[] cnf) => cnf;
+        // Stores the upload; name_list.cnf is decoded and unzipped into name_list/ before the last ACK goes out.
+        void Keep(string name, byte[] file)
+        {
+            Log($"tftp {name}: {file.Length} bytes");
+            File.WriteAllBytes(Path.Combine(Store, name), file);
+            if (name != "name_list.cnf") return;
+            string zip = Path.Combine(Store, "name_list.zip"), dir = Path.Combine(Store, "name_list"), tmp = Path.Combine(Store, "unzip");
+            File.WriteAllBytes(zip, Decode(file));
+            foreach (string d in new[] { dir, tmp }) if (Directory.Exists(d)) Directory.Delete(d, true);
+            ZipFile.ExtractToDirectory(zip, tmp);
+            Directory.Move(Directory.Exists(Path.Combine(tmp, "name_list")) ? Path.Combine(tmp, "name_list") : tmp, dir);
+        }
+
+        // Reverses TftpFile.Encrypt: 36-byte TftpDownFileModel head, 2-byte metadata length (big-endian), metadata
+        // JSON (split list: startIdx, length), then the payload.
+        static byte[] Decode(byte[] cnf)
+        {
+            int meta = cnf[36] << 8 | cnf[37];
+            byte[] payload = cnf.Skip(38 + meta).ToArray();
+            return JArray.Parse(Encoding.UTF8.GetString(cnf, 38, meta))
+                .SelectMany(s => payload.Skip((int)s["startIdx"]).Take((int)s["length"])).ToArray();
+        }
 
         static void Main(string[] args)
         {
