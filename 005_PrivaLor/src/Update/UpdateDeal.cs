@@ -5,13 +5,12 @@ using ManagerCenter.Confige;
 using VS802_Update.Cls;
 using System.IO;
 using System.Windows.Forms;
-using PrivaLor.Data.Device;
 using PrivaLor;
-using ManagerCenter.Base;
-using ManagerCenter.Sv;
+using Equipment = ManagerCenter.Cls.Equipment;
 
 namespace PrivaLor.Update
 {
+    using Common = ManagerCenter.Common;
     /// <summary>
     /// 升级中所需要判断的工具方法
     /// </summary>
@@ -121,7 +120,7 @@ namespace PrivaLor.Update
             _Updatetype3List.Clear();
             // The root path is set before the read so ReadXmlConfig resolves the configuration
             // next to the running executable.
-            ManagerCenter.Base.Config.RootPath = AppDomain.CurrentDomain.BaseDirectory;
+            ManagerCenter.Config.RootPath = AppDomain.CurrentDomain.BaseDirectory;
             string tem = Common.ReadXmlConfig("updatetype3");
             string[] tem1 = tem.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var var in tem1)
