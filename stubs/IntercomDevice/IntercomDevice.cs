@@ -53,7 +53,7 @@ namespace IntercomDevice
             while (true)
             {
                 byte[] b;
-                try { b = udp.Receive(ref ep); } catch when (!closed) { continue; }
+                try { b = udp.Receive(ref ep); } catch { if (closed) return; continue; }
                 if (Mute || b.Length < 42 || Encoding.ASCII.GetString(b, 0, 6) != "GVSGVS"
                     || Enumerable.Range(0, 8).Any(i => b[30 + i] != (byte)((b[22 + i] << 1) ^ Factory[7 - i]))) continue;
                 try { Handle(b, b.Skip(42).ToArray(), ep); } catch (Exception e) { Log(e.Message); }
@@ -160,7 +160,7 @@ namespace IntercomDevice
             while (true)
             {
                 byte[] rq;
-                try { rq = tftp.Receive(ref ep); } catch when (!closed) { continue; }
+                try { rq = tftp.Receive(ref ep); } catch { if (closed) return; continue; }
                 if (rq.Length < 4 || rq[1] != 2) continue;
                 string name = Encoding.ASCII.GetString(rq, 2, Array.IndexOf(rq, (byte)0, 2) - 2);
                 var client = ep;
