@@ -1,4 +1,8 @@
 using System;
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
+using PrivaLor.Dravevio.Tool.Protocol;
 
 namespace PrivaLor
 {
@@ -58,6 +62,45 @@ namespace PrivaLor
             if (len >= 42)
             {
                 udp.remove_pack(ip, Magic(buff[38], buff[39]), ip, buff, len);
+                if (buff[38] == 0x20 && (buff[39] == 0x02 || buff[39] == 0x03))
+                {
+                    ReceiveFile(buff, len);
+                }
+            }
+        }
+
+        private static string fileName;
+        private static MemoryStream file;
+
+        /// <summary>
+        /// The file the device sends after a read (0x04/0x10 cards, 0x04/0x13 name list, 0x20/0x15 camera list):
+        /// 0x20/0x02 start (file sequence, length, count, name), then 0x20/0x03 chunks (chunk count, chunk number,
+        /// data), little-endian. The whole file goes to Resources\name; the read side hears of it off the receive
+        /// thread, as UdpConfig_Connect runs the success delegates.
+        /// </summary>
+        private static void ReceiveFile(byte[] buff, int len)
+        {
+            if (buff[39] == 0x02)
+            {
+                long sequence = BitConverter.ToInt32(buff, 42), length = BitConverter.ToInt32(buff, 46);
+                int count = BitConverter.ToInt32(buff, 50);
+                fileAllLength = length;
+                fileName = Encoding.UTF8.GetString(buff, 54, len - 54);
+                file = new MemoryStream();
+                Task.Run(() => UpMulCardLoadByNet.CardCount(sequence, length, count));
+            }
+            else
+            {
+                int total = BitConverter.ToUInt16(buff, 42), num = BitConverter.ToUInt16(buff, 44);
+                file.Write(buff, 46, len - 46);
+                Task.Run(() => UpMulCardLoadByNet.PerformStep(total, num));
+            }
+            if (file.Length >= fileAllLength)
+            {
+                Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "Resources");
+                File.WriteAllBytes(AppDomain.CurrentDomain.BaseDirectory + "Resources\\" + fileName, file.ToArray());
+                isReadFinish = true;
+                Task.Run(() => UpMulCardLoadByNet.ReadCard());
             }
         }
     }

@@ -179,6 +179,7 @@ namespace PrivaLor.Server
                         response.ContentLength64 = buffer.Length;
                         response.OutputStream.Write(buffer, 0, buffer.Length);
                         response.OutputStream.Close();
+                        System.Threading.Interlocked.Increment(ref RequestCount);
                     }
                     else
                     {
