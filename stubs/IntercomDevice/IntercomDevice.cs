@@ -88,7 +88,7 @@ namespace IntercomDevice
                 {
                     long card = (uint)(body[5 + i * size] << 24 | body[6 + i * size] << 16 | body[7 + i * size] << 8 | body[8 + i * size]);
                     codes[i] = Reject.TryGetValue(card, out byte c) ? c : (byte)1;
-                    if (codes[i] == 1) Cards.Add(card);
+                    if (codes[i] == 1 && !Cards.Contains(card)) Cards.Add(card);
                 }
                 Log($"register {count} cards, codes {string.Join(",", codes)}, holding {Cards.Count}");
                 Send(b, from, fun, (byte)(cmd | 0x80), body.Take(3).Concat(new[] { (byte)count }).Concat(codes).ToArray());
