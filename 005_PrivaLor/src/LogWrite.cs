@@ -27,6 +27,17 @@ namespace PrivaLor
             }
         }
 
+        public static void Add_log_upgrade(string log)
+        {
+            if (enableflag)
+            {
+                lock(lock_obj)
+                {
+                    LogManager.Add(log, "log\\log_upgrade");
+                }
+            }
+        }
+
         public static void Add_log_mqtt(string log)
         {
             if (enableflag)

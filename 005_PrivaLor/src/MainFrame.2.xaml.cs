@@ -597,7 +597,7 @@ namespace PrivaLor
                         up.Title = item.IP + "      " + Lang.ReadResxBystrKey("ShowProgressBar_label1");
                         up.SetTitle(up.Title);
                         bool? whymainrequrstapp = up.ShowDialog();
-                        ManagerCenter.IO.LogWrite.Add_log_upgrade("升级窗口结果:" + whymainrequrstapp);
+                        LogWrite.Add_log_upgrade("升级窗口结果:" + whymainrequrstapp);
                         if (resutl)
                         {
                             successList.Add(item);
@@ -748,7 +748,7 @@ namespace PrivaLor
                     up.Title = item.IP + "      " + Lang.ReadResxBystrKey("ShowProgressBar_label1");
                     up.SetTitle(up.Title);
                     bool? whymainrequrstapp = up.ShowDialog();
-                    ManagerCenter.IO.LogWrite.Add_log_upgrade("升级窗口结果:" + whymainrequrstapp);
+                    LogWrite.Add_log_upgrade("升级窗口结果:" + whymainrequrstapp);
                     if (resutl)
                     {
                         successList.Add(item);
@@ -853,7 +853,7 @@ namespace PrivaLor
             Process SenderProcess = (Process)sender;
             if (!string.IsNullOrEmpty(e.Data))
             {
-                ManagerCenter.IO.LogWrite.Add_log_upgrade(e.Data);
+                LogWrite.Add_log_upgrade(e.Data);
                 string keyString = "UpdateSuccess:";
                 if (e.Data.StartsWith(keyString))//升级成功
                 {
