@@ -143,6 +143,8 @@ public class UdpConfig_Connect
 
         //初始化时钟
         timer = new System.Timers.Timer();
+        // One tick per Start: the handler restarts the timer itself after rescheduling.
+        timer.AutoReset = false;
         // Elapsed runs on a thread-pool thread. The handler stops the timer on entry and restarts
         // it only after rescheduling.
         timer.Elapsed += new ElapsedEventHandler(timer_Elapsed);
