@@ -14,7 +14,7 @@ namespace ConfigDevice
 {
     public class ConfigDevice : IDisposable
     {
-        public string Ip, DeviceId = "500102000301", Name = "VIIP-OS", Software = "VIIP-OS_V50_SP1_240101_120000_RELEASE", Hardware = "HW_V1.0", Commands = "ID(xx):;Unlock2 timer(01-30s):;Call volume(0~2):";
+        public string Ip, DeviceId = "500102000301", Name = "VIIP-OS", Software = "VIIP-OS_V50_SP1_240101_120000_RELEASE", Hardware = "HW_V1.0", Commands = "ID(xx):;Mode(x :1=OS/2=GS):;Unlock2 timer(01-30s):;Call volume(0~2):;Ringback volume(0~2):";
         public byte[] Mac = { 0x00, 0x11, 0x22, 0x33, 0x44, 0x55 };
         public List<string> Received = new List<string>();   // custom commands and hardware versions written
         readonly UdpClient udp, search, kc, kcSearch;
