@@ -124,7 +124,7 @@ namespace Intercom.Tests.GalvaNo
 
         [Theory]
         [InlineData("127.0.0.1", "UpdateSuccess:127.0.0.2;")]
-        [InlineData("10.0.0.9", "UpdateError:1")] // not an address of this machine
+        [InlineData("127.0.0.9", "UpdateError:1")] // not an address of this machine
         public void CommandLineUpdatesTheListedDevices(string localIp, string expected)
         {
             File.WriteAllBytes(Exe + "fw.bin", new byte[2000]);
