@@ -25,6 +25,10 @@ namespace MyORM
             {
                 return DefaultValue;
             }
+            if (ValueType.IsInstanceOfType(v))
+            {
+                return v;
+            }
             string format = Attribute.ReadFormat;
             if (format != null && ValueType == typeof(DateTime))
             {
@@ -34,7 +38,7 @@ namespace MyORM
             {
                 v = ((IFormattable)v).ToString(format, CultureInfo.InvariantCulture);
             }
-            return ValueType.IsInstanceOfType(v) ? v : Convert.ChangeType(v, ValueType, CultureInfo.InvariantCulture);
+            return Convert.ChangeType(v, ValueType, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
