@@ -6,7 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Net.Sockets;
 using System.Threading;
-using PrivaLor.Common;
+using Common;
 using PrivaLor.Service;
 using PrivaLor.Model;
 using System.Configuration;

@@ -38,8 +38,11 @@ namespace PrivaLor
 
         private static byte[] IPToID(string ip)
         {
-            new ipid().Change_IPToID(IPAddress.Parse(ip).GetAddressBytes());
-            return (byte[])WelnonorCMD.DestAdd_H.Clone();
+            lock (header)
+            {
+                new ipid().Change_IPToID(IPAddress.Parse(ip).GetAddressBytes());
+                return (byte[])WelnonorCMD.DestAdd_H.Clone();
+            }
         }
     }
 }

@@ -1,3 +1,4 @@
+using Common;
 using GalvaNo.Data;
 using ResxEdit;
 using System;

@@ -80,6 +80,9 @@ namespace PrivaLor
         /// </summary>
         private static void ReceiveFile(byte[] buff, int len)
         {
+            // A chunk outside a transfer, or a start too short to hold its fields, is dropped.
+            if (buff[39] == 0x02 ? len < 54 : file == null || len < 46)
+                return;
             if (buff[39] == 0x02)
             {
                 long sequence = BitConverter.ToInt32(buff, 42), length = BitConverter.ToInt32(buff, 46);
@@ -99,6 +102,7 @@ namespace PrivaLor
             {
                 Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "Resources");
                 File.WriteAllBytes(AppDomain.CurrentDomain.BaseDirectory + "Resources\\" + fileName, file.ToArray());
+                file = null;
                 isReadFinish = true;
                 Task.Run(() => UpMulCardLoadByNet.ReadCard());
             }

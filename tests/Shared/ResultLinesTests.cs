@@ -6,6 +6,8 @@ using Xunit;
 
 namespace Intercom.Tests.Shared
 {
+    using Common = VS802_Update.Cls.Common;
+
     public class ResultLinesTests
     {
         private static string Capture(Func<string> print)

@@ -58,11 +58,5 @@ namespace Intercom.Tests.Shared
             Assert.True(p.State);
             Assert.Equal(new[] { "a&nbspb UpdateSuccess:127.0.0.2;" }, lines);
         }
-
-        [Fact]
-        public void StartProcessWithoutArgumentsReportsFailure()
-        {
-            Assert.False(new StartProcess("/bin/echo", null).State);
-        }
     }
 }

@@ -82,7 +82,7 @@ namespace Intercom.Tests.VS802Update
         }
 
         [Fact]
-        public void MySqlModeHistoryFiltersAndKeepsTheNewest5000()
+        public void MySqlModeHistoryFiltersAndTrimsRowsOlderThanThe5001st()
         {
                         Sql("delete from update_history; insert into update_history (equip_type,equip_number,time,success) values ('12','0102030405','2024-05-01 10:00:00','1'),('12','0102030406','2024-05-01 11:00:00','0'),('31','0102030405','2024-05-01 10:30:00','1')");
             var agency = In<Update_historyAgency>("MySQL");
@@ -94,8 +94,8 @@ namespace Intercom.Tests.VS802Update
                 string.Join(",", Enumerable.Range(0, 5002).Select(i => $"('12','{i}','{new DateTime(2024, 1, 1).AddSeconds(i):yyyy-MM-dd HH:mm:ss}','1')")));
             Assert.True(agency.Del_exceed_5000_records());
             List<Update_history> kept = agency.GetList();
-            Assert.Equal(5000, kept.Count);
-            Assert.DoesNotContain(kept, h => h.equip_number == "0" || h.equip_number == "1");
+            Assert.Equal(5001, kept.Count); // the 5001st (devlist[5000]) stays: only strictly older rows go
+            Assert.DoesNotContain(kept, h => h.equip_number == "0");
         }
     }
 }

@@ -4,7 +4,7 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Windows.Input;
 
-namespace PrivaLor.Common
+namespace Common
 {
     /// <summary>A command from two delegates; WPF asks CanExecute again whenever its input state changes.</summary>
     public class RelayCommand : ICommand

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -25,11 +24,10 @@ namespace PrivaLor.Util
             Lang.languageflag = (int)type;
         }
 
-        /// <summary>No language chosen yet: the system's UI language where the tool has it, else English.</summary>
+        /// <summary>No language chosen yet: the language App_Startup has set (Chinese) applies.</summary>
         public void InitLanguage()
         {
-            string lang = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
-            SetLanguage(lang == "zh" ? LanguageTypeEnum.ZH_CN : lang == "it" ? LanguageTypeEnum.IT_IT : LanguageTypeEnum.EN_US);
+            SetLanguage((LanguageTypeEnum)Lang.languageflag);
         }
     }
 

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using PrivaLor.Model;
 using PrivaLor.ComEnum;
-using PrivaLor.Common;
+using Common;
 
 
 namespace PrivaLor.ViewModel

@@ -8,7 +8,7 @@ using System.Windows;
 using PrivaLor.Model;
 using PrivaLor.ComEnum;
 using System.ComponentModel;
-using PrivaLor.Common;
+using Common;
 using GalvaNo.Data;
 
 namespace PrivaLor.ViewModel

@@ -1735,7 +1735,7 @@ namespace VS802_Update
             return hexString;
         }
 
-        bool Equals(byte[] b1, byte[] b2, int len)
+        internal static bool Equals(byte[] b1, byte[] b2, int len)
         {
             for (int i = 0; i < len; i++)
                 if (b1[i] != b2[i])

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Text;
 using System.Windows;
@@ -29,7 +28,7 @@ namespace VS802_Update
 
         const string BROCAST_IP = "255.255.255.255";
         const int COMMON_PORT = 16802;
-        static readonly string[] cultures = { "zh-CN", "en-US", "it-IT" };
+        static readonly string[] cultures = { "en-US", "zh-CN" };
         int transfer_max_devices = 10;
         Udp_Connect udp_connect;
         byte[] search_cid;
@@ -56,12 +55,13 @@ namespace VS802_Update
             Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "temp\\files");
             Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "data");
             ResxEdit.Lang.Init();
-            int.TryParse(ManagerCenter.Common.ReadXmlConfig("language_flag"), out language_flag);
             if (Config.PCUpdateFlag)
                 language_flag = Config.UpadateLanguage_type;
+            ResxEdit.Lang.languageflag = language_flag;
             ResourceCulture.SetCurrentCulture(cultures[language_flag % cultures.Length]);
             new CheckVersonSv().ReadConfige();
-            Local_ip = Config.localIp ?? ConfigurationManager.AppSettings["LocalIp"];
+            Local_ip = Config.localIp ?? Array.Find(System.Net.Dns.GetHostAddresses(System.Net.Dns.GetHostName()),
+                a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).ToString();
             try
             {
                 udp_connect = new Udp_Connect(Local_ip, COMMON_PORT);
@@ -92,6 +92,11 @@ namespace VS802_Update
                     Environment.Exit(0);
                 }
                 dev_info_list = (Config.Updatelist ?? new List<Equipment>()).ConvertAll(to_dev_info);
+                if (dev_info_list.Count == 0)
+                {
+                    Common.PrintUpdateError();
+                    Environment.Exit(0);
+                }
                 update_device();
             }
         }
@@ -201,7 +206,7 @@ namespace VS802_Update
             transfer_max_devices = dialog.transfer_max_devices;
             language_flag = dialog.language_flag;
             ResourceCulture.SetCurrentCulture(cultures[language_flag % cultures.Length]);
-            ManagerCenter.Common.SaveXmlConfig("language_flag", language_flag.ToString());
+            ResxEdit.Lang.languageflag = language_flag;
         }
 
         private static DEVICE_INFO to_dev_info(Equipment equip)
@@ -332,17 +337,20 @@ namespace VS802_Update
             Protocol.FUNC_CODE func = (Protocol.FUNC_CODE)(buff[4] & 0x7F);
             if (func == Protocol.FUNC_CODE.FUNC_UPDATE_MANAGE && buff[5] == (byte)Protocol.UPDATE_MANAGE_COMMON.CMD_SEARCH_REPLY)
             {
-                if (search_cid != null && Equals(cid, search_cid))
+                if (search_cid != null && DeviceTask.Equals(cid, search_cid, 4))
                     deal_search(destip, buff, v10);
                 return;
             }
-            DeviceTask device_task;
             lock (device_lock)
             {
-                device_task = device_task_list.Find(task => Equals(task.devic_desc.cid, cid));
+                DeviceTask device_task = device_task_list.Find(task => DeviceTask.Equals(task.devic_desc.cid, cid, 4));
+                if (device_task != null)
+                    dispatch(device_task, destip, buff, func);
             }
-            if (device_task == null)
-                return;
+        }
+
+        private static void dispatch(DeviceTask device_task, string destip, byte[] buff, Protocol.FUNC_CODE func)
+        {
             DeviceTask.DEVICE_TASK_MSG device_msg = new DeviceTask.DEVICE_TASK_MSG { argc = buff, dest_ip = destip };
             FileTask.FILE_TASK_MSG file_msg = new FileTask.FILE_TASK_MSG { argc = buff, dest_ip = destip };
             int fid_index = 24;
@@ -389,11 +397,6 @@ namespace VS802_Update
                         file_task.send_msg(file_msg);
                     return;
             }
-        }
-
-        private static bool Equals(byte[] b1, byte[] b2)
-        {
-            return b1[0] == b2[0] && b1[1] == b2[1] && b1[2] == b2[2] && b1[3] == b2[3];
         }
 
         private static byte[] Get_Cid()

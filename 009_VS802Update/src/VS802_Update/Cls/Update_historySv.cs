@@ -115,8 +115,9 @@ namespace VS802_Update.Cls
             return GetListMethod(myselectQuery, new MySqlParameter("@equip_number", equip_number));
         }
         /// <summary>
-        /// Rows come newest first, so devlist[5000] is the 5001st. It and everything older are
-        /// deleted, leaving the newest 5000. Returns false only when the select fails.
+        /// Rows come newest first, so devlist[5000] is the 5001st. Everything strictly older than
+        /// it is deleted. Rows sharing that exact time survive, so more than 5000 can remain.
+        /// Returns false only when the select fails.
         /// </summary>
         public override bool Del_exceed_5000_records()
         {
@@ -126,7 +127,7 @@ namespace VS802_Update.Cls
                 return false;
             if (devlist.Count > 5000)
             {
-                string myQuery = "delete from update_history where time<=@time";
+                string myQuery = "delete from update_history where time<@time";
                 DBHelper MysqlHelper = new DBHelper();
                 MysqlHelper.operateMySql(myQuery, new MySqlParameter("@time", devlist[5000].time));
             }
