@@ -1,3 +1,4 @@
+using MyORM.Attribute;
 using System;
 
 namespace PrivaLor.Model
