@@ -59,6 +59,7 @@ namespace VS802_Update
                 language_flag = Config.UpadateLanguage_type;
             ResxEdit.Lang.languageflag = language_flag;
             ResourceCulture.SetCurrentCulture(cultures[language_flag % cultures.Length]);
+            set_captions();
             new CheckVersonSv().ReadConfige();
             Local_ip = Config.localIp ?? Array.Find(System.Net.Dns.GetHostAddresses(System.Net.Dns.GetHostName()),
                 a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).ToString();
@@ -80,8 +81,10 @@ namespace VS802_Update
             udp_connect.udp_recv_delegate = Udp_Recv_Deal;
             udp_connect.start_recv();
             foreach (Dev.DEV_TYPE type in Enum.GetValues(typeof(Dev.DEV_TYPE)))
-                dev_type_combo.Items.Add(new DevTypeInfo { Type = type, Name = Dev.GetDev_TypeStr(type) });
+                if (type != Dev.DEV_TYPE.DEV_ALL && type != Dev.DEV_TYPE.DEV_PC)
+                    dev_type_combo.Items.Add(new DevTypeInfo { Type = type, Name = Dev.GetDev_TypeStr(type) });
             dev_type_combo.SelectedIndex = 0;
+            from_date.SelectedDate = to_date.SelectedDate = DateTime.Today;
 
             if (Config.PCUpdateFlag)
             {
@@ -175,14 +178,16 @@ namespace VS802_Update
         #region 导入、选择、设置
         private void Import_Click(object sender, RoutedEventArgs e)
         {
+            if (device_task_list.Count > 0)
+                return;
             Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
             if (dialog.ShowDialog() != true)
                 return;
             FileAnalyzeVS802.bootloader_check = bootloader_box.IsChecked == true;
             FileAnalyzeVS802.recovery_check = recovery_box.IsChecked == true;
-            version_file = dialog.SafeFileName;
-            if (import_file(dialog.FileName, upgrade_type_combo.SelectedIndex))
-                CYMessageBox.Show(dialog.SafeFileName);
+            version_file = import_file(dialog.FileName, upgrade_type_combo.SelectedIndex) ? dialog.SafeFileName : null;
+            if (version_file != null)
+                CYMessageBox.Show(version_file);
         }
 
         private static bool import_file(string file_name, int upgrade_type)
@@ -196,6 +201,8 @@ namespace VS802_Update
 
         private void Select_Click(object sender, RoutedEventArgs e)
         {
+            if (device_task_list.Count > 0)
+                return;
             new Select_device(((DevTypeInfo)dev_type_combo.SelectedItem).Type) { Owner = this }.ShowDialog();
         }
 
@@ -207,17 +214,38 @@ namespace VS802_Update
             language_flag = dialog.language_flag;
             ResourceCulture.SetCurrentCulture(cultures[language_flag % cultures.Length]);
             ResxEdit.Lang.languageflag = language_flag;
+            set_captions();
+        }
+
+        private void set_captions()
+        {
+            sec_code_box.ToolTip = ResourceCulture.GetString("sec_code");
+            search_button.Content = ResourceCulture.GetString("search");
+            full_item.Content = ResourceCulture.GetString("full_image");
+            import_button.Content = ResourceCulture.GetString("import");
+            select_button.Content = ResourceCulture.GetString("select");
+            update_button.Content = ResourceCulture.GetString("update");
+            set_button.Content = ResourceCulture.GetString("system_set");
+            search_number_label.Content = ResourceCulture.GetString("equip_list_datagrid_header1");
+            from_label.Content = ResourceCulture.GetString("time_from");
+            to_label.Content = ResourceCulture.GetString("time_to");
+            failed_item.Content = ResourceCulture.GetString("result_failed");
+            succeeded_item.Content = ResourceCulture.GetString("result_succeeded");
+            all_item.Content = ResourceCulture.GetString("result_all");
+            query_button.Content = ResourceCulture.GetString("query");
         }
 
         private static DEVICE_INFO to_dev_info(Equipment equip)
         {
             DEVICE_INFO dev_info = new DEVICE_INFO();
             dev_info.dest_addr[0] = strToToHexByte(equip.equip_type)[0];
-            Array.Copy(strToToHexByte(equip.equip_number), 0, dev_info.dest_addr, 1, 5);
+            byte[] equip_number = strToToHexByte(equip.equip_number);
+            Array.Copy(equip_number, 0, dev_info.dest_addr, 1, Math.Min(equip_number.Length, 5));
             dev_info.dest_ip = equip.IP;
             dev_info.sec_code = equip.sec_code;
             dev_info.dev_model = equip.equip_xinghao;
-            dev_info.protocol = equip.protocol;
+            if (!string.IsNullOrEmpty(equip.protocol))
+                dev_info.protocol = equip.protocol;
             dev_info.software_version = equip.software_version;
             return dev_info;
         }
@@ -322,6 +350,17 @@ namespace VS802_Update
                     Common.PrintVS802UpdateResult(dev_info_list);
                 Close();
             }
+        }
+        #endregion
+
+        #region 升级记录
+        private void Query_Click(object sender, RoutedEventArgs e)
+        {
+            TimeSpan from_time, to_time;
+            if (from_date.SelectedDate == null || to_date.SelectedDate == null || !TimeSpan.TryParse(from_time_box.Text, out from_time) || !TimeSpan.TryParse(to_time_box.Text, out to_time))
+                return;
+            history_datagrid.ItemsSource = new Update_historyAgency().GetListBy(((int)((DevTypeInfo)dev_type_combo.SelectedItem).Type).ToString("X2"),
+                search_number_box.Text, from_date.SelectedDate.Value + from_time, to_date.SelectedDate.Value + to_time, result_combo.SelectedIndex);
         }
         #endregion
 
