@@ -33,16 +33,18 @@ namespace Intercom.Tests.PrivaLor
                 Assert.Equal("Cancel", Lang.ReadResxBystrKey("Cancel"));
 
                 var settings = ConfigurationManager.OpenExeConfiguration(typeof(Header).Assembly.Location).AppSettings.Settings;
+                settings["IPArithmeticType"].Value = "SR715";
                 global::MyORM.Operate.con = settings["StrSqlCon"].Value;
                 Config.SetIPArithmeticType(settings["IPArithmeticType"].Value);
                 Config.SetSoftType(settings["SoftType"].Value);
-                Assert.Equal(Config.EnumIPArithmeticType.Default, Config.IPArithmeticType);
+                Assert.Equal(Config.EnumIPArithmeticType.SR715, Config.IPArithmeticType);
                 Assert.Empty(new VersionServer().Get());
             }
             finally
             {
                 File.Delete(Header.FileLanguagePath);
                 global::MyORM.Operate.con = oldCon;
+                Config.IPArithmeticType = Config.EnumIPArithmeticType.Default;
             }
         }
 
