@@ -23,7 +23,6 @@ namespace IntercomDevice
     {
         public const byte REGISTER = 0x01; // CmdMain.CmdEnum.CMD_ADMIN_CARD_REGISTER
         public readonly List<long> Cards = new List<long>();
-        public readonly Dictionary<long, byte> Reject = new Dictionary<long, byte>();
         public bool Mute;
         public int Fetched;
         public readonly string Store;
@@ -87,8 +86,8 @@ namespace IntercomDevice
                 for (int i = 0; i < count; i++)
                 {
                     long card = (uint)(body[5 + i * size] << 24 | body[6 + i * size] << 16 | body[7 + i * size] << 8 | body[8 + i * size]);
-                    codes[i] = Reject.TryGetValue(card, out byte c) ? c : (byte)1;
-                    if (codes[i] == 1 && !Cards.Contains(card)) Cards.Add(card);
+                    codes[i] = 1;
+                    if (!Cards.Contains(card)) Cards.Add(card);
                 }
                 Log($"register {count} cards, codes {string.Join(",", codes)}, holding {Cards.Count}");
                 Send(b, from, fun, (byte)(cmd | 0x80), body.Take(3).Concat(new[] { (byte)count }).Concat(codes).ToArray());

@@ -149,14 +149,6 @@ namespace Intercom.Tests.PrivaLorNet
         }
 
         [Fact]
-        public void RejectedCardGetsItsCodeInTheReply()
-        {
-            device.Reject[9999] = 4;
-            Assert.Equal(new byte[] { 2, 1, 4 }, Register(Ip, 1111, 9999).Skip(45));
-            Assert.DoesNotContain(9999, device.Cards);
-        }
-
-        [Fact]
         public async Task NoAnswerEndsInATimeout()
         {
             Assert.False(await new CardCommandServer().CardEmptyAsync(1, "127.0.0.3", 1000));

@@ -133,11 +133,6 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                                     state = true;
                                 }
                             }
-                            // A refused card answers with its code, which the error then reports.
-                            if (!state)
-                            {
-                                ErrorMsg = Lang.ReadResxBystrKey("msgDownloadFailed") + " " + BitConverter.ToString(buff, 46, buff[45]);
-                            }
                             // A late reply may arrive after the using block has disposed the
                             // event.
                             if (!manualResetEvent.SafeWaitHandle.IsClosed)
@@ -153,7 +148,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                         });
                         if (!state)
                         {
-                            ErrorMsg = ErrorMsg ?? Lang.ReadResxBystrKey("SysUpLoadNoAnswer");
+                            ErrorMsg = Lang.ReadResxBystrKey("SysUpLoadNoAnswer");
                             break;
                         }
                         // The note shows cards sent before this batch, so it lags one batch
