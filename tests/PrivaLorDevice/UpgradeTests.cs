@@ -3,13 +3,15 @@ using lib_sip_upgrade.Enum;
 using lib_sip_upgrade.Model;
 using lib_sip_upgrade.Server.BaseUpgrade;
 using ManagerCenter.Data;
+using Newtonsoft.Json.Linq;
 using PrivaLor.Common;
 using PrivaLor.Update;
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Threading.Tasks;
@@ -32,29 +34,29 @@ namespace Intercom.Tests.PrivaLorDevice
             return path;
         }
 
+        // The hand-on as SoftUpdateBySip makes it; the device's end (127.0.0.2:8500) takes the update request and does
+        // not answer, so no transfer follows (tests/SipUpgrade runs that).
         [Fact]
-        public async Task SignedPackageUpgradesTheSipDevice()
+        public async Task SignedPackageIsHandedToTheSipLibrary()
         {
             var content = new byte[200000];
             new Random(7).NextBytes(content);
             string path = Package("sip-signed.bin", content, CommonSigner.ComputeSHA256Hex(content));
             Assert.True(CommonSigner.SignerUpgrade(path, "VI2F-PIT5WF"));
-            using (var dev = new SipDevice.SipDevice())
+            using (var dev = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 8500)))
             {
+                dev.Client.ReceiveTimeout = 5000;
                 var sip = SipUpgradeServer.Instance;
-                var results = new BlockingCollection<EnumTransferResult>();
-                Action<string, EnumTransferResult, int> onMessage = (m, r, t) => results.Add(r);
-                sip.UpgradeMessageEvent += onMessage;
                 byte[] bytes = File.ReadAllBytes(path);
                 await sip.StartUdp("127.0.0.1", "801801");
                 sip.Upgrade("127.0.0.1", "127.0.0.2", "801801", path, "VI2F000000000001", "VI2F-PIT5WF",
                     new FileInfoModel { fileMD5 = Md5Helper.ComputeHash(bytes, false), fileName = path, fileSize = bytes.Length, fileType = SendTypeEnum.Firmware.ToString() },
                     new ProtocolModel { port = "8500", type = "http" });
-                EnumTransferResult result;
-                do Assert.True(results.TryTake(out result, 10000), "no result"); while (result == EnumTransferResult.Upgrading);
-                sip.UpgradeMessageEvent -= onMessage;
-                Assert.Equal(EnumTransferResult.Success, result);
-                Assert.Equal(bytes, dev.Received);
+                var ep = new IPEndPoint(IPAddress.Any, 0);
+                JObject ask = JObject.Parse(Encoding.UTF8.GetString(dev.Receive(ref ep)).TrimEnd('\0'));
+                JToken file = ask["payload"]["data"]["fileInfo"][0];
+                Assert.Equal(("updateRequest", "801801", "VI2F000000000001"), ((string)ask["payload"]["cmd"], (string)ask["head"], (string)ask["payload"]["data"]["deviceId"]));
+                Assert.Equal((Md5Helper.ComputeHash(bytes, false), bytes.Length), ((string)file["fileMD5"], (int)file["fileSize"]));
             }
         }
 
