@@ -14,7 +14,7 @@ namespace ConfigDevice
 {
     public class ConfigDevice : IDisposable
     {
-        public string Ip, DeviceId = "500102000301", Name = "VIIP-OS", Software = "VIIP-OS_V50_SP1_240101_120000_RELEASE", Hardware = "HW_V1.0", Commands = "ID(xx):;Mode(x :1=OS/2=GS):;Unlock2 timer(01-30s):;Call volume(0~2):;Ringback volume(0~2):", Id = "", Key = "";
+        public string Ip, DeviceId = "500102000301", Name = "VIIP-OS", Software = "VIIP-OS_V50_SP1_240101_120000_RELEASE", Hardware = "HW_V1.0", Commands = "ID(xx):;Mode(x :1=OS/2=GS):;Unlock2 timer(01-30s):;Call volume(0~2):;Ringback volume(0~2):";
         public byte[] Mac = { 0x00, 0x11, 0x22, 0x33, 0x44, 0x55 };
         public List<string> Received = new List<string>();   // custom commands and hardware versions written
         readonly UdpClient udp, search, kc, kcSearch;
@@ -60,11 +60,7 @@ namespace ConfigDevice
                 case 0x08: data = Encoding.ASCII.GetBytes(Software + ";" + Hardware); break;
                 case 0x02: Hardware = text; Received.Add(text); data = new byte[] { 1 }.Concat(Encoding.ASCII.GetBytes(text)).ToArray(); break;
                 case 0x15: data = new byte[] { 0 }.Concat(Encoding.ASCII.GetBytes(Commands)).ToArray(); break;
-                case 0x17: Received.Add(text); break;
-                case 0x88: Id = text; break;
-                case 0x8C: Key = text; break;
-                case 0x8A: data = Encoding.UTF8.GetBytes(Id); break;
-                case 0x8E: data = Encoding.UTF8.GetBytes(Key); break;
+                case 0x17: Received.Add(text); data = new[] { (byte)(Commands.Split(';').Contains(text.Substring(0, text.LastIndexOf(':') + 1)) ? 1 : 0) }; break;
             }
             var r = new byte[7 + data.Length];
             Array.Copy(b, r, 4);

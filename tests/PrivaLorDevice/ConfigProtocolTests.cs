@@ -81,9 +81,10 @@ namespace Intercom.Tests.PrivaLorDevice
                 byte[] w = t.Ask(t.Svc.creat_write_mac_pack(t.Cid, mac), "write_mac");
                 Assert.Equal(new byte[] { 1 }.Concat(mac), w.Skip(7));   // result and the echo Udp_Recv_Deal compares with mymac
                 Assert.Equal(mac, dev.Mac);
-                // do_custom_cmdAsync always encodes with 1 and counts buff[7] == 1 as done
+                // do_custom_cmdAsync always encodes with 1 and counts buff[7] == 1 as done; a label the device does not list is not
                 Assert.Equal(1, t.Ask(t.Svc.creat_custom_pack(t.Cid, "ID(xx):05", 1), "coustom_cmd")[7]);
-                Assert.Equal(new[] { "ID(xx):05" }, dev.Received);
+                Assert.Equal(0, t.Ask(t.Svc.creat_custom_pack(t.Cid, "Lock1Time(1~600s):100", 1), "coustom_cmd")[7]);
+                Assert.Equal(new[] { "ID(xx):05", "Lock1Time(1~600s):100" }, dev.Received);
             }
         }
 
