@@ -17,6 +17,7 @@ namespace SipDevice
         public string Ip;
         public byte[] Received;   // the firmware bytes of the last transfer
         public bool Corrupt;      // damages the received bytes, as a bad transfer would
+        bool ok;                  // the MD5 and size check of the last transfer
         readonly UdpClient udp, search;
 
         public SipDevice(string ip = "127.0.0.2")
@@ -57,7 +58,7 @@ namespace SipDevice
                     break;
                 case "updateFileStart":
                     Send(pc, f, ids);
-                    bool ok = false;
+                    ok = false;
                     try
                     {
                         var web = new WebClient { Proxy = null };
@@ -75,7 +76,7 @@ namespace SipDevice
                 case "updateFileFinish":
                     Send(pc, f, ids);
                     Send(pc, f, new JObject { ["updateId"] = d["updateId"], ["spendTime"] = "5" }, "reportUpdateState");
-                    ids["updateResult"] = 0;
+                    ids["updateResult"] = ok ? 0 : 1;
                     Send(pc, f, ids, "updateStop");
                     break;
             }
