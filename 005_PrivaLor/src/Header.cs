@@ -33,7 +33,7 @@ namespace PrivaLor
         public Equipment Change_IPToEquip(string ip)
         {
             byte[] id = IPToID(ip);
-            return new Equipment(id[0].ToString("D2") + BitConverter.ToString(id, 1).Replace("-", ""));
+            return new Equipment(id[0].ToString("D2") + BitConverter.ToString(id, 1).Replace("-", "")) { IP = ip };
         }
 
         private static byte[] IPToID(string ip)

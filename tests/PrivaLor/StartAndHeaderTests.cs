@@ -58,5 +58,15 @@ namespace Intercom.Tests.PrivaLor
             Assert.Equal(CommandHead.GetCipher(head.Skip(22).Take(8).ToArray()), head.Skip(30).Take(8));
             Assert.Equal(new byte[] { 0x04, 0x10, 0x01, 0x00 }, head.Skip(38));
         }
+
+        /// <summary>A device known only by its IP (SIP or KC2153 search) goes into updatelist.bin with that IP.</summary>
+        [Fact]
+        public void DeviceMadeFromIpCarriesItIntoUpdateList()
+        {
+            var equip = Header.header.Change_IPToEquip("10.3.1.1");
+
+            var dev = global::PrivaLor.Update.Update123.GetVS802UpdateDevMethod(new System.Collections.Generic.List<ManagerCenter.Cls.Equipment> { equip }).Single();
+            Assert.Equal("10.3.1.1", dev.IP);
+        }
     }
 }
