@@ -7,7 +7,8 @@ using PrivaLor.Dravevio.Tool.Protocol;
 namespace PrivaLor
 {
     /// <summary>
-    /// The UDP 8300 command channel: one UdpConfig_Connect bound to Header.localIp:8300. A command is sent
+    /// The UDP 8300 command channel: one UdpConfig_Connect bound to Header.localIp:8300, bound again when
+    /// Header.localIp has changed since (cboLocalIP). A command is sent
     /// sendnum times, delayMs apart, until the device answers with the same function byte (38) and the
     /// sub-command byte (39) + 0x80; the answer goes to the success delegate, and the send delegate gets
     /// sendnum + 1 when all sends went unanswered.
@@ -28,10 +29,11 @@ namespace PrivaLor
         private static Send_Message instance;
         private static readonly object sync = new object();
         private readonly UdpConfig_Connect udp;
+        private readonly string boundIp;
 
         private Send_Message()
         {
-            udp = new UdpConfig_Connect(Header.localIp, 8300);
+            udp = new UdpConfig_Connect(boundIp = Header.localIp, 8300);
             udp.udp_recv_delegate = Recv;
             udp.Start_recv();
         }
@@ -40,6 +42,11 @@ namespace PrivaLor
         {
             lock (sync)
             {
+                if (instance != null && instance.boundIp != Header.localIp)
+                {
+                    instance.udp.Close();
+                    instance = null;
+                }
                 return instance ?? (instance = new Send_Message());
             }
         }
