@@ -9,7 +9,8 @@ namespace PrivaLor.Util
     public class ExportTableHelper
     {
         /// <summary>
-        /// Asks for an .xls file and writes the list into it: the head lines, the column headers, then the rows.
+        /// Asks for an .xls file and writes the list into it: the head lines in the first row's cell, the column
+        /// headers, then the rows (the importers skip two head rows).
         /// Returns "SUCCESSFULL", "CANCEL", or the error message.
         /// </summary>
         public static string ExportListViewSave(ListView listView, List<int> colSize, string head, string fileName)
@@ -24,10 +25,7 @@ namespace PrivaLor.Util
                 HSSFWorkbook book = new HSSFWorkbook();
                 ISheet sheet = book.CreateSheet("Sheet1");
                 int r = 0;
-                foreach (string line in head.Split(new[] { "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries))
-                {
-                    sheet.CreateRow(r++).CreateCell(0).SetCellValue(line);
-                }
+                sheet.CreateRow(r++).CreateCell(0).SetCellValue(head.TrimEnd());
                 IRow row = sheet.CreateRow(r++);
                 for (int i = 0; i < listView.Columns.Count; i++)
                 {
