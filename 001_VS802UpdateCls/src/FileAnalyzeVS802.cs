@@ -137,6 +137,12 @@ namespace VS802_Update.Cls
                                 break;
                             }
                         }
+                        if (recovery_size == 0)
+                        {
+                            origFileStream.Close();
+                            error = strError1;
+                            return false;
+                        }
                         //进行 recovery 解析
                         byte[] recovery = new byte[recovery_size];
                         // Recovery data starts at 65536 + 12288 = 77824, after the entry table
@@ -364,8 +370,12 @@ namespace VS802_Update.Cls
             Array.Copy(partition, 0, spartition, 0, 396);
             try
             {
-                // Only exceptions are caught; the returned FRESULT is ignored.
-                Fatfs_Lib_Init(fatfs, (uint)fatfs.Length, spartition);
+                // Both exceptions and a non-OK FRESULT stop the analysis.
+                if (Fatfs_Lib_Init(fatfs, (uint)fatfs.Length, spartition) != FRESULT.FR_OK)
+                {
+                    error = strError2;
+                    return false;
+                }
             }
             catch
             {
@@ -386,7 +396,7 @@ namespace VS802_Update.Cls
                     path[i] = System.Text.Encoding.Default.GetString(name);
                     //创建文件存储路径
                     Directory.CreateDirectory(baseDirectory + "temp\\files\\" + path[i].Replace(":", "").Replace("/", "\\"));
-                    // The mount result is ignored; a failed mount shows up later as a read error.
+                    // The mount result is ignored; a failed mount shows up later when the directory is opened.
                     FRESULT mountResult = f_mount(path[i]);
                     if(!Creat_folder(path[i], out error))
                     {
@@ -412,6 +422,11 @@ namespace VS802_Update.Cls
             // Directories are listed in full and closed before recursing, since the DLL keeps only
             // one open directory.
             FRESULT result = f_opendir(path);
+            if (result != FRESULT.FR_OK)
+            {
+                error = path + "打开出错";
+                return false;
+            }
             byte[] name = new byte[256];
             byte[] name_type = new byte[2];
             UInt32 name_len = 0;
