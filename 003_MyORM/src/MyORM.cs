@@ -516,9 +516,13 @@ namespace MyORM
                 }
                 catch (System.ArgumentException)
                 {
-                    if (oReadValue.Equals(""))
+                    if ("".Equals(oReadValue))
                     {
                         eachFixedField.Property.SetValue(ObjInstance, null, null);
+                    }
+                    else
+                    {
+                        continue;
                     }
                 }
 
@@ -727,7 +731,7 @@ namespace MyORM
                             retId = (mySqlCommand as MySqlCommand).LastInsertedId;
                             if (retId != -1)
                             {
-                                autoIncrementField.Property.SetValue(obj, (int)retId, null);
+                                autoIncrementField.Property.SetValue(obj, Convert.ChangeType(retId, Nullable.GetUnderlyingType(autoIncrementField.Property.PropertyType) ?? autoIncrementField.Property.PropertyType), null);
                             }
                         }
                     }
