@@ -210,6 +210,7 @@ namespace MyORM
             }
             catch (System.Exception)
             {
+                throw;
             }
         }
         /// <summary>
@@ -240,6 +241,7 @@ namespace MyORM
             }
             catch (System.Exception)
             {
+                throw;
             }
         }
         /// <summary>
