@@ -12,10 +12,10 @@ namespace MyORM
         public static void  RunDemand(string ConnString,string strStoredProcedure,params SqlParameter[] commandParameters)
 		{
 			//执行sql语句但不返回执行结果记录	
+			SqlConnection conn=null;
 			try
 			{
 				bool Conn_Open=false;
-				SqlConnection conn;
 				conn = new SqlConnection(ConnString);
 				SqlCommand cmd = new SqlCommand(strStoredProcedure, conn);
 				cmd.CommandType = CommandType.StoredProcedure;
@@ -45,23 +45,23 @@ namespace MyORM
 					Conn_Open=true;
 				}	
 				cmd.ExecuteNonQuery();
-				// The close is skipped when an exception is thrown, because it sits inside the try
-				// with no finally.
+				// The close is skipped when an exception is thrown; the catch then closes the
+				// connection instead.
 				if(Conn_Open==true)
 				{
 					conn.Close();
 				}				
 			}
 			catch(Exception)
-			{}
+			{if(conn!=null) conn.Close();}
 		}	
 		public static void  RunDemand(string ConnString,string strStoredProcedure)
 		{
 			//执行sql语句但不返回执行结果记录	
+			SqlConnection conn=null;
 			try
 			{
 				bool Conn_Open=false;
-				SqlConnection conn;
 				conn = new SqlConnection(ConnString);
 				SqlCommand cmd = new SqlCommand(strStoredProcedure, conn);
 				cmd.CommandType = CommandType.StoredProcedure;
@@ -77,7 +77,7 @@ namespace MyORM
 				}				
 			}
 			catch(Exception)
-			{}
+			{if(conn!=null) conn.Close();}
 		}
 
 		/// <summary>
@@ -90,13 +90,13 @@ namespace MyORM
 			//返回特定范围的数据
 			//StartIndex为起始记录索引，PageSize为返回数据集的长度
 			//用法：GetTable(数据库连接字符串, 起始记录索引, 页面大小, 存储过程名称, 存储过程参数列表["参数不足时，补DbNull.Value"])
+			SqlConnection conn=null;
 			try
 			{
 				//The DataTable to be returned
 				bool Conn_Open=false;
 				DataTable table;
 				DataSet objDataSet;
-				SqlConnection conn;	
 				conn = new SqlConnection(ConnString);
 				SqlDataAdapter adapter = new SqlDataAdapter(strStoredProcedure, conn);				
 				adapter.SelectCommand.CommandType = CommandType.StoredProcedure;
@@ -135,6 +135,7 @@ namespace MyORM
 			}
 			catch(Exception)
 			{
+				if(conn!=null) conn.Close();
 				return new DataTable();
 			}
 		}
@@ -142,13 +143,13 @@ namespace MyORM
 		{
 			//返回满足条件的数据集，并进行分页处理
 			//StartIndex为起始记录索引，PageSize为页面大小
+			SqlConnection conn=null;
 			try
 			{
 				//The DataTable to be returned
 				bool Conn_Open=false;
 				DataTable table;
 				DataSet objDataSet;
-				SqlConnection conn;	
 				conn = new SqlConnection(ConnString);
 				SqlDataAdapter adapter = new SqlDataAdapter(strStoredProcedure, conn);								
 				adapter.SelectCommand.CommandType = CommandType.StoredProcedure;				
@@ -169,6 +170,7 @@ namespace MyORM
 			}
 			catch(Exception)
 			{
+				if(conn!=null) conn.Close();
 				return new DataTable();
 			}
 		}
@@ -180,13 +182,13 @@ namespace MyORM
 		public static DataTable GetTable(string ConnString,string strStoredProcedure,params SqlParameter[] commandParameters)
 		{
 			//返回满足条件的数据集
+			SqlConnection conn=null;
 			try
 			{
 				//The DataTable to be returned
 				bool Conn_Open=false;
 				DataTable table;
 				DataSet objDataSet;
-				SqlConnection conn;	
 				conn = new SqlConnection(ConnString);
 				SqlDataAdapter adapter = new SqlDataAdapter(strStoredProcedure, conn);				
 				adapter.SelectCommand.CommandType = CommandType.StoredProcedure;
@@ -220,19 +222,20 @@ namespace MyORM
 			}
 			catch(Exception)
 			{
+				if(conn!=null) conn.Close();
 				return new DataTable();
 			}
 		}
 		public static DataTable GetTable(string ConnString,string strStoredProcedure)
 		{
 			//返回满足条件的数据集
+			SqlConnection conn=null;
 			try
 			{
 				//The DataTable to be returned
 				bool Conn_Open=false;
 				DataTable table;
 				DataSet objDataSet;
-				SqlConnection conn;	
 				conn = new SqlConnection(ConnString);
 				SqlDataAdapter adapter = new SqlDataAdapter(strStoredProcedure, conn);
 								
@@ -255,6 +258,7 @@ namespace MyORM
 			}
 			catch(Exception)
 			{
+				if(conn!=null) conn.Close();
 				return new DataTable();
 			}
 		}
@@ -275,17 +279,25 @@ namespace MyORM
 			// The reader closes the connection only when this method opened it; the caller must
 			// dispose the reader, or the connection stays open. Errors here are not caught and
 			// reach the caller.
-			dr = Conn_Open ? cmd.ExecuteReader(CommandBehavior.CloseConnection) : cmd.ExecuteReader();
+			try
+			{
+				dr = Conn_Open ? cmd.ExecuteReader(CommandBehavior.CloseConnection) : cmd.ExecuteReader();
+			}
+			catch
+			{
+				if(Conn_Open==true) conn.Close();
+				throw;
+			}
 			return dr;
 		}
 
 		public static int RunDemandReturnInt(string ConnString,string strStoredProcedure)
 		{
+			SqlConnection conn=null;
 			try
 			{
 				bool Conn_Open=false;
 				int RoleId=0;
-				SqlConnection conn;
 				conn = new SqlConnection(ConnString);
 				SqlCommand cmd = new SqlCommand(strStoredProcedure, conn);
 				cmd.CommandType = CommandType.StoredProcedure;
@@ -309,16 +321,16 @@ namespace MyORM
 				return RoleId;
 			}
 			catch(Exception)
-			{return 0;}
+			{if(conn!=null) conn.Close(); return 0;}
 		}	
 		
 		public static int RunDemandReturnInt(string ConnString,string strStoredProcedure,params SqlParameter[] commandParameters)
 		{
+			SqlConnection conn=null;
 			try
 			{
 				bool Conn_Open=false;
 				int RoleId=0;
-				SqlConnection conn;
 				conn = new SqlConnection(ConnString);
 				SqlCommand cmd = new SqlCommand(strStoredProcedure, conn);
 				cmd.CommandType = CommandType.StoredProcedure;
@@ -349,15 +361,15 @@ namespace MyORM
 				return RoleId;
 			}
 			catch(Exception)
-			{return 0;}
+			{if(conn!=null) conn.Close(); return 0;}
 		}	
 		public static string RunDemandReturnString(string ConnString,string strStoredProcedure,params SqlParameter[] commandParameters)
 		{
+			SqlConnection conn=null;
 			try
 			{
 				bool Conn_Open=false;
 				string RoleId="";
-				SqlConnection conn;
 				conn = new SqlConnection(ConnString);
 				SqlCommand cmd = new SqlCommand(strStoredProcedure, conn);
 				cmd.CommandType = CommandType.StoredProcedure;
@@ -390,7 +402,7 @@ namespace MyORM
 				return RoleId;
 			}
 			catch(Exception)
-			{return "";}
+			{if(conn!=null) conn.Close(); return "";}
 		}
 		/// <summary>
 		/// Type and size are inferred from Value. A null Value becomes DBNull.Value when the
