@@ -5,6 +5,8 @@ using lib_sip_upgrade.Server.BaseUpgrade;
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -81,6 +83,8 @@ namespace Intercom.Tests.SipUpgrade
             Func<int, EnumTransferResult, bool> onResult = (t, r) => { results.Add(r); return true; };
             ResourceBase.NotifyTransferResultEvent += onResult;
             new ResourceBase("127.0.0.3", "127.0.0.2", "fw-old.bin", "fw-old.bin", "VI2F-PIT5WF");
+            // A datagram that is not JSON, from anyone on the network, must not end the receive loop.
+            using (var other = new UdpClient()) other.Send(Encoding.UTF8.GetBytes("hello"), 5, "127.0.0.3", 8500);
             EnumTransferResult result;
             do Assert.True(results.TryTake(out result, 10000), "no result"); while (result == EnumTransferResult.Ongoing);
             ResourceBase.NotifyTransferResultEvent -= onResult;

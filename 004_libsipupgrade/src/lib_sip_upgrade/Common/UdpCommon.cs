@@ -111,8 +111,10 @@ namespace lib_sip_upgrade.Common
         /// </summary>
         private void ListenReceiveUdp()
         {
+            Thread resourceThread = new Thread(ReceiveUdpResource);
+            resourceThread.IsBackground = true;
+            resourceThread.Start();
             ReceiveUdpCode();
-            ReceiveUdpResource();
         }
 
         /// <summary>
@@ -162,6 +164,10 @@ namespace lib_sip_upgrade.Common
                     Console.WriteLine($"{remoteIPEndPoint}: {receivedText}");
 
                     BaseModel<object> data = Newtonsoft.Json.JsonConvert.DeserializeObject<BaseModel<object>>(receivedText);
+                    if (data?.payload == null)
+                    {
+                        continue;
+                    }
 
                     if (data.type == Enum.EnumFrameType.Reply)
                     {
@@ -218,6 +224,10 @@ namespace lib_sip_upgrade.Common
                                 break;
                         }
                     }
+                }
+                catch (Newtonsoft.Json.JsonException)
+                {
+                    // 无法解析的数据包，继续接收循环
                 }
                 catch (SocketException ex) when (ex.SocketErrorCode == SocketError.TimedOut)
                 {
