@@ -70,11 +70,11 @@ namespace lib_sip_upgrade.Enum
         Success = 200,
         Code_400 = 400,
         Code_401 = 401,
-        Code_403 = 402,
-        Code_404 = 403,
-        Code_408 = 404,
-        Code_413 = 405,
-        Code_500 = 406,
+        Code_403 = 403,
+        Code_404 = 404,
+        Code_408 = 408,
+        Code_413 = 413,
+        Code_500 = 500,
     }
 
     public enum SendTypeEnum
