@@ -212,7 +212,7 @@ namespace lib_sip_upgrade
             string ip = recvModel.myIP;
             byte[] buf = Encoding.UTF8.GetBytes(sendData);//报文内容
             UdpBufferModel buff = connect.CreatUdpBuff(buf, buf.Length, ip, recvModel.port, 1, 500, 0, ins_id, (UdpDelegate)null, (UdpReceiveSuccess)null);
-            udpCommon.SendCode(buff.buf, ip, 8500);
+            udpCommon.SendCode(buff.buf, ip, recvModel.port);
             Console.WriteLine("3.升级文件传输结束指令回复");
             NotifyTransferResult(EnumTransferResult.Ongoing);
             // updateFileFinish is sent only after the stop reply has gone out. It reuses the
