@@ -26,8 +26,8 @@ namespace PrivaLor
                 {
                     string language = File.ReadAllText(Header.FileLanguagePath);
                     // The language file must hold a single integer. int.Parse throws on anything
-                    // else, which lands in the outer catch, so only an error is logged and no
-                    // window opens.
+                    // else, which lands in the outer catch, so an error is logged and shown and
+                    // the process exits.
                     Header.LanguageType = (LanguageTypeEnum)int.Parse(language);
                     new Util.LanguageHelper().SetLanguage(Header.LanguageType);
                 }
@@ -82,10 +82,12 @@ namespace PrivaLor
             }
             catch (Exception ex)
             {
-                // Any startup exception ends here. It is logged to log_unusual and log_common, and
-                // no message box is shown.
+                // Any startup exception ends here. It is logged to log_unusual and log_common, a
+                // message box is shown, and the process exits.
                 LogWrite.Add_log_unusual(ex.Message + ex.ToString());
                 LogWrite.Add_log_common("程序异常退出");
+                MessageBox.Show(ex.Message, "startup error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                Environment.Exit(0);
             }
         }
     }
