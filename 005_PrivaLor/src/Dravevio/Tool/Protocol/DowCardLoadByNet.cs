@@ -77,7 +77,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                                 }
                                 // Only a reply with one result releases the wait; other replies
                                 // leave the loop to time out.
-                                manualResetEvent.Set();
+                                try { manualResetEvent.Set(); } catch (ObjectDisposedException) { }
                             }
                             else
                             {
@@ -95,9 +95,9 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                         if (state) { }
                         else
                         {
-                            // A timeout or a failure code stops the loop, yet the method still
-                            // returns true below.
-                            break;
+                            // A timeout or a failure code stops the loop and the method
+                            // returns false.
+                            return false;
                         }
                         string str = string.Format(Lang.ReadResxBystrKey("SysDownLoadingCompled") + $"{downIndex + 1}" + "/" + "{0}", cnt);
                         dialog.setNote(str);
