@@ -241,8 +241,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
         }
 
         /// <summary>
-        /// The upload task is started but not awaited, so true here only means the transfer was
-        /// started.
+        /// The upload task is awaited, so the result reports whether the transfer succeeded.
         /// </summary>
         public async Task<bool> RunSendFile(string filename)
         {
@@ -275,11 +274,18 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                     }
                     return transferFlag;
                 });
-                return true;
+                return await t_downFile;
             }
             catch (Exception)
             {
                 return false;
+            }
+            finally
+            {
+                if (!dialog.isCanceled())
+                {
+                    dialog.Close();
+                }
             }
         }
     }
