@@ -569,14 +569,15 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                                     string str = string.Format(Lang.ReadResxBystrKey("SysDownLoadingCompled") + "{0}/{1}", i + 1, cnt);
                                     dialog.setNote(str);
                                     dialog.setProgress(i + 1);
-                                    // A cancel here only breaks out of the loop. The closing frame
-                                    // and the final messages still follow, after the port has been
-                                    // closed.
+                                    // A cancel here sends the closing frame, releases the port and
+                                    // ends the download without the completion message.
                                     if (dialog.isCanceled() == true)
                                     {
+                                        fnUserListDownloaderEnd();
                                         MainFrame.f.enable();
+                                        ConfigUserList.ComUserdInConfig = "unuse";
                                         SerialOperate.closePort();
-                                        break;
+                                        return;
                                     }
                                     if (0x02 == WelnonorCMD.DestAdd[1])
                                     {
@@ -605,8 +606,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                         ConfigUserList.ComUserdInConfig = "unuse";
                         break;
                 }//End Switch
-                // This completion message also shows after a card-stage cancel, and for type
-                // values other than 255.
+                // This completion message also shows for type values other than 255.
                 System.Windows.MessageBox.Show(MainFrame.f, Lang.ReadResxBystrKey("EquipHitchManage_String12"),
                 Lang.ReadResxBystrKey("menuMessageTitle"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }//End Try
@@ -617,6 +617,9 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                 {
                     dialog.Close();
                 }
+                MainFrame.f.enable();
+                ConfigUserList.ComUserdInConfig = "unuse";
+                SerialOperate.closePort();
                 System.Windows.MessageBox.Show(MainFrame.f, Lang.ReadResxBystrKey("operateFail"),
                     Lang.ReadResxBystrKey("menuMessageTitle"), MessageBoxButton.OK, MessageBoxImage.Warning);
             }
