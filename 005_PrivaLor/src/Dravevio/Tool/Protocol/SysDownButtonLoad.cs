@@ -95,12 +95,14 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                         sendCount--;
                         SysDownButtonLoad.fnButtonListDownloader(0, data);
                         CodeStruct TheAckData = await AssignProtocol_M.getKeyValueAsync(0xD1, WelnonorCMD.DestAdd, 3000, new Util.TimeSpanHelper().GetTimeSpanReturnInt64());
-                        // This exit neither closes the port nor closes the progress dialog.
+                        // This exit closes both the port and the progress dialog.
                         if (TheAckData == null && sendCount == 0)
                         {
+                            dialog.Close();
                             System.Windows.MessageBox.Show(msgNoAck);//"没有AckCount包回应，配置失败！"
                             MainFrame.f.enable();
                             ConfigUserList.ComUserdInConfig = "unuse";
+                            SerialOperate.closePort();
                             return;
                         }
                         if (TheAckData == null && sendCount > 0)
