@@ -312,11 +312,11 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                                             for (int iii = 0; iii < pointsNew.Length; iii++)
                                                 pointsNew[iii] = Para[j, iii];
 
-                                            // Offset 6 in the row is item byte 5 (row byte 0 is
-                                            // the length), which is where the name text starts.
+                                            // Offset 5 in the row, just after the address at
+                                            // offsets 3 and 4, is where the name text starts.
                                             // The length is capped at 84 bytes, which is 42 UTF-16
                                             // characters.
-                                            len = GetUnicodeByteLength(pointsNew, 6);
+                                            len = GetUnicodeByteLength(pointsNew, 5);
                                             if (len > 84)
                                             {
                                                 len = 84;
