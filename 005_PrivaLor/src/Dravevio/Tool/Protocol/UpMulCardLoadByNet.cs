@@ -94,6 +94,8 @@ namespace PrivaLor.Dravevio.Tool.Protocol
             try
             {
                 Send_Message send_Message = Send_Message.CreateInstance();
+                manualResetEventReadCard2002 = new ManualResetEvent(false);
+                manualResetEventReadCard = new ManualResetEvent(false);
                 bool result_cardRead = await new CardCommandServer().ReadDoorCardAsync(cardtype, device.IP, 10000);
                 if (!result_cardRead)
                 {
@@ -104,7 +106,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                 bool stateCount = false;
                 // The event is set to null after the using block, so a late CardCount call finds
                 // null and does not touch a disposed handle.
-                using (manualResetEventReadCard2002 = new ManualResetEvent(false))
+                using (manualResetEventReadCard2002)
                 {
                     await Task.Run(() =>
                     {
@@ -130,7 +132,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                 }
                 bool state = false;
                 // Second stage: wait up to 10 s for the card file to arrive before reading it.
-                using (manualResetEventReadCard = new ManualResetEvent(false))
+                using (manualResetEventReadCard)
                 {
                     await Task.Run(() =>
                     {
@@ -161,6 +163,11 @@ namespace PrivaLor.Dravevio.Tool.Protocol
             }
             finally
             {
+                ManualResetEvent countEvent = manualResetEventReadCard2002, fileEvent = manualResetEventReadCard;
+                manualResetEventReadCard2002 = null;
+                manualResetEventReadCard = null;
+                countEvent?.Dispose();
+                fileEvent?.Dispose();
                 if (!dialog.isCanceled())
                 {
                     dialog.Close();
@@ -190,6 +197,8 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                 int waitTime = 10000;
                 // Same two-step handshake as RunAsync, first the count and then the file, but it
                 // reads the name list zip.
+                manualResetEventReadCard2002 = new ManualResetEvent(false);
+                manualResetEventReadCard = new ManualResetEvent(false);
                 bool result_cardRead = await new CardCommandServer().ReadNameListAsync(cardtype, device.IP, waitTime);
                 if (!result_cardRead)
                 {
@@ -199,7 +208,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
 
                 //读卡表数量
                 bool stateCount = false;
-                using (manualResetEventReadCard2002 = new ManualResetEvent(false))
+                using (manualResetEventReadCard2002)
                 {
                     await Task.Run(() =>
                     {
@@ -222,7 +231,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                     return false;
                 }
                 bool state = false;
-                using (manualResetEventReadCard = new ManualResetEvent(false))
+                using (manualResetEventReadCard)
                 {
                     await Task.Run(() =>
                     {
@@ -267,6 +276,11 @@ namespace PrivaLor.Dravevio.Tool.Protocol
             {
                 // Unlike RunAsync, this checks for null first, because dialog is static and may
                 // already have been cleared.
+                ManualResetEvent countEvent = manualResetEventReadCard2002, fileEvent = manualResetEventReadCard;
+                manualResetEventReadCard2002 = null;
+                manualResetEventReadCard = null;
+                countEvent?.Dispose();
+                fileEvent?.Dispose();
                 if (dialog is not null && !dialog.isCanceled())
                 {
                     dialog.Close();
