@@ -1007,8 +1007,7 @@ namespace PrivaLor
                                 break;
                             case 1:
                                 {
-                                    byte[] temp_bytes = Encoding.Convert(Encoding.Default, Encoding.GetEncoding("GBK"), buff, 8, len - 8);
-                                    str_custom = Encoding.Default.GetString(temp_bytes);
+                                    str_custom = Encoding.GetEncoding("GBK").GetString(buff, 8, len - 8);
                                 }
                                 break;
                             case 2:
