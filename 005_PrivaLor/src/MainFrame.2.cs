@@ -609,6 +609,7 @@ namespace PrivaLor
                             toolStripStatusLabel2.Content = Lang.ReadResxBystrKey("62");
                             cboLocalIP.IsEnabled = true;
                             cboDestIP.IsEnabled = true;
+                            cboCheckCode.IsEnabled = true;
                             btnConnect.Content = str_Connet;
 
                             string result = Lang.ReadResxBystrKey("76");
