@@ -139,9 +139,9 @@ namespace PrivaLor
                     
                     cboEquipHouseType.Text = Lang.ReadResxBystrKey("2022081704");
 
-                    // The villa branch reads BuildUnit.Value directly, so BuildUnit must have a
-                    // value here.
-                    cboEquipBuildNum.Text = dataitem.BuildUnit.Value.ToString();
+                    // The villa branch leaves the building box empty when BuildUnit has no
+                    // value.
+                    cboEquipBuildNum.Text = dataitem.BuildUnit.HasValue ? dataitem.BuildUnit.Value.ToString() : null;
 
                     cboEquipNumType.Text = findEq.No5.ToString();
                     
@@ -192,7 +192,7 @@ namespace PrivaLor
                 cboEquipHouseNum.ItemsSource = kj;
                 mainModel.HouseType = null;
                 cboNetDeviceNum.Text = findEq.Num.ToString();
-                cboEquipBuildNum.ItemsSource = new List<KeyValuePair<int, string>>() { new KeyValuePair<int, string>(dataitem.BuildUnit.Value, dataitem.BuildUnit.HasValue ? dataitem.BuildUnit.Value.ToString() : null) };
+                cboEquipBuildNum.ItemsSource = new List<KeyValuePair<int, string>>() { new KeyValuePair<int, string>(dataitem.BuildUnit.GetValueOrDefault(), dataitem.BuildUnit.HasValue ? dataitem.BuildUnit.Value.ToString() : null) };
 
                 cboEquipBuildNum.Text = dataitem.BuildUnit.HasValue ? dataitem.BuildUnit.Value.ToString() : null;
                 cboEquipHouseNum.SelectedValue = findEq.Num.ToString();
@@ -774,19 +774,18 @@ namespace PrivaLor
         {
             // A device passes if the first segment of the file name matches the first or second
             // segment of the device version, or if the file's second segment matches the device's
-            // first. Both strings need at least two underscore-separated segments for these
-            // indexes.
+            // first. Second segments are compared only when the string has one.
             string[] filearr = fileshortname.Split('_');
             string[] devversionarr = dev_info.OtherSoftware.Split('_');
             //文件名为梯口机，或者设备版本标识为梯口机，则通过
             if (string.Equals(filearr[0].ToUpper(), devversionarr[0].ToUpper())
-                || string.Equals(filearr[0].ToUpper(), devversionarr[1].ToUpper())
-                || string.Equals(filearr[1].ToUpper(), devversionarr[0].ToUpper()))
+                || (devversionarr.Length > 1 && string.Equals(filearr[0].ToUpper(), devversionarr[1].ToUpper()))
+                || (filearr.Length > 1 && string.Equals(filearr[1].ToUpper(), devversionarr[0].ToUpper())))
             {
                 return true;
             }
             //文件为同一个设备的不同供应商，则通过，比如 KC2153-OS_V55_4_7_S2_211231_1600_RELEASE_Update.zip   KC2153-OS_V55_4_7_S13_211231_1600_RELEASE_补丁包_Update.zip
-            if (string.Equals(filearr[0].ToUpper() + filearr[1].ToUpper(), devversionarr[0].ToUpper() + devversionarr[1].ToUpper()))
+            if (filearr.Length > 1 && devversionarr.Length > 1 && string.Equals(filearr[0].ToUpper() + filearr[1].ToUpper(), devversionarr[0].ToUpper() + devversionarr[1].ToUpper()))
             {
                 return true;
             }
