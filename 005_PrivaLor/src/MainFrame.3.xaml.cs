@@ -208,6 +208,8 @@ namespace PrivaLor
                     list = new ObservableCollection<UserInfo>();
                     cardDataGrid.ItemsSource = list;
                 }
+                if (PrivaLor.Dravevio.Tool.Protocol.ConfigUserList.ComUserdInConfig.Equals("use")) return;
+
                 string titleerr = Lang.ReadResxBystrKey("UserListErrorMessage");
 
                 if (AllStructs.SystemConfigPara.PUB_NOW_PROTOCOL == 1)
