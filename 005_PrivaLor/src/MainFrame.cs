@@ -54,9 +54,13 @@ namespace PrivaLor
             if (custom_cmd_list != null && custom_cmd_list.Contains("ID(xx):"))
             {
                 // The house number is sent with at least 2 digits, e.g. "5" becomes "05".
-                // int.Parse throws on text that is not a number, and because this is an async void
-                // handler, that exception is not caught here.
-                string house = int.Parse(mainModel.HouseNum).ToString("D2");
+                // Text that is not a number is rejected with a message before anything is sent.
+                if (!int.TryParse(mainModel.HouseNum, out int houseNum))
+                {
+                    MessageBox.Show(Lang.ReadResxBystrKey("ManageTool_String2"));
+                    return;
+                }
+                string house = houseNum.ToString("D2");
                 cmd = "ID(xx):" + house;
             }
             else
@@ -260,7 +264,7 @@ namespace PrivaLor
                         //搜索命令固定为UDP广播，端口固定为23456
                         byte[] sendData = Encoding.UTF8.GetBytes(data.ToString());
                         udp.Send(sendData, sendData.Length, new IPEndPoint(IPAddress.Parse("255.255.255.255"), 23456));
-                        Task.Run(async () =>
+                        var recvTask = Task.Run(async () =>
                         {
                             DateTime timeWaite = DateTime.Now;
                             while ((DateTime.Now - timeWaite).TotalSeconds < 2)
@@ -268,7 +272,7 @@ namespace PrivaLor
                                 //等待响应
                                 IPEndPoint endPoint = new IPEndPoint(IPAddress.Any, 0); // 设置为0表示接收任意端口的数据  
                                 // Receive blocks with no timeout. If no device answers, the loop
-                                // cannot reach its 2-second check, so only the Wait(3000) below
+                                // cannot reach its 2-second check, so only the 3-second wait below
                                 // bounds how long this method waits. Closing the socket in finally
                                 // then ends the blocked call.
                                 byte[] recvData = udp.Receive(ref endPoint);
@@ -326,7 +330,8 @@ namespace PrivaLor
                                 }
                                 await Task.Delay(30);
                             }
-                        }).Wait(3000);
+                        });
+                        await Task.WhenAny(recvTask, Task.Delay(3000));
 
                     }
                     catch (Exception ex)
@@ -763,11 +768,11 @@ namespace PrivaLor
                     if (buff[7] == 1)
                     {
 
-                        // Reads the reply text from byte 8 onward. The length is buff.Length - 8,
+                        // Reads the reply text from byte 8 onward. The length is buff.Length - 9,
                         // which drops one byte for the 0x00 terminator; buff[7] is the status byte
-                        // and bytes 0..7 are never text. Example: a 20-byte buffer yields 12 bytes
-                        // of text at offsets 8..19.
-                        string ret = Encoding.UTF8.GetString(buff, 8, buff.Length - 7 - 1);//有一位结束符0x00，所以有-1
+                        // and bytes 0..7 are never text. Example: a 20-byte buffer yields 11 bytes
+                        // of text at offsets 8..18.
+                        string ret = Encoding.UTF8.GetString(buff, 8, buff.Length - 8 - 1);//有一位结束符0x00，所以有-1
 
                         if (filter != null)
                         {
