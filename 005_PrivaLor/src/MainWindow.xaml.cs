@@ -296,9 +296,12 @@ namespace PrivaLor
             byte[] buf = new byte[n];
             serial.Read(buf, 0, n);
 
-            foreach (byte b in buf)
+            lock (thisObject)
             {
-                gRecByteQueue.Enqueue(b);
+                foreach (byte b in buf)
+                {
+                    gRecByteQueue.Enqueue(b);
+                }
             }
 
             // A full block of 128 bytes is handed off at once. Smaller remainders wait for
@@ -626,7 +629,7 @@ namespace PrivaLor
                         for (int j = 0; j < rowCount; j++)
                         {
                             IRow rowValue = sheet.GetRow(j);
-                            cellCount = rowValue.LastCellNum >= cellCount ? rowValue.LastCellNum : cellCount;
+                            cellCount = rowValue != null && rowValue.LastCellNum >= cellCount ? rowValue.LastCellNum : cellCount;
                         }
 
                         dt = new DataTable();
@@ -642,7 +645,7 @@ namespace PrivaLor
                             // Cells past a row's own LastCellNum stay null in the array, and
                             // DataRow stores them as DBNull, whose ToString gives an empty string
                             // when the caller reads them.
-                            for (int r = 0; r < rowValue.LastCellNum; r++)
+                            for (int r = 0; rowValue != null && r < rowValue.LastCellNum; r++)
                             {
                                 values[r] = rowValue.GetCell(r) == null ? "" : rowValue.GetCell(r).ToString();
                             }
