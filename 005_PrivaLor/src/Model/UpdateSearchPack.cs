@@ -45,7 +45,7 @@ namespace PrivaLor.Model
 
         public UpdateSearchPack()
         {
-            DateTime start = new DateTime(1970, 1, 1);
+            DateTime start = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             start = start.ToUniversalTime();
             utcStart = start.Ticks/10000;
             
