@@ -137,7 +137,7 @@ namespace PrivaLor.Model
         Visibility isPassword = Visibility.Hidden;
         public Visibility IsPassword
         {
-            get => isPassword = Visibility.Hidden; set
+            get => isPassword; set
             {
                 isPassword = value;
                 OnPropertyChanged(new PropertyChangedEventArgs("IsPassword"));
