@@ -21,9 +21,9 @@ namespace PrivaLor.Service
             if (int.TryParse(((ListViewItem)x).SubItems[this.col].Text, out val)
                 && int.TryParse(((ListViewItem)y).SubItems[this.col].Text, out val))
             {
-                // Equal numbers return -1 rather than 0, so two rows with the same value never
+                // Equal numbers return 0, so two rows with the same value
                 // compare as equal.
-                val = int.Parse(((ListViewItem)x).SubItems[this.col].Text) > int.Parse(((ListViewItem)y).SubItems[this.col].Text) ? 1 : -1;
+                val = int.Parse(((ListViewItem)x).SubItems[this.col].Text).CompareTo(int.Parse(((ListViewItem)y).SubItems[this.col].Text));
             }
             else
             {
