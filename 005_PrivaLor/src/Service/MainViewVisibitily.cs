@@ -145,7 +145,7 @@ namespace PrivaLor.Service
                 mainVM.IsCardConfigruation = Visibility.Visible;
                 mainVM.IsResource = Visibility.Visible;
             }
-            else if (name == "TS-SMART10" || name == "TS-SMART7" || name == "TS-SMART18" || name == "VIIP-PICAB" || name == "VI2F-PIT7WF" || name == "VI2F-PIT5WF" || name == "VIIP-GUARD")
+            else if (name == "TS-SMART10" || name == "TS-SMART7" || name == "TS-SMART18" || name == "VIIP-PICAB" || name == "VIIP-PIT4B" || name == "VI2F-PIT7WF" || name == "VI2F-PIT5WF" || name == "VIIP-GUARD")
             {
                 // Intercom and indoor models open on tab index 5 with the IP camera shown.
                 mainVM.ViewTabControlTabItem = 5;
