@@ -85,6 +85,8 @@ namespace Intercom.Tests.PrivaLorDevice
                 Assert.Equal(1, t.Ask(t.Svc.creat_custom_pack(t.Cid, "ID(xx):05", 1), "coustom_cmd")[7]);
                 Assert.Equal(0, t.Ask(t.Svc.creat_custom_pack(t.Cid, "Lock1Time(1~600s):100", 1), "coustom_cmd")[7]);
                 Assert.Equal(new[] { "ID(xx):05", "Lock1Time(1~600s):100" }, dev.Received);
+                // encoding 1 is GBK whatever the system code page (here UTF-8)
+                Assert.Equal(Encoding.GetEncoding("GBK").GetBytes("开门"), t.Svc.creat_custom_pack(t.Cid, "开门", 1).Skip(7).Take(4));
             }
         }
 

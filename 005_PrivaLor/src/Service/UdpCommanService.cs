@@ -246,10 +246,8 @@ namespace PrivaLor.Service
                     code = System.Text.Encoding.ASCII.GetBytes(common);
                     break;
                 case 1:
-                    byte[] srcBuf = System.Text.Encoding.Default.GetBytes(common);
-                    // Treats the default-code-page bytes as GBK and converts them back to the
-                    // default code page.
-                    code = Encoding.Convert(Encoding.GetEncoding("GBK"), Encoding.Default, srcBuf);
+                    // Encodes the text directly as GBK, whatever the default code page is.
+                    code = Encoding.GetEncoding("GBK").GetBytes(common);
                     break;
                 case 2:
                     code = Encoding.Unicode.GetBytes(common);
@@ -376,8 +374,7 @@ namespace PrivaLor.Service
                     code = System.Text.Encoding.ASCII.GetBytes(hw_str);
                     break;
                 case 1:
-                    byte[] srcBuf = System.Text.Encoding.Default.GetBytes(hw_str);
-                    code = Encoding.Convert(Encoding.GetEncoding("GBK"), Encoding.Default, srcBuf);
+                    code = Encoding.GetEncoding("GBK").GetBytes(hw_str);
                     break;
                 case 2:
                     code = Encoding.Unicode.GetBytes(hw_str);
@@ -415,8 +412,7 @@ namespace PrivaLor.Service
                     code = System.Text.Encoding.ASCII.GetBytes(cmd_str);
                     break;
                 case 1:
-                    byte[] srcBuf = System.Text.Encoding.Default.GetBytes(cmd_str);
-                    code = Encoding.Convert(Encoding.GetEncoding("GBK"), Encoding.Default, srcBuf);
+                    code = Encoding.GetEncoding("GBK").GetBytes(cmd_str);
                     break;
                 case 2:
                     code = Encoding.Unicode.GetBytes(cmd_str);
