@@ -163,9 +163,16 @@ namespace PrivaLor.Update
                     }
                     if(transferResult == EnumTransferResult.TFTP_TRANSFER_WIATING)
                     {
-                        // "out time" appears only if the result is still waiting. This overload
-                        // also shows the close button so the user can dismiss the dialog.
-                        await SetResultValue("out time");
+                        // "out time" appears only if the result is still waiting and this dialog
+                        // is still open. The close button is also shown so the user can dismiss it.
+                        await System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
+                        {
+                            if (loadingDialog == this)
+                            {
+                                SipResultTextBlock.Text = "out time";
+                                SipCloseButton.Visibility = System.Windows.Visibility.Visible;
+                            }
+                        });
                     }
 
                 });
