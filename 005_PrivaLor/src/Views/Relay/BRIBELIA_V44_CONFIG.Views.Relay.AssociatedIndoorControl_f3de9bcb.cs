@@ -105,9 +105,10 @@ namespace PrivaLor.Views.Relay
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            if (MainFrame.f?.deviceViewModel == null) return;
+            if (MainFrame.f?.deviceViewModel == null || HouseTypeComb.SelectedValue == null) return;
             // A villa always sends building 0, matching BuildUnit 0 meaning villa.
             string building = (RelayTypeEnum)HouseTypeComb.SelectedValue == RelayTypeEnum.Villa ? "0" : BuildingComb.SelectedValue?.ToString();
+            if (string.IsNullOrEmpty(building)) return;
             // For example: NewSetID:{"SettingType":<enum
             // int>,"AssociateMode":1,"Building":3,"Apartment":101}.
             MainFrame.f.do_custom_cmd(MainFrame.CurrentDevice, 10000, $"NewSetID:{{\"SettingType\":{(int)HouseTypeComb.SelectedValue},\"AssociateMode\":1,\"Building\":{building},\"Apartment\":{ApartmentComb.SelectedValue}}}");
@@ -116,7 +117,7 @@ namespace PrivaLor.Views.Relay
         private void HouseTypeComb_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Null while the selection is cleared.
-            if (HouseTypeComb.SelectedValue == null) return;
+            if (HouseTypeComb.SelectedValue == null || MainFrame.CurrentDevice == null) return;
             int num = villaAp;
             BuildingPanel.Visibility = Visibility.Collapsed;
             if ((RelayTypeEnum)HouseTypeComb.SelectedValue == RelayTypeEnum.Building)
