@@ -35,7 +35,9 @@ namespace PrivaLor.Views.Relay
                 MessageBox.Show(Lang.ReadResxBystrKey("43"), Lang.ReadResxBystrKey("CartList_String14"), MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
-            if (string.IsNullOrEmpty(Interface1.Text.Trim()) || string.IsNullOrEmpty(Interface2.Text.Trim()) || !Regex.IsMatch(Interface1.Text, "[0-9]") || !Regex.IsMatch(Interface2.Text, "[0-9]"))
+            if (string.IsNullOrEmpty(Interface1.Text.Trim()) || string.IsNullOrEmpty(Interface2.Text.Trim()) || !Regex.IsMatch(Interface1.Text, "[0-9]") || !Regex.IsMatch(Interface2.Text, "[0-9]")
+                || !int.TryParse(Interface1.Text.Trim(), out int lock1Time) || !int.TryParse(Interface2.Text.Trim(), out int lock2Time)
+                || lock1Time < 0 || lock1Time > 600 || lock2Time < 0 || lock2Time > 600)
             {
                 MessageBox.Show(string.Format(Lang.ReadResxBystrKey("2023092601"),0,600), Lang.ReadResxBystrKey("CartList_String14"), MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
@@ -43,7 +45,7 @@ namespace PrivaLor.Views.Relay
             // An IsAssociatedOutdoor of 0 sends AssociateMode 2; any other value sends 3. For
             // example: LockTime:{"AssociateMode":2,"Lock1Time":5,"Lock2Time":10}.
             int associateMode = (byte)MainFrame.f.MainVM.IsAssociatedOutdoor == 0 ? 2 : 3;
-            MainFrame.f.do_custom_cmd(dev, 10000, $"LockTime:{{\"AssociateMode\":{associateMode},\"Lock1Time\":{int.Parse(Interface1.Text)},\"Lock2Time\":{int.Parse(Interface2.Text)}}}");
+            MainFrame.f.do_custom_cmd(dev, 10000, $"LockTime:{{\"AssociateMode\":{associateMode},\"Lock1Time\":{lock1Time},\"Lock2Time\":{lock2Time}}}");
         }
 
         /// <summary>
