@@ -142,7 +142,7 @@ namespace PrivaLor
         /// </summary>
         private async void PushResource_Click(object sender, RoutedEventArgs e)
         {
-            if (string.IsNullOrEmpty(ResourcePath.Text))
+            if (string.IsNullOrEmpty(ResourcePath.Text) || !Directory.Exists(ResourcePath.Text))
             {
                 MessageBox.Show(Lang.ReadResxBystrKey("2023121907"), Lang.ReadResxBystrKey("CartList_String14"), MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
