@@ -17,6 +17,9 @@ namespace Data
         /// </summary>
         private string path = AppDomain.CurrentDomain.BaseDirectory + "data\\update_history.bin";
 
+        //上次读取历史文件是否失败
+        private bool readFailed = false;
+
         //只允许反序列化升级历史记录相关类型
         private sealed class Update_historyListBinder : SerializationBinder
         {
@@ -39,6 +42,7 @@ namespace Data
         private List<Update_history> ReadListMethod()
         {
             List<Update_history> list = new List<Update_history>();
+            readFailed = false;
             if (!File.Exists(path)) return list;
             FileStream fs = new FileStream(path, FileMode.Open);
             try
@@ -48,7 +52,7 @@ namespace Data
                 list = (List<Update_history>)formatter.Deserialize(fs);
             }
             catch (Exception)
-            { }
+            { readFailed = true; }
             finally
             {
                 fs.Close();
@@ -155,6 +159,7 @@ namespace Data
             update_history.success = (dev_info.result ? 1 : 0).ToString();
 
             var list = ReadListMethod();
+            if (readFailed) return;
             list.Add(update_history);
             WriteListMethod(list);
 

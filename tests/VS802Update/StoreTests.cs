@@ -70,6 +70,15 @@ namespace Intercom.Tests.VS802Update
         }
 
         [Fact]
+        public void FileModeHistoryThatDoesNotReadIsNotOverwritten()
+        {
+            var agency = In<Update_historyAgency>("File");
+            File.WriteAllBytes(AppDomain.CurrentDomain.BaseDirectory + "data/update_history.bin", new byte[] { 1, 2, 3 });
+            agency.Add(new DEVICE_INFO { dest_addr = new byte[] { 0x12, 1, 2, 3, 4, 5 }, result = true });
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(AppDomain.CurrentDomain.BaseDirectory + "data/update_history.bin"));
+        }
+
+        [Fact]
         public void MySqlModeFiltersAndEmptiesDevices()
         {
                         Sql("delete from equipment; insert into equipment (equip_type,equip_number,IP,protocol) values ('12','0102030405','127.0.0.2','V1.4'),('31','0102030405','127.0.0.3','')");
