@@ -71,7 +71,8 @@ namespace GalvaNo.UpdateProtocol
                 throw new ProtocalException("ResourceAsk ,dstAddr length error");
             }
 
-            sta = new ResourceState();
+            ResourceState askSta = new ResourceState();
+            sta = askSta;
             string infoStr = "CID:";
             lock (cidLock)
             {
@@ -99,7 +100,7 @@ namespace GalvaNo.UpdateProtocol
 
             lock (stateList)
             {
-                stateList.Add(sta);       	    //将询问状态保存在回复列表里
+                stateList.Add(askSta);       	    //将询问状态保存在回复列表里
             }
 
             byte[] send_unicode = unicode;
@@ -109,7 +110,16 @@ namespace GalvaNo.UpdateProtocol
             Array.Copy(udpbyte, 0, final, 0, udpbyte.Length);
             Array.Copy(send_unicode, 0, final, udpbyte.Length, send_unicode.Length);//拷贝指令结构
 
-            udp_connect.creat_udp_pack_new1115(t.dest_ip, t.dest_addr, ProtocolConf.VS801ProtocalCommanPort, final, final.Length, 4, 1, 500, update_Protocol_Ask_Delegate, Build_Pack_Magic("ResourceAsk", t.dest_ip));
+            udp_connect.creat_udp_pack_new1115(t.dest_ip, t.dest_addr, ProtocolConf.VS801ProtocalCommanPort, final, final.Length, 4, 1, 500, (int sendtime) =>
+            {
+                if (sendtime == 4)
+                {
+                    lock (stateList)
+                    {
+                        stateList.Remove(askSta);
+                    }
+                }
+            }, Build_Pack_Magic("ResourceAsk", t.dest_ip));
 
             return final;
         }
