@@ -83,10 +83,17 @@ namespace ResConvert
 
         public async static void SaveToJpegAsync(string bmpPath, FileStream fs, int w, int h, int maxSize)
         {
-            await Task.Run(() =>
-                {
-                    SaveToJpeg(bmpPath, fs, w, h, maxSize);
-                });
+            try
+            {
+                await Task.Run(() =>
+                    {
+                        SaveToJpeg(bmpPath, fs, w, h, maxSize);
+                    });
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(string.Format("convert error:{0}", e.Message));
+            }
             if (convertJpegFinishHandler != null)
             {
                 convertJpegFinishHandler(fs);
