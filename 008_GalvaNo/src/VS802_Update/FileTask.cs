@@ -373,11 +373,14 @@ namespace VS802_Update
             update_finish = true;
             aTimer.Close();
             aTimer.Dispose();
-            if (autoreset != null)
+            lock (File_task_Queue)
             {
-                autoreset.Set();
-                autoreset.Dispose();
-                autoreset = null;
+                if (autoreset != null)
+                {
+                    autoreset.Set();
+                    autoreset.Dispose();
+                    autoreset = null;
+                }
             }
         }
         public void set_task_stat(FILE_TASK_STATE stat)
@@ -393,8 +396,14 @@ namespace VS802_Update
         /// </summary>
         public void send_msg(FILE_TASK_MSG msg)
         {
-            File_task_Queue.Add(msg);
-            autoreset.Set();
+            lock (File_task_Queue)
+            {
+                File_task_Queue.Add(msg);
+                if (autoreset != null)
+                {
+                    autoreset.Set();
+                }
+            }
         }
         /// <summary>
         /// Handles messages strictly in order and removes each only after it is processed; once
@@ -420,11 +429,19 @@ namespace VS802_Update
                     {
                         break;
                     }
-                    if (File_task_Queue[0] != null)
+                    FILE_TASK_MSG cur_msg;
+                    lock (File_task_Queue)
                     {
-                        File_Task_Msg_deal(File_task_Queue[0]);
+                        cur_msg = File_task_Queue[0];
                     }
-                    File_task_Queue.RemoveAt(0);
+                    if (cur_msg != null)
+                    {
+                        File_Task_Msg_deal(cur_msg);
+                    }
+                    lock (File_task_Queue)
+                    {
+                        File_task_Queue.RemoveAt(0);
+                    }
                 }
             }
         }
@@ -569,7 +586,7 @@ namespace VS802_Update
                             task_desc.dest_data_port = revmsg.argc[27];
                             task_desc.dest_data_port <<= 8;
                             task_desc.dest_data_port |= revmsg.argc[26];
-                            Start_timer();
+                            Reset_timer();
                             set_task_stat(FILE_TASK_STATE.STA_TRANSFERING);
                         }
                         else
@@ -751,6 +768,10 @@ namespace VS802_Update
                             {
                                 task_result = Protocol.FILE_FLAG.FILE_FLAG_ERRO;
                             }
+                            break;
+                        case FILE_TASK_STATE.STA_WAIT_PROTOCOL_REPLY:
+                            udp_connect.remove_pack(task_desc.dest_ip, Build_Pack_Magic("ProtocolAsk"));
+                            task_result = Protocol.FILE_FLAG.FILE_FLAG_ERRO;
                             break;
                         default:
                             // Logs that an end command arrived in an unexpected state.
