@@ -111,6 +111,16 @@ namespace Intercom.Tests.GalvaNo
         }
 
         [Fact]
+        public void UnansweredDeveloperModeCanBeAskedAgain()
+        {
+            bool? result = null;
+            Manage.Developer_Control("admin", "secret", "", "127.0.0.3", device.Addr, Protocol.DEVELOPER_CONTROL.DEVELOPER_ENTER, (ip, addr, type, ok) => result = ok);
+            WaitFor(() => result != null);
+            Assert.False(result);
+            Assert.True(Manage.Developer_Control("admin", "secret", "", "127.0.0.2", device.Addr, Protocol.DEVELOPER_CONTROL.DEVELOPER_ENTER, (ip, addr, type, ok) => result = ok));
+        }
+
+        [Fact]
         public void CancelledSearchEndsAfterTheFirstAddress()
         {
             List<DEVICE_BASE_INFO> found = null;

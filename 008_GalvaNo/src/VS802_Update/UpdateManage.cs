@@ -289,6 +289,7 @@ namespace VS802_Update
                     return;
             }
 
+            developer_flag = false;
             if (developer_callback != null)
             {
                 developer_callback(developer_dest_ip, developer_dest_addr, developer_type, false);
@@ -627,7 +628,7 @@ namespace VS802_Update
             //查找其他文件传输任务
             for (int i = 0; i < file_task_list.Count; i++)
             {
-                if (file_task_list[i].task.task_desc.file_name == file_name)
+                if (file_task_list[i].task.task_desc.local_file_name == file_name)
                 {
                     return false;
                 }
@@ -652,7 +653,7 @@ namespace VS802_Update
                 //查找其他文件传输任务
                 for (int j = 0; j < file_task_list.Count; j++)
                 {
-                    if (file_task_list[j].task.task_desc.file_name == file_list[i])
+                    if (file_task_list[j].task.task_desc.local_file_name == file_list[i])
                     {
                         flag = true;
                         break;
@@ -712,6 +713,10 @@ namespace VS802_Update
             byte[] cid = new byte[4];
             byte[] func = new byte[2];
             System.Array.Copy(buff, 0, cid, 0, 4);
+            if (search_cid == null)
+            {
+                return;
+            }
                     //cid匹配，ip没有出现在设备列表里面
             if (Equals(cid, search_cid, 4))
             {
