@@ -75,7 +75,11 @@ namespace ZalraTec
                 UdpService.RemoveUdpClient(ipEndPoint);
             }
             sendTimer.Dispose();
-            IsClientClose = true;
+            lock (sendList)
+            {
+                IsClientClose = true;
+                Monitor.Pulse(sendList);
+            }
         }
 
         /// <summary>
@@ -403,6 +407,10 @@ namespace ZalraTec
             {
                 lock (sendList)
                 {
+                    if (IsClientClose)
+                    {
+                        break;
+                    }
                     Monitor.Wait(sendList);
 
                     for (int i = 0; i < sendList.Count; i++)
