@@ -81,7 +81,11 @@ namespace ZalraTec
         public void Close()
         {
             commandClient.Close();
-            isClose = true;
+            lock (stateList)
+            {
+                isClose = true;
+                Monitor.Pulse(stateList);
+            }
             //终止发送定时器
             sendTimer.Dispose();
             return;
@@ -191,7 +195,7 @@ namespace ZalraTec
                 Array.Copy(data, data1, data.Length);
                 data1[data.Length] = 0;
 
-                commandClient.SendOne(dstPoint, dstAddr, ResourceAskCommand, data1);
+                commandClient.SendOne(dstPoint, dstAddr, ResourceStaAnswer, data1);
 
                 if (staType == ResourceStateType.Busy ||
                     staType == ResourceStateType.NoSupport ||
@@ -401,7 +405,7 @@ namespace ZalraTec
                 {
                     try
                     {
-                        string str = Encoding.ASCII.GetString(package.Data);
+                        string str = Encoding.UTF8.GetString(package.Data);
                         string[] strs = str.Split(' ');
                         ResourceState unResState = null;
 
@@ -493,6 +497,8 @@ namespace ZalraTec
             {
                 lock (stateList)
                 {
+                    if (isClose)
+                        break;
                     Monitor.Wait(stateList);
 
                     for (int i = 0; i < stateList.Count; i++)
