@@ -23,6 +23,8 @@ namespace ManagerCenter
         }
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
         extern static bool MessageBeep(uint type);
+        [DllImport("user32.dll")]
+        extern static bool DestroyIcon(IntPtr hIcon);
         #region 定义属性
 
         /// <summary>
@@ -125,6 +127,7 @@ namespace ManagerCenter
             newMessageBox.StartPosition = FormStartPosition.CenterScreen;
             newMessageBox.FormBorderStyle = FormBorderStyle.FixedSingle;
             newMessageBox.Paint += new PaintEventHandler(newMessageBox_Paint);
+            newMessageBox.FormClosed += new FormClosedEventHandler(newMessageBox_FormClosed);
             newMessageBox.BackColor = Color.White;
             newMessageBox.MinimizeBox = false;
             newMessageBox.MaximizeBox = false;
@@ -148,7 +151,7 @@ namespace ManagerCenter
             Label ucTitle = new Label();
             ucTitle.Dock = DockStyle.Fill;
             ucTitle.BackColor = Color.Transparent;
-            ucTitle.ForeColor = Color.White;
+            ucTitle.ForeColor = Color.Black;
             ucTitle.Font = new Font("Tahoma", 9, FontStyle.Bold);
             ucTitle.Text = title;
 
@@ -243,6 +246,10 @@ namespace ManagerCenter
             //用于调整Bitmap图像显示大小   
             Image img = new Bitmap(myicon.ToBitmap(), 38, 38);
             pbIcon.Image = img;
+            foreach (IntPtr hIcon in largeIcon)
+                if (hIcon != IntPtr.Zero) DestroyIcon(hIcon);
+            foreach (IntPtr hIcon in smallIcon)
+                if (hIcon != IntPtr.Zero) DestroyIcon(hIcon);
 
             /**
              *Second Form Panel Buttons Panel
@@ -824,6 +831,16 @@ namespace ManagerCenter
             Rectangle rec = new Rectangle(0, 0, canvas.Width - 1, canvas.Height - 1);
             Pen p = new Pen(Color.FromArgb(63, 119, 143), 1);
             graphics.DrawRectangle(p, rec);
+        }
+
+        private static void newMessageBox_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            CYMessageBox box = sender as CYMessageBox;
+            bool removed;
+            lock (CYMessageBox_list_lock)
+                removed = CYMessageBox_list.Remove(box);
+            if (removed)
+                remove_Random_key_element(Convert.ToInt32(box.Tag));
         }
         #endregion
 
