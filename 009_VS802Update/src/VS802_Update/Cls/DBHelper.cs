@@ -21,7 +21,7 @@ namespace VS802_Update.Cls
                 myConnection = new MySqlConnection("Database=vs802_database;Data Source=localhost;User Id=root;Password=YOUR_PASSWORD;Port=3307;CharSet=utf8;");
         }
         /// <summary>
-        /// Only the operateMySql methods take this lock.
+        /// The MySql and operateMySql methods take this lock.
         /// </summary>
         public static object Msql_lock = new object();
         public static MySqlConnection myConnection;
@@ -32,22 +32,25 @@ namespace VS802_Update.Cls
         /// </summary>
         public DataTable MySql(string Cmdsql)
         {
-            DataTable dt = new DataTable();
-            try
+            lock (Msql_lock)
             {
-                if (myConnection.State == ConnectionState.Closed)
-                    myConnection.Open();
-                MySqlDataAdapter dataadpa = new MySqlDataAdapter(Cmdsql, myConnection);
-                dataadpa.Fill(dt);
+                DataTable dt = new DataTable();
+                try
+                {
+                    if (myConnection.State == ConnectionState.Closed)
+                        myConnection.Open();
+                    MySqlDataAdapter dataadpa = new MySqlDataAdapter(Cmdsql, myConnection);
+                    dataadpa.Fill(dt);
                 
-            }
-            catch (Exception ex)
-            {
+                }
+                catch (Exception ex)
+                {
+                    myConnection.Close();
+                    return null;
+                }
                 myConnection.Close();
-                return null;
+                return dt;
             }
-            myConnection.Close();
-            return dt;
         }
         /// <summary>
         /// Same as MySql(string), with parameters bound to the select command. A null array is
@@ -55,23 +58,26 @@ namespace VS802_Update.Cls
         /// </summary>
         public DataTable MySql(string Cmdsql, params MySqlParameter[] parameters)
         {
-            DataTable dt = new DataTable();
-            try
+            lock (Msql_lock)
             {
-                if (myConnection.State == ConnectionState.Closed)
-                    myConnection.Open();
-                MySqlDataAdapter dataadpa = new MySqlDataAdapter(Cmdsql, myConnection);
-                if (parameters != null)
-                    dataadpa.SelectCommand.Parameters.AddRange(parameters);
-                dataadpa.Fill(dt);
-            }
-            catch (Exception)
-            {
+                DataTable dt = new DataTable();
+                try
+                {
+                    if (myConnection.State == ConnectionState.Closed)
+                        myConnection.Open();
+                    MySqlDataAdapter dataadpa = new MySqlDataAdapter(Cmdsql, myConnection);
+                    if (parameters != null)
+                        dataadpa.SelectCommand.Parameters.AddRange(parameters);
+                    dataadpa.Fill(dt);
+                }
+                catch (Exception)
+                {
+                    myConnection.Close();
+                    return null;
+                }
                 myConnection.Close();
-                return null;
+                return dt;
             }
-            myConnection.Close();
-            return dt;
         }
         /// <summary>
         /// Runs a non-query under Msql_lock. An error is not passed to the caller. The connection
