@@ -383,7 +383,6 @@ namespace VS802_Update
         {
             if (isdestroyed == false)
             {
-                isdestroyed = true;
                 destroy();
             }
             else ;
@@ -393,9 +392,8 @@ namespace VS802_Update
         {
             try
             {
-                // Stop sets isdestroyed before calling destroy, so this check makes destroy do
-                // nothing when it is called through Stop. Only the message-thread paths actually
-                // release the event and the callbacks.
+                // This check makes destroy run only once, whether it is called through Stop or
+                // from the message-thread paths.
                 if (isdestroyed == false)
                 {
                     isdestroyed = true;
@@ -950,7 +948,8 @@ namespace VS802_Update
                         case DEVICE_TASK_STATE.STA_WAIT_START_REPLY:
                             udp_connect.remove_pack(devic_desc.dest_ip, Build_Pack_Magic("UpdateStartAsk"));
                             // No file has been sent yet, so the device is told to end straight
-                            // away. The result stays whatever it was set to before.
+                            // away, and the update is reported as an error.
+                            task_result = Protocol.UPDATE_FLAG.UPDATE_FLAG_ERRO;
                             set_task_stat(DEVICE_TASK_STATE.STA_WAIT_END_REPLY);
                             Send_Update_End_Ask();
                             break;
@@ -1641,16 +1640,10 @@ namespace VS802_Update
             {
                 if (list[i].fid.Length == fid.Length)
                 {
-                    for (int j = 0; j < fid.Length; j++)
+                    // Only a fid that matches in every byte counts as taken.
+                    if (Equals(list[i].fid, fid, fid.Length))
                     {
-                        // This returns true as soon as any single byte position matches, not only
-                        // when the whole fid matches. Two fids that share just one byte therefore
-                        // count as taken, so getFid loops until it draws a value that differs from
-                        // every listed fid in both bytes.
-                        if (list[i].fid[j] == fid[j])
-                        {
-                            return true;
-                        }
+                        return true;
                     }
                 }
             }
@@ -1660,12 +1653,9 @@ namespace VS802_Update
             {
                 if (list[i].fid.Length == fid.Length)
                 {
-                    for (int j = 0; j < fid.Length; j++)
+                    if (Equals(list[i].fid, fid, fid.Length))
                     {
-                        if (list[i].fid[j] == fid[j])
-                        {
-                            return true;
-                        }
+                        return true;
                     }
                 }
             }
