@@ -150,7 +150,7 @@ namespace VS802_Update
                     byte[] recovery_bytes = new byte[file_size];
                     fr.Seek(64 * 1024 + 0x3000, System.IO.SeekOrigin.Begin);
                     int recovery_bytes_len = fr.Read(recovery_bytes, 0, (int)file_size);
-                    if (recovery_bytes_len < file_size)
+                    if (file_size == 0 || recovery_bytes_len < file_size)
                     {
                         fr.Close();
                         CYMessageBox.Show(ResourceCulture.GetString("unzip_file_error"));
@@ -224,6 +224,12 @@ namespace VS802_Update
                 fs_app.Close();
                 FileInfo fileinfo = new FileInfo(import_file_name);
                 long fatfs_len = fileinfo.Length - 0X400000;
+                if (fatfs_len < 0)
+                {
+                    fr.Close();
+                    CYMessageBox.Show(ResourceCulture.GetString("unzip_file_error"));
+                    return false;
+                }
                 byte[] fatfs_bytes = new byte[fatfs_len];
                 fr.Seek(0X400000, System.IO.SeekOrigin.Begin);
                 int fatfs_bytes_len1 = fr.Read(fatfs_bytes, 0, (int)fatfs_len);
@@ -259,7 +265,11 @@ namespace VS802_Update
 
             try
             {
-                Fatfs_Lib_Init(fatfs, (uint)fatfs.Length, fatfs_init);
+                if (Fatfs_Lib_Init(fatfs, (uint)fatfs.Length, fatfs_init) != FRESULT.FR_OK)
+                {
+                    CYMessageBox.Show(ResourceCulture.GetString("unzip_file_fail"));
+                    return false;
+                }
             }
             catch 
             {
@@ -300,6 +310,11 @@ namespace VS802_Update
         private bool Creat_folder(string path)
         {
             FRESULT fr = f_opendir(path);
+            if (fr != FRESULT.FR_OK)
+            {
+                CYMessageBox.Show(ResourceCulture.GetString("unzip_file_error"));
+                return false;
+            }
             byte[] name = new byte[256];
             byte[] atr = new byte[2];
             uint name_len = 0;
