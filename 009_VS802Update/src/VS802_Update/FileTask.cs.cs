@@ -202,7 +202,6 @@ namespace VS802_Update
         {
             if (!this.isdestroyed)
             {
-                this.isdestroyed = true;
                 destroy();
             }
         }
@@ -222,6 +221,7 @@ namespace VS802_Update
                     aTimer.Elapsed -= new System.Timers.ElapsedEventHandler(Time_out_Deal);
                     aTimer.Close();
                     aTimer.Dispose();
+                    mutex_File_task_Queue.WaitOne();
                     if (this.autoreset != null)
                     {
                         // This wakes the worker thread if it is blocked on an empty queue, so it
@@ -231,6 +231,7 @@ namespace VS802_Update
                         this.autoreset.Dispose();
                         this.autoreset = null;
                     }
+                    mutex_File_task_Queue.ReleaseMutex();
                     this.file_task_finish_deal = null;
                     this.file_task_progress_deal = null;
                 }
@@ -562,7 +563,10 @@ namespace VS802_Update
             mutex_File_task_Queue.WaitOne();
             File_task_Queue.Add(msg);
 
-            autoreset.Set();
+            if (autoreset != null)
+            {
+                autoreset.Set();
+            }
 
             mutex_File_task_Queue.ReleaseMutex();
         }
@@ -919,6 +923,11 @@ namespace VS802_Update
                                 this.task_result = FILE_FLAG.FILE_FLAG_ERRO;
                             }
                             break;
+                        case FILE_TASK_STATE.STA_WAIT_PROTOCOL_REPLY:
+                            udp_connect.remove_pack(task_desc.dest_ip, Build_Pack_Magic("ProtocolAsk"));
+
+                            this.task_result = FILE_FLAG.FILE_FLAG_ERRO;
+                            break;
                         default:
                             this.task_result = FILE_FLAG.FILE_FLAG_ERRO;
                             LogWrite.Add_log_unusual($"File_Task_Msg_deal出错： case FILE_TASK_MSG_VAL.MSG_FILE_END_ASK;get_task_stat {get_task_stat().ToString()}");
@@ -1017,6 +1026,18 @@ namespace VS802_Update
 
                             //DM方很少发起开始和结束
                             break;
+                        case FILE_TASK_STATE.STA_WAIT_PROTOCOL_REPLY:
+                            this.task_result = FILE_FLAG.FILE_FLAG_ERRO;
+
+                            udp_connect.remove_pack(task_desc.dest_ip, Build_Pack_Magic("ProtocolAsk"));
+
+                            if (this.file_task_finish_deal != null)
+                            {
+                                this.file_task_finish_deal(task_desc, task_result);
+                            }
+                            destroy();
+                            set_task_stat(FILE_TASK_STATE.STA_NORMOAL_STANDBY);
+                            break;
                         default:
 
                             break;
@@ -1102,7 +1123,19 @@ namespace VS802_Update
         private bool sock_s_deal(object arg)
         {
             Thread.CurrentThread.IsBackground = true;
-            SendFile(task_desc.local_file_name); return true;
+            try
+            {
+                SendFile(task_desc.local_file_name);
+            }
+            finally
+            {
+                // An incomplete send closes the socket so the receive side stops waiting.
+                if (transfer_len < task_desc.file_len)
+                {
+                    clientSocket.Close();
+                }
+            }
+            return true;
         }
 
         /// <summary>
