@@ -36,8 +36,8 @@ namespace VS802_Update
             }
             else
             {
-                int count = Convert.ToInt32(send_count.Text.ToString());
-                if (count < 1 || count > MainWindow.transfer_limit_devices)
+                int count;
+                if (!int.TryParse(send_count.Text.ToString(), out count) || count < 1 || count > MainWindow.transfer_limit_devices)
                 {
                     CYMessageBox.Show(out_of_range);
                 }
