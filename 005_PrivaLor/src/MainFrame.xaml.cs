@@ -584,10 +584,7 @@ namespace PrivaLor
                                 }
                             case 1:
                                 {
-                                    Encoding gb2312 = Encoding.GetEncoding("GBK");
-                                    byte[] cmArray = Encoding.Convert(Encoding.Default, gb2312, buff, 8, len - 8);
-
-                                    received_cmd = Encoding.Default.GetString(cmArray);
+                                    received_cmd = Encoding.GetEncoding("GBK").GetString(buff, 8, len - 8);
                                     break;
                                 }
                             case 2:
