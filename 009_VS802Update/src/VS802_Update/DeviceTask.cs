@@ -1688,7 +1688,7 @@ namespace VS802_Update
         {
             for (int i = 0; i < file_info_list1.Count; i++)
             {
-                if (file_info_list1[i].file_name == file_name)
+                if (file_info_list1[i].local_file_name == file_name)
                 {
                     return true;
                 }
@@ -1697,7 +1697,7 @@ namespace VS802_Update
 
             for (int i = 0; i < file_info_list2.Count; i++)
             {
-                if (file_info_list2[i].file_name == file_name)
+                if (file_info_list2[i].local_file_name == file_name)
                 {
                     return true;
                 }
