@@ -1,4 +1,4 @@
-// GalvaNo's window, missing from the first commit; written from its callers (Program.Main, UpdateManage, FileTask).
+// GalvaNo's window, started by Program.Main; it drives UpdateManage.
 // It searches the devices, updates the checked ones with a chosen file, switches developer mode and pushes a
 // resource image; in command-line mode (Config.PCUpdateFlag) it updates the devices of data\updatelist.bin and exits.
 using System;
