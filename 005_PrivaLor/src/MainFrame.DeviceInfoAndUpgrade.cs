@@ -596,8 +596,8 @@ namespace PrivaLor
 
                         up.Title = item.IP + "      " + Lang.ReadResxBystrKey("ShowProgressBar_label1");
                         up.SetTitle(up.Title);
-                        bool? whymainrequrstapp = up.ShowDialog();
-                        LogWrite.Add_log_upgrade("升级窗口结果:" + whymainrequrstapp);
+                        bool? dialogResult = up.ShowDialog();
+                        LogWrite.Add_log_upgrade("升级窗口结果:" + dialogResult);
                         if (resutl)
                         {
                             successList.Add(item);
@@ -747,8 +747,8 @@ namespace PrivaLor
 
                     up.Title = item.IP + "      " + Lang.ReadResxBystrKey("ShowProgressBar_label1");
                     up.SetTitle(up.Title);
-                    bool? whymainrequrstapp = up.ShowDialog();
-                    LogWrite.Add_log_upgrade("升级窗口结果:" + whymainrequrstapp);
+                    bool? dialogResult = up.ShowDialog();
+                    LogWrite.Add_log_upgrade("升级窗口结果:" + dialogResult);
                     if (resutl)
                     {
                         successList.Add(item);
@@ -887,8 +887,8 @@ namespace PrivaLor
         private void printUpdateResultMethod(List<Equipment> successlist, List<Equipment> sendfail_equip)
         {
             string caption = Lang.ReadResxBystrKey("menuMessageTitle");
-            string activeComeIOff = Lang.ReadResxBystrKey("DealRemoteManage_undatefinish");
-            string HereYouHave = Lang.ReadResxBystrKey("DealRemoteManage_undatefinish2");
+            string upgradeFinished = Lang.ReadResxBystrKey("DealRemoteManage_undatefinish");
+            string allUpgraded = Lang.ReadResxBystrKey("DealRemoteManage_undatefinish2");
             string successfulUpdate = Lang.ReadResxBystrKey("DealRemoteManage_undatesuccess");
             string upateFaile = Lang.ReadResxBystrKey("DealRemoteManage_undatefail");
             string falseDevice = Lang.ReadResxBystrKey("DealRemoteManage_undatefaildevice");
@@ -904,12 +904,12 @@ namespace PrivaLor
                     faildeviceStr += sendfail_equip[i].BUDname + " ";
                 }
 
-                MessageBox.Show(String.Format("{0}\n{1}{2}{3}{4}\n{5}{6}\n{7}", activeComeIOff, String.Empty, String.Empty, String.Empty, upateFaile, falseDevice, faildeviceStr, Suggest)
+                MessageBox.Show(String.Format("{0}\n{1}{2}{3}{4}\n{5}{6}\n{7}", upgradeFinished, String.Empty, String.Empty, String.Empty, upateFaile, falseDevice, faildeviceStr, Suggest)
                     , caption, MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
             else
             {
-                MessageBox.Show(activeComeIOff + "\n" + String.Empty + HereYouHave, caption, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show(upgradeFinished + "\n" + String.Empty + allUpgraded, caption, MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
         }
 

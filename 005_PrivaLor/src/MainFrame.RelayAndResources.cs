@@ -171,7 +171,7 @@ namespace PrivaLor
 
             // The loading dialog is shown modally through the Dispatcher from a worker task so
             // this handler can carry on and close it later.
-            var tskk = Task.Run(() => { this.Dispatcher.Invoke(() => { loading.ShowDialog(); }); });
+            Task.Run(() => { this.Dispatcher.Invoke(() => { loading.ShowDialog(); }); });
 
             // 将文件推送到share/resource内
             Send_Message send_Message = Send_Message.CreateInstance();
@@ -218,11 +218,11 @@ namespace PrivaLor
 
         private void ResourcePathBut_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.FolderBrowserDialog openFileDialog = new System.Windows.Forms.FolderBrowserDialog();
-            openFileDialog.Description = "Please select a folder";
-            if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog();
+            folderDialog.Description = "Please select a folder";
+            if (folderDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                string path = openFileDialog.SelectedPath;
+                string path = folderDialog.SelectedPath;
                 ResourcePath.Text = path;
             }
         }

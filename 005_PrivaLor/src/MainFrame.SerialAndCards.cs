@@ -532,7 +532,7 @@ namespace PrivaLor
 
                 if (dt == null)
                     return;
-                ObservableCollection<UserInfo> ucorigation = new ObservableCollection<UserInfo>();
+                ObservableCollection<UserInfo> importedUsers = new ObservableCollection<UserInfo>();
                 int count = 1;
                 foreach (DataRow s in dt.Rows)
                 {
@@ -560,15 +560,15 @@ namespace PrivaLor
                     }
                     // IDs are renumbered from 1 in sheet order, so an ID column in the file is not
                     // kept.
-                    ucorigation.Add(new PrivaLor.Model.UserInfo() { ID = (count++).ToString(), Unit = s["Unit"].ToString().Trim(), Floor = s["Floor"].ToString().Trim(), House = s["House"].ToString().Trim(), PhysicalAddress = s["PhysicalAddress"].ToString().Trim(), UserName1 = s["UserName1"].ToString().Trim(), UserName2 = s["UserName2"].ToString().Trim(), AvatarImage = targetProductImage, LogicAddress = s["LogicAddress"].ToString().Trim(), CardNumStr = s["CardNum"].ToString().Trim(), UserPwd = s["UserPwd"].ToString().Trim() });
+                    importedUsers.Add(new PrivaLor.Model.UserInfo() { ID = (count++).ToString(), Unit = s["Unit"].ToString().Trim(), Floor = s["Floor"].ToString().Trim(), House = s["House"].ToString().Trim(), PhysicalAddress = s["PhysicalAddress"].ToString().Trim(), UserName1 = s["UserName1"].ToString().Trim(), UserName2 = s["UserName2"].ToString().Trim(), AvatarImage = targetProductImage, LogicAddress = s["LogicAddress"].ToString().Trim(), CardNumStr = s["CardNum"].ToString().Trim(), UserPwd = s["UserPwd"].ToString().Trim() });
                 }
 
-                int totalCount = ucorigation.Count;
+                int totalCount = importedUsers.Count;
                 ObservableCollection<UserInfo> listImported = new ObservableCollection<UserInfo>();
                 // Each row goes through a check service chosen by connection type, and only rows
                 // it adds to listImported are shown; the rest count as not imported. For example,
                 // 12 rows with 9 accepted report 9 imported and 3 not.
-                foreach (UserInfo item in ucorigation)
+                foreach (UserInfo item in importedUsers)
                 {
                     if (mainVM.CurrentConnectTypeEnum == ConnectTypeEnum.USB)
                     {

@@ -71,7 +71,7 @@ namespace PrivaLor
                             }
                             else
                             {
-                                String Count = SerialOperate.getStr_Com();
+                                String comName = SerialOperate.getStr_Com();
                             }
                         }
                     }
@@ -532,10 +532,10 @@ namespace PrivaLor
             {
                 return;
             }
-            string test = ((GroupItem)(cb.SelectedItem)).Content.ToString();
+            string deviceNumber = ((GroupItem)(cb.SelectedItem)).Content.ToString();
             // The chosen item's text must parse as 0 to 255. It becomes the third byte of the
             // destination address used by the next send.
-            WelnonorCMD.DestAdd[2] = byte.Parse(test);
+            WelnonorCMD.DestAdd[2] = byte.Parse(deviceNumber);
             byte[] data = { 0x01, 0x00, 0x2B, 0x01 };//发送一副本机地址
             SerialOperate.sendMsg((byte)81, WelnonorCMD.DestAdd, data, (ushort)136);
 

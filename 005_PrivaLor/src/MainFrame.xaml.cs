@@ -162,8 +162,8 @@ namespace PrivaLor
                         };
 
                         // Encoding转换
-                        Encoding gb2312 = Encoding.GetEncoding("GBK");
-                        string buff_str = gb2312.GetString(name);
+                        Encoding gbk = Encoding.GetEncoding("GBK");
+                        string buff_str = gbk.GetString(name);
                         try
                         {
                             if (buff_str.Contains("\r\n"))
@@ -363,7 +363,7 @@ namespace PrivaLor
                 case UDP_CMD.WRITE_ID:
                     if (len < 8) break;
                     udpConnect.remove_pack(devSelected.IP, "write_id");
-                    int as1 = buff[7];
+                    int writeIdResult = buff[7];
                     break;
                 case UDP_CMD.WRITE_KEY:
                     udpConnect.remove_pack(devSelected.IP, "write_key");

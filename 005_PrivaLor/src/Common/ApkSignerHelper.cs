@@ -16,8 +16,8 @@ namespace PrivaLor.Common
             try
             {
                 //用于判断apk文件路径是否为中文  false否 true是
-                bool demo = apkPath.Any(c => c > 127);
-                if (demo)
+                bool hasNonAscii = apkPath.Any(c => c > 127);
+                if (hasNonAscii)
                 {
                     //复制apk到临时文件夹
                     string tempDirectory = Path.Combine(Path.GetTempPath(), "ApkTemp");

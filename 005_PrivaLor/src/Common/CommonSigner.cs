@@ -99,8 +99,8 @@ namespace PrivaLor.Common
                         return false;
                     byte[] b = new byte[size];
                     Array.Copy(contentBytes, offset, b, 0, size);
-                    string shac512 = ComputeSHA256Hex(b);
-                    if (shac512 != item.HashValue)
+                    string sha256 = ComputeSHA256Hex(b);
+                    if (sha256 != item.HashValue)
                     {
                         return false;
                     }

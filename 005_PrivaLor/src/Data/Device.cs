@@ -121,17 +121,17 @@ namespace PrivaLor.Data
         /// <param name="itype">设备类型的Enum</param>
         public Device(int itype)
         {
-            bool demo = false;
+            bool found = false;
             foreach(Device.Type t in Enum.GetValues(typeof(Device.Type)))
             {
                 if(itype == (int) t)
                 {
                     this.itype = itype;
-                    demo = true;
+                    found = true;
                     break;
                 }
             }
-            if(!demo)
+            if(!found)
             {
                 throw new ArgumentException("Invalid parameter!");
             }

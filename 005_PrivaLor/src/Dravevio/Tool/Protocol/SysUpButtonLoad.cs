@@ -222,13 +222,13 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                                 Array.Copy(TheAckData.Data, 12 + 3, Addr, 0, byteCount);
                                 for (int j = 0; j < Addr.Length; j++)
                                 {
-                                    ButtonInfo userInfo = new ButtonInfo();
+                                    ButtonInfo buttonInfo = new ButtonInfo();
                                     // Buttons are numbered 01 to 36, and each room is its byte
                                     // value padded to three digits: a byte of 5 becomes "005".
-                                    userInfo.ID = string.Format("{0:D2}", j + 1);
-                                    userInfo.Build = string.Empty;
-                                    userInfo.Room = (Addr[j]).ToString("D3");
-                                    defaultModel.Add(userInfo);
+                                    buttonInfo.ID = string.Format("{0:D2}", j + 1);
+                                    buttonInfo.Build = string.Empty;
+                                    buttonInfo.Room = (Addr[j]).ToString("D3");
+                                    defaultModel.Add(buttonInfo);
                                 }
                             }
                             break;
