@@ -59,7 +59,7 @@ namespace PrivaLor.Model
                 Device device = new Device(equip.Type);
                 if (device.IsUnitDevice())
                 {
-                    if (equip.Type == 97 || equip.Type == 98)
+                    if (equip.Type == Device.DEV_INDOORPHONE || equip.Type == Device.DEV_SECONDOORSTATION)
                     {
                         numNoteShowStr = Lang.ReadResxBystrKey("lblDeviceInfoRoomNum");
                     }

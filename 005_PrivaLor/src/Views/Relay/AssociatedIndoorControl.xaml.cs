@@ -111,7 +111,7 @@ namespace PrivaLor.Views.Relay
             if (string.IsNullOrEmpty(building)) return;
             // For example: NewSetID:{"SettingType":<enum
             // int>,"AssociateMode":1,"Building":3,"Apartment":101}.
-            MainFrame.f.do_custom_cmd(MainFrame.CurrentDevice, 10000, $"NewSetID:{{\"SettingType\":{(int)HouseTypeComb.SelectedValue},\"AssociateMode\":1,\"Building\":{building},\"Apartment\":{ApartmentComb.SelectedValue}}}");
+            MainFrame.f.do_custom_cmd(MainFrame.CurrentDevice, MainFrame.port, $"NewSetID:{{\"SettingType\":{(int)HouseTypeComb.SelectedValue},\"AssociateMode\":1,\"Building\":{building},\"Apartment\":{ApartmentComb.SelectedValue}}}");
         }
 
         private void HouseTypeComb_SelectionChanged(object sender, SelectionChangedEventArgs e)

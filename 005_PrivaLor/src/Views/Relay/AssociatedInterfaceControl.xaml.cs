@@ -45,7 +45,7 @@ namespace PrivaLor.Views.Relay
             // An IsAssociatedOutdoor of 0 sends AssociateMode 2; any other value sends 3. For
             // example: LockTime:{"AssociateMode":2,"Lock1Time":5,"Lock2Time":10}.
             int associateMode = (byte)MainFrame.f.MainVM.IsAssociatedOutdoor == 0 ? 2 : 3;
-            MainFrame.f.do_custom_cmd(dev, 10000, $"LockTime:{{\"AssociateMode\":{associateMode},\"Lock1Time\":{lock1Time},\"Lock2Time\":{lock2Time}}}");
+            MainFrame.f.do_custom_cmd(dev, MainFrame.port, $"LockTime:{{\"AssociateMode\":{associateMode},\"Lock1Time\":{lock1Time},\"Lock2Time\":{lock2Time}}}");
         }
 
         /// <summary>

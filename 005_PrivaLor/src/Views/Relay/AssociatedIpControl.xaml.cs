@@ -50,10 +50,10 @@ namespace PrivaLor.Views.Relay
             }
             if (string.IsNullOrEmpty(MainFrame.CurrentDevice.CompareVersion))
             {
-                MainFrame.f.do_custom_cmd(dev, 10000, $"NetworkConfig:{{\"ipaddr\":\"{RelayIp.Text}\",\"netmask\":\"{RelayNetmask.Text}\",\"gateway\":\"{dev.Gateway}\"}}");
+                MainFrame.f.do_custom_cmd(dev, MainFrame.port, $"NetworkConfig:{{\"ipaddr\":\"{RelayIp.Text}\",\"netmask\":\"{RelayNetmask.Text}\",\"gateway\":\"{dev.Gateway}\"}}");
             }
             else
-                MainFrame.f.do_custom_cmd(dev, 10000, $"NetworkConfig:{{\"AssociateMode\":3,\"ipaddr\":\"{RelayIp.Text}\",\"netmask\":\"{RelayNetmask.Text}\",\"gateway\":\"{dev.Gateway}\"}}");
+                MainFrame.f.do_custom_cmd(dev, MainFrame.port, $"NetworkConfig:{{\"AssociateMode\":3,\"ipaddr\":\"{RelayIp.Text}\",\"netmask\":\"{RelayNetmask.Text}\",\"gateway\":\"{dev.Gateway}\"}}");
         }
     }
 }

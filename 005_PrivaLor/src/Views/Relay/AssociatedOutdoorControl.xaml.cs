@@ -212,14 +212,14 @@ namespace PrivaLor.Views.Relay
                         b = int.Parse(BuildingComb.SelectedValue.ToString());
                         cmd = "ID(xxxx-xx):" + b.ToString("D4") + "-" + a;
                     }
-                    MainFrame.f.do_custom_cmd(MainFrame.CurrentDevice, 10000, cmd);
+                    MainFrame.f.do_custom_cmd(MainFrame.CurrentDevice, MainFrame.port, cmd);
                 }
                 else
                 {
                     // A gate station always sends building 1000; the command states AssociateMode
                     // 2.
                     info = (RelayTypeEnum)DeviceTypeComb.SelectedValue == RelayTypeEnum.GateStation? "1000": BuildingComb.SelectedValue?.ToString();
-                    MainFrame.f.do_custom_cmd(MainFrame.CurrentDevice, 10000, $"NewSetID:{{\"SettingType\":{(int)DeviceTypeComb.SelectedValue},\"AssociateMode\":2,\"Building\":{info},\"Apartment\":{ApartmentComb.SelectedValue}}}");
+                    MainFrame.f.do_custom_cmd(MainFrame.CurrentDevice, MainFrame.port, $"NewSetID:{{\"SettingType\":{(int)DeviceTypeComb.SelectedValue},\"AssociateMode\":2,\"Building\":{info},\"Apartment\":{ApartmentComb.SelectedValue}}}");
                 }
             }
         }
@@ -272,7 +272,7 @@ namespace PrivaLor.Views.Relay
                     b = int.Parse(value);
                 }
                 string cmd = "ID(xxxx-xx):" + b.ToString("D4") + "-" + int.Parse(a).ToString("D2");
-                MainFrame.f.do_custom_cmd(MainFrame.CurrentDevice, 10000, cmd);
+                MainFrame.f.do_custom_cmd(MainFrame.CurrentDevice, MainFrame.port, cmd);
             }
         }
     }
