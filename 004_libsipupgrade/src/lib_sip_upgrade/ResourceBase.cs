@@ -51,7 +51,7 @@ namespace lib_sip_upgrade
             HttpService httpService = new HttpService(filePath);
             // The HTTP server has to be serving on 8501 before updateRequest goes out. The file
             // URL sent later in updateFileStart points at this port.
-            httpService.HttpUpdateService(Constant.LocalIp, int.Parse("8501"));
+            httpService.HttpUpdateService(Constant.LocalIp, int.Parse(Constant.HttpPort));
             httpService.NotifyTransferProcessEvent += HttpService_NotifyTransferProcessEvent;
             connect = new CommBase();
 
@@ -122,8 +122,8 @@ namespace lib_sip_upgrade
                 }
             };
             string sendData = Newtonsoft.Json.JsonConvert.SerializeObject(model);
-            UdpBufferModel buff = connect.CreatUdpBuff(Constant.RemoteIp, 8500, sendData, model.requestId, "指令" + model.payload.cmd, 500);
-            udpCommon.SendCode(buff.buf, Constant.RemoteIp, 8500);
+            UdpBufferModel buff = connect.CreatUdpBuff(Constant.RemoteIp, Constant.UdpPort, sendData, model.requestId, "指令" + model.payload.cmd, 500);
+            udpCommon.SendCode(buff.buf, Constant.RemoteIp, Constant.UdpPort);
             Console.WriteLine("1.执行升级请求指令");
             NotifyTransferResult(EnumTransferResult.Ongoing);
         }
@@ -159,8 +159,8 @@ namespace lib_sip_upgrade
                 }
             };
             string sendData = Newtonsoft.Json.JsonConvert.SerializeObject(model);
-            UdpBufferModel buff = connect.CreatUdpBuff(Constant.RemoteIp, 8500, sendData, model.requestId, "指令" + model.payload.cmd, 500);
-            udpCommon.SendCode(buff.buf, Constant.RemoteIp, 8500);
+            UdpBufferModel buff = connect.CreatUdpBuff(Constant.RemoteIp, Constant.UdpPort, sendData, model.requestId, "指令" + model.payload.cmd, 500);
+            udpCommon.SendCode(buff.buf, Constant.RemoteIp, Constant.UdpPort);
             Console.WriteLine("2.执行升级文件传输开始指令");
         }
         /// <summary>
@@ -240,8 +240,8 @@ namespace lib_sip_upgrade
                 }
             };
             string sendData = Newtonsoft.Json.JsonConvert.SerializeObject(model);
-            UdpBufferModel buff = connect.CreatUdpBuff(Constant.RemoteIp, 8500, sendData, model.requestId, "指令" + model.payload.cmd, 500);
-            udpCommon.SendCode(buff.buf, Constant.RemoteIp, 8500);
+            UdpBufferModel buff = connect.CreatUdpBuff(Constant.RemoteIp, Constant.UdpPort, sendData, model.requestId, "指令" + model.payload.cmd, 500);
+            udpCommon.SendCode(buff.buf, Constant.RemoteIp, Constant.UdpPort);
             Console.WriteLine("4.执行升级文件传输完成指令");
             NotifyTransferResult(EnumTransferResult.Ongoing);
         }
@@ -367,10 +367,10 @@ namespace lib_sip_upgrade
                 Model.Protocol ProtocolInfo = new Model.Protocol()
                 {
                     type = "http",
-                    port = "8501",
+                    port = Constant.HttpPort,
                     parameter = new Parameter()
                     {
-                        fileUrl = "http://" + Constant.LocalIp + ":8501/" + fileInfo.Name,
+                        fileUrl = "http://" + Constant.LocalIp + ":" + Constant.HttpPort + "/" + fileInfo.Name,
                         token = token
                     }
                 };

@@ -118,7 +118,7 @@ namespace lib_sip_upgrade.Server.UdpServer
             // both are null, so both get recreated on the new IP.
             if (sipBaseUdp == null)
             {
-                IPEndPoint localEP = new IPEndPoint(IPAddress.Parse(ip), 8500); //指定主机服务端IP地址和端口号
+                IPEndPoint localEP = new IPEndPoint(IPAddress.Parse(ip), Constant.UdpPort); //指定主机服务端IP地址和端口号
                 // Binding to a specific local address only receives datagrams sent to that
                 // interface. Parse throws on a malformed IP.
                 sipBaseUdp = new UdpClient(localEP); //启动监听(一直监听端口，监听SPI基础消息)
@@ -126,7 +126,7 @@ namespace lib_sip_upgrade.Server.UdpServer
 
             if (resourceUdp == null)
             {
-                IPEndPoint localEP = new IPEndPoint(IPAddress.Parse(ip), 8600); //指定主机服务端IP地址和端口号
+                IPEndPoint localEP = new IPEndPoint(IPAddress.Parse(ip), Constant.UdpPortResource); //指定主机服务端IP地址和端口号
                 // This socket is bound but never read in this class.
                 resourceUdp = new UdpClient(localEP); //资源固件升级端口
             }
