@@ -13,6 +13,7 @@ using ManagerCenter;
 using ResConvert;
 using VS802_Update;
 using VS802_Update.Cls;
+using ZalraTec;
 using Common = VS802_Update.Cls.Common;
 
 namespace GalvaNo
@@ -269,7 +270,7 @@ namespace GalvaNo
         {
             resource_file = image;
             current_device = device;
-            manage.push.ResourceAsk(new IPEndPoint(IPAddress.Parse(device.dest_ip), 8300), device, type);
+            manage.push.ResourceAsk(new IPEndPoint(IPAddress.Parse(device.dest_ip), ProtocolConf.VS801ProtocalCommanPort), device, type);
         }
 
         // The device answered the resource ask with the size it takes: send Start, then the image as JPEG.
@@ -279,7 +280,7 @@ namespace GalvaNo
             JpegConvert.SaveToJpeg(resource_file, jpeg, sta.Resolution.w, sta.Resolution.h, sta.SizeMax);
             byte[] answer = manage.push.ResourceSendState(sta, PushResource.ResourceStateType.Start);
             byte[] pack = new Header().CommonDataHead(sta.dstAddr, 0x20, 0x11, (short)(answer.Length + 42)).Concat(answer).ToArray();
-            manage.udp_connect2.creat_udp_pack_new1115(ip, sta.dstAddr, 8300, pack, pack.Length);
+            manage.udp_connect2.creat_udp_pack_new1115(ip, sta.dstAddr, ProtocolConf.VS801ProtocalCommanPort, pack, pack.Length);
             manage.file_transfer(sta.FilePath, jpeg.ToArray(), (uint)jpeg.Length, Protocol.FILE_TRANSFER_TYPE.TYPE_DOWMLOAD, ip, Resource_sent, Resource_progress);
         }
 

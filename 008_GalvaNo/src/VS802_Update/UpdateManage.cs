@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading;
 using VS802_Update.Cls;
 using GalvaNo.UpdateProtocol;
+using ZalraTec;
 
 namespace VS802_Update
 {
@@ -100,7 +101,7 @@ namespace VS802_Update
             //打开UDP接收通道
             udp_connect.start_recv();
 
-            udp_connect2 = new Udp_Connect(local_ip, 8300);
+            udp_connect2 = new Udp_Connect(local_ip, ProtocolConf.VS801ProtocalCommanPort);
             //注册UDP消息接收事件
             udp_connect2.udp_recv_delegate = new Udp_Connect.Udp_Recv_Delegate(Udp_Recv_Deal);
             //打开UDP接收通道
@@ -123,7 +124,7 @@ namespace VS802_Update
             //打开UDP接收通道
             udp_connect.start_recv();
 
-            udp_connect2 = new Udp_Connect(local_ip, 8300);
+            udp_connect2 = new Udp_Connect(local_ip, ProtocolConf.VS801ProtocalCommanPort);
             //注册UDP消息接收事件
             udp_connect2.udp_recv_delegate = new Udp_Connect.Udp_Recv_Delegate(Udp_Recv_Deal);
             //打开UDP接收通道
@@ -819,7 +820,7 @@ namespace VS802_Update
                 pak.SrcAddr = head.srcAddr;
 
                 sta = null;
-                if (pak != null && pak.Command == 8336)          //0x0002CABC  回答推送资源的请求消息
+                if (pak != null && pak.Command == PushResource_OrderCode.ResourceAskAnswer)          //回答推送资源的请求消息
                 {
                     try
                     {
@@ -869,7 +870,7 @@ namespace VS802_Update
                                                 byte[] CmdPackage1 = new byte[appData1.Length + pakhead1.Length];
                                                 System.Array.Copy(pakhead1, 0, CmdPackage1, 0, pakhead1.Length);
                                                 System.Array.Copy(appData1, 0, CmdPackage1, pakhead1.Length, appData1.Length);
-                                                udp_connect2.creat_udp_pack_new1115(GalvaNo.MainForm.current_device.dest_ip, GalvaNo.MainForm.current_device.dest_addr, 8300, CmdPackage1, CmdPackage1.Length);
+                                                udp_connect2.creat_udp_pack_new1115(GalvaNo.MainForm.current_device.dest_ip, GalvaNo.MainForm.current_device.dest_addr, ProtocolConf.VS801ProtocalCommanPort, CmdPackage1, CmdPackage1.Length);
                                                 parseResult = true;
                                                 //应答不支持该资源格式
                                                 break;
@@ -1128,7 +1129,7 @@ namespace VS802_Update
 						{
 							Udp_file_Recv_deal(RevInfoQueue[0].remoteIP, RevInfoQueue[0].data, RevInfoQueue[0].len);
 						}
-						else if (RevInfoQueue[0].port == 8300)
+						else if (RevInfoQueue[0].port == ProtocolConf.VS801ProtocalCommanPort)
 						{
 							 Udp_file_Recv_deal_Resource(RevInfoQueue[0].remoteIP, RevInfoQueue[0].data, RevInfoQueue[0].len);
 						}
