@@ -132,7 +132,7 @@ namespace VS802_Update.Cls
                             if (recover_name.Trim(new char[] { '\0' }) == "RECOVERY")
                             {
                                 byte[] recover_buf = new byte[4];
-                                Array.Copy(recover_link, 32 * (int)count, recover_buf, 0, 4);
+                                Array.Copy(recover_link, 32 * count, recover_buf, 0, 4);
                                 recovery_size = BitConverter.ToUInt32(recover_buf, 0);
                                 break;
                             }

@@ -64,7 +64,7 @@ namespace PrivaLor
                         else
                         {//检测设备是否存在
                             SerialOperate serialOperate = new SerialOperate();
-                            int result1 = serialOperate.setSerialPort(cboPorts.Text.ToString());
+                            int result1 = serialOperate.setSerialPort(cboPorts.Text);
                             if (!checkSeriportIsCanOperate(result1)) //检测串口设备状态是否条件进行操作函数
                             {
                                 return;
@@ -527,7 +527,7 @@ namespace PrivaLor
                 return;
             }
             SerialOperate serialOperate = new SerialOperate();
-            int result = serialOperate.setSerialPort(cboPorts.Text.ToString());
+            int result = serialOperate.setSerialPort(cboPorts.Text);
             if (!checkSeriportIsCanOperate(result)) //检测串口设备状态是否条件进行操作函数
             {
                 return;

@@ -198,7 +198,7 @@ namespace PrivaLor.Model
                 mj.AddItem("deviceType", deviceType);
                 string s = mj.ToString();
                 byte[] arr = Encoding.UTF8.GetBytes(s);
-                string plyload = GetIntString((int)100000)+ "01"+GetIntString((short)arr.Length).PadLeft(4, '0');
+                string plyload = GetIntString(100000)+ "01"+GetIntString((short)arr.Length).PadLeft(4, '0');
                 foreach (byte i in arr)
                 {
                     plyload += Convert.ToString(i, 16).PadLeft(2, '0');

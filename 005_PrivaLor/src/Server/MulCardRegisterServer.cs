@@ -56,7 +56,7 @@ namespace PrivaLor.Server
             // is_lift is 1, so a record is 4 or 13 bytes. Buf holds 1520 bytes, so at most 368
             // plain records or 113 lift records fit.
             int is_add_len = is_lift== 0 ? 4 : 13; 
-            int loopCount = (int)cards.Length;
+            int loopCount = cards.Length;
             // The card count is a single byte.
             Buf[46] = (byte)loopCount;
             // Bytes 40-41 hold the body length, low byte first, counted from byte 42. For example,

@@ -188,11 +188,11 @@ namespace VS802_Update
         {
             switch (sendtime)
             {
-                case (int)1:
-                case (int)2:
-                case (int)3:
+                case 1:
+                case 2:
+                case 3:
                     break;
-                case (int)4:
+                case 4:
                     FILE_TASK_MSG msg = new FILE_TASK_MSG();
                     msg.msg = FILE_TASK_MSG_VAL.MSG_PROTOCOL_TIMEOUT;
                     this.send_msg(msg);
@@ -203,11 +203,11 @@ namespace VS802_Update
         {
             switch (sendtime)
             {
-                case (int)1:
-                case (int)2:
-                case (int)3:
+                case 1:
+                case 2:
+                case 3:
                     break;
-                case (int)4:
+                case 4:
                     FILE_TASK_MSG msg = new FILE_TASK_MSG();
                     msg.msg = FILE_TASK_MSG_VAL.MSG_FILE_START_TIMEOUT;
                     this.send_msg(msg);

@@ -334,7 +334,7 @@ namespace VS802_Update
             Array.Copy(fid, 0, buf.buff, buf.len, 2);		//文件标识 源为客户端时为0 ，由文件管理功能获取
             buf.len += 2;
 
-            buf.buff[buf.len++] = (byte)(int)flag;		//文件传输标志
+            buf.buff[buf.len++] = (byte)flag;		//文件传输标志
 
             byte[] _tmp = BitConverter.GetBytes(file_offset);
             Array.Copy(_tmp, 0, buf.buff, buf.len, 4);

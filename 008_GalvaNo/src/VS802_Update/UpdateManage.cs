@@ -247,7 +247,7 @@ namespace VS802_Update
         private void Send_Device_Search_Ask(byte[] cid, byte[] dest_addr, string dev_model, string filter_string)
         {
             Protocol.SEND_BUFF send_buff = Protocol.Creat_DeviceSearch_Pack(cid, dest_addr, dev_model,filter_string);
-            udp_connect.creat_udp_pack(BROCAST_IP, COMMON_PORT, send_buff.buff, (int)send_buff.len, 3, 1, (int)500, Device_Search_Ask_Delegate, "DeviceSearch");
+            udp_connect.creat_udp_pack(BROCAST_IP, COMMON_PORT, send_buff.buff, (int)send_buff.len, 3, 1, 500, Device_Search_Ask_Delegate, "DeviceSearch");
         }
         #endregion
 
@@ -300,7 +300,7 @@ namespace VS802_Update
         private void Send_Developer_Ask(string dest_ip, byte[] cid, byte[] dest_addr, string dev_model, Protocol.DEVELOPER_CONTROL type, string sdp_info)
         {
             Protocol.SEND_BUFF send_buff = Protocol.Creat_UpdateDeveloperAsk_Pack(cid, dest_addr, dev_model, type, sdp_info);
-            udp_connect.creat_udp_pack(dest_ip, COMMON_PORT, send_buff.buff, (int)send_buff.len, 4, 1, (int)500, Device_Developer_Ask_Delegate, "DeveloperAsk");
+            udp_connect.creat_udp_pack(dest_ip, COMMON_PORT, send_buff.buff, (int)send_buff.len, 4, 1, 500, Device_Developer_Ask_Delegate, "DeveloperAsk");
         }
 
         #endregion 
@@ -804,8 +804,8 @@ namespace VS802_Update
 
                 if (!isError)
                 {
-                    long header_len = (long)head.headerLen;
-                    long data_len = (long)head.dataLen;
+                    long header_len = head.headerLen;
+                    long data_len = head.dataLen;
                     if (header_len < 0 || data_len < 0 || header_len + data_len > Math.Min(len, buff.Length))
                         isError = true;
                 }

@@ -410,7 +410,7 @@ namespace VS802_Update
                     uint read_len = 0;
                     try
                     {
-                        f_open_result = f_read(file, (uint)file_size, ref read_len);
+                        f_open_result = f_read(file, file_size, ref read_len);
                     }
                     catch
                     {

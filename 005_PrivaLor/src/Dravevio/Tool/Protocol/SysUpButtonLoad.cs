@@ -118,7 +118,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
             {
                 string ComName = SerialOperate.getStr_Com();
                 LogWrite.Add_log_common("Restart------------------------- " + ComName + "\n\r");
-                SerialOperate.Comm.ResetSerialPort(ComName as string);
+                SerialOperate.Comm.ResetSerialPort(ComName);
                 val = SerialOperate.sendMsg(80, WelnonorCMD.DestAdd, cmd);
             }
             return val;
@@ -139,7 +139,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
             {
                 string ComName = SerialOperate.getStr_Com();
                 LogWrite.Add_log_common("Restart------------------------- " + ComName + "\n\r");
-                SerialOperate.Comm.ResetSerialPort(ComName as string);
+                SerialOperate.Comm.ResetSerialPort(ComName);
                 val = SerialOperate.sendMsg(80, WelnonorCMD.DestAdd, cmd);
             }
             return val;

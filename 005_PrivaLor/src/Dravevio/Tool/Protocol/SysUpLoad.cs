@@ -257,7 +257,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
 
                     if (cnt > 0)
                     {
-                        ProgressMonitor dialog = new ProgressMonitor(MainFrame.f, Lang.ReadResxBystrKey("SysUpLoadingUsername"), string.Format(Lang.ReadResxBystrKey("SysUpLoadingCompled") + "0/{0}", cnt), 0, (int)cnt);
+                        ProgressMonitor dialog = new ProgressMonitor(MainFrame.f, Lang.ReadResxBystrKey("SysUpLoadingUsername"), string.Format(Lang.ReadResxBystrKey("SysUpLoadingCompled") + "0/{0}", cnt), 0, cnt);
                         dialog.setMillisToDecideToPopup(0);
                         dialog.setProgress(0);
                         dialog.Show();
@@ -471,7 +471,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                     tablePassword = cnt;
                     if (cnt > 0)
                     {
-                        ProgressMonitor dialog = new ProgressMonitor(MainFrame.f, Lang.ReadResxBystrKey("SysUpLoadingPassword"), string.Format(Lang.ReadResxBystrKey("SysUpLoadingCompled") + "0/{0}", cnt), 0, (int)cnt);
+                        ProgressMonitor dialog = new ProgressMonitor(MainFrame.f, Lang.ReadResxBystrKey("SysUpLoadingPassword"), string.Format(Lang.ReadResxBystrKey("SysUpLoadingCompled") + "0/{0}", cnt), 0, cnt);
                         dialog.setMillisToDecideToPopup(0);
                         dialog.setProgress(0);
                         dialog.Show();
@@ -669,7 +669,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                     tableUserCardCount = cnt;
                     if (cnt > 0)
                     {
-                        ProgressMonitor dialog = new ProgressMonitor(MainFrame.f, Lang.ReadResxBystrKey("SysUpLoadingUserCard"), string.Format(Lang.ReadResxBystrKey("SysUpLoadingCompled") + "{0}/{1}", 0, cnt), 0, (int)cnt);
+                        ProgressMonitor dialog = new ProgressMonitor(MainFrame.f, Lang.ReadResxBystrKey("SysUpLoadingUserCard"), string.Format(Lang.ReadResxBystrKey("SysUpLoadingCompled") + "{0}/{1}", 0, cnt), 0, cnt);
                         dialog.setMillisToDecideToPopup(0);
                         dialog.setProgress(0);
                         dialog.Show();
