@@ -1406,9 +1406,7 @@ namespace VS802_Update
             string[] NewGuidStr = (System.Guid.NewGuid().ToString().Split('-'));
 
             uint number = uint.Parse(NewGuidStr[0], System.Globalization.NumberStyles.AllowHexSpecifier);
-            byte[] encrypted = System.BitConverter.GetBytes(number);
-
-            return encrypted;
+            return System.BitConverter.GetBytes(number);
         }
 
         public byte[] Get_fid()
@@ -1416,9 +1414,7 @@ namespace VS802_Update
             string[] NewGuidStr = (System.Guid.NewGuid().ToString().Split('-'));
 
             ushort number = ushort.Parse(NewGuidStr[1], System.Globalization.NumberStyles.AllowHexSpecifier);
-            byte[] encrypted = System.BitConverter.GetBytes(number);
-
-            return encrypted;
+            return System.BitConverter.GetBytes(number);
         }
 
         private string Get_SDP_value(string src_str, string search_str)

@@ -12,10 +12,7 @@ namespace lib_sip_upgrade.Common
         public UdpBufferModel CreatUdpBuff(string ip, int port, string json, string magic, string opNote, int resendTime = Constant.UdpFrameTimeout)
         {
             var sendBuf = Encoding.UTF8.GetBytes(json);
-            var remoteIp = ip;
-            var successFun = (UdpReceiveSuccess)null;
-            var model = CreatUdpBuff(sendBuf, sendBuf.Length, remoteIp, port, 3, resendTime, 0, magic, null, successFun);
-            return model;
+            return CreatUdpBuff(sendBuf, sendBuf.Length, ip, port, 3, resendTime, 0, magic, null, null);
         }
 
         public UdpBufferModel CreatUdpBuff(byte[] sendBuff, int datalength, string remoteIP, int Port, int sendnum, int delaytime, int sequence, string magic, UdpDelegate fun, UdpReceiveSuccess fun_success)

@@ -82,7 +82,6 @@ namespace PrivaLor.Dravevio.Tool.Protocol
         /// </summary>
         private int GetUnicodeByteLength(byte[] code, int offset)
         {
-            int num = 0;
             if (code == null)
             {
                 return 0;
@@ -99,8 +98,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                     break;
                 }
             }
-            num = i;
-            return num;
+            return i;
         }
 
         ///////

@@ -100,7 +100,6 @@ namespace PrivaLor.Dravevio.Tool.Protocol
         /// </summary>
         private int GetUnicodeByteLength(byte[] code, int offset)
         {
-            int temp=0;
             if (code == null)
             {
                 return 0;
@@ -122,8 +121,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                     }
                 }
             }
-            temp = i;
-            return temp;
+            return i;
         }
 
 
