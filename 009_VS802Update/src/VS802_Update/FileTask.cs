@@ -777,7 +777,7 @@ namespace VS802_Update
                             }
 
                             // The state changes only after a TCP transfer returns. A failure
-                            // timeout posted at 695 is handled after this line, so it finds
+                            // timeout posted above is handled after this line, so it finds
                             // STA_TRANSFERING and leads to the file-end request.
                             set_task_stat(FILE_TASK_STATE.STA_TRANSFERING);
                         }
