@@ -21,8 +21,7 @@ namespace PrivaLor.Service
             if (int.TryParse(((ListViewItem)x).SubItems[this.col].Text, out val)
                 && int.TryParse(((ListViewItem)y).SubItems[this.col].Text, out val))
             {
-                // Equal numbers return 0, so two rows with the same value
-                // compare as equal.
+                // Equal numbers return 0, so two rows with the same value compare as equal.
                 val = int.Parse(((ListViewItem)x).SubItems[this.col].Text).CompareTo(int.Parse(((ListViewItem)y).SubItems[this.col].Text));
             }
             else
