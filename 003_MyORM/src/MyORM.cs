@@ -291,11 +291,11 @@ namespace MyORM
                         }
                     }
 
-                    foreach (DataRow reader in myDataTable.Rows)
+                    foreach (DataRow row in myDataTable.Rows)
                     {
                         object myRowObject;
                         myRowObject = System.Activator.CreateInstance(ObjectType);
-                        if (this.InnerReadValues(myRowObject, this.GetBindInfo(ObjectType), reader) > 0)
+                        if (this.InnerReadValues(myRowObject, this.GetBindInfo(ObjectType), row) > 0)
                         {
                             myRetArray.Add(myRowObject);
                         }
@@ -535,9 +535,9 @@ namespace MyORM
         /// </summary>
         /// <param name="ObjInstance">包含要填充的属性的一个实例例</param>
         /// <param name="info">绑定信息，其中包含了字段和属性对应信息以及属性类型</param>
-        /// <param name="reader">数据源的一个读取器</param>
+        /// <param name="row">数据源的一行</param>
         /// <returns>执行成功赋值的次数</returns>		
-        private int InnerReadValues(object ObjInstance, TableBindInfo info, DataRow reader)
+        private int InnerReadValues(object ObjInstance, TableBindInfo info, DataRow row)
         {
             if (ObjInstance == null)
             {
@@ -549,9 +549,9 @@ namespace MyORM
                 throw new ArgumentNullException("info");
             }
 
-            if (reader == null)
+            if (row == null)
             {
-                throw new ArgumentNullException("reader");
+                throw new ArgumentNullException("row");
             }
 
             int iRetCount;
@@ -571,7 +571,7 @@ namespace MyORM
                 }
 
                 object oReadValue;
-                oReadValue = reader[eachFixedField.FieldIndex];
+                oReadValue = row[eachFixedField.FieldIndex];
                 oReadValue = eachFixedField.FromDataBase(oReadValue);
 
                 eachFixedField.Property.SetValue(ObjInstance, oReadValue, null);

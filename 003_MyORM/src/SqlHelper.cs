@@ -297,7 +297,7 @@ namespace MyORM
 			try
 			{
 				bool Conn_Open=false;
-				int RoleId=0;
+				int result=0;
 				conn = new SqlConnection(ConnString);
 				SqlCommand cmd = new SqlCommand(strStoredProcedure, conn);
 				cmd.CommandType = CommandType.StoredProcedure;
@@ -313,12 +313,12 @@ namespace MyORM
 				// DBNull; both leave the result at 0. A value that does not fit in Int32 throws
 				// and also returns 0, so 0 cannot be told apart from failure.
 				if(Tempobj!=null&&Tempobj!=DBNull.Value)
-				{RoleId=Convert.ToInt32(Tempobj);}
+				{result=Convert.ToInt32(Tempobj);}
 				if(Conn_Open==true)
 				{
 					conn.Close();
 				}				
-				return RoleId;
+				return result;
 			}
 			catch(Exception)
 			{if(conn!=null) conn.Close(); return 0;}
@@ -330,7 +330,7 @@ namespace MyORM
 			try
 			{
 				bool Conn_Open=false;
-				int RoleId=0;
+				int result=0;
 				conn = new SqlConnection(ConnString);
 				SqlCommand cmd = new SqlCommand(strStoredProcedure, conn);
 				cmd.CommandType = CommandType.StoredProcedure;
@@ -353,12 +353,12 @@ namespace MyORM
 				}
 				Tempobj=cmd.ExecuteScalar();
 				if(Tempobj!=null&&Tempobj!=DBNull.Value)
-				{RoleId=Convert.ToInt32(Tempobj);}
+				{result=Convert.ToInt32(Tempobj);}
 				if(Conn_Open==true)
 				{
 					conn.Close();
 				}				
-				return RoleId;
+				return result;
 			}
 			catch(Exception)
 			{if(conn!=null) conn.Close(); return 0;}
@@ -369,7 +369,7 @@ namespace MyORM
 			try
 			{
 				bool Conn_Open=false;
-				string RoleId="";
+				string result="";
 				conn = new SqlConnection(ConnString);
 				SqlCommand cmd = new SqlCommand(strStoredProcedure, conn);
 				cmd.CommandType = CommandType.StoredProcedure;
@@ -394,12 +394,12 @@ namespace MyORM
 				// No rows or a NULL value leave the empty string, which is also what an error
 				// returns.
 				if(Tempobj!=null&&Tempobj!=DBNull.Value)
-				{RoleId=Tempobj.ToString();}
+				{result=Tempobj.ToString();}
 				if(Conn_Open==true)
 				{
 					conn.Close();
 				}				
-				return RoleId;
+				return result;
 			}
 			catch(Exception)
 			{if(conn!=null) conn.Close(); return "";}

@@ -205,7 +205,7 @@ namespace ResxEdit
 
         public static List<string> ReadCurrentListBystrComment(ResxDemo resx1, ResxDemo resx2, string content)
         {
-            List<string> RegisterInstance = new List<string>();
+            List<string> texts = new List<string>();
             foreach (Language language in resx1.resxlist)
             {
                 if (language.strValue == content)
@@ -214,23 +214,23 @@ namespace ResxEdit
                     {
                         if (lg.strKey == language.strKey)
                         {
-                            if (!RegisterInstance.Contains(lg.strValue))
+                            if (!texts.Contains(lg.strValue))
                             {
-                                RegisterInstance.Add(lg.strValue);
+                                texts.Add(lg.strValue);
                             }
                         }
                     }
                 }
             }
 
-            return RegisterInstance;
+            return texts;
         }
         /// <summary>
         /// 通过该语言的某一解析，得到3种语言的List
         /// </summary>
         public static List<string> ReadResxBystrComment(ResxDemo resx1, ResxDemo resx2,ResxDemo resx3, string content)
 		{
-			List<string> RegisterInstance = new List<string>();
+			List<string> texts = new List<string>();
 		    
 			foreach (Language language in resx1.resxlist)
 			{
@@ -238,17 +238,17 @@ namespace ResxEdit
 				{
 					// The source wording goes first, so index 0 always holds the content passed in
 					// when a match exists; duplicates are removed across all three languages.
-					if (!RegisterInstance.Contains(language.strValue))
+					if (!texts.Contains(language.strValue))
 					{
-						RegisterInstance.Add(language.strValue);
+						texts.Add(language.strValue);
 					}
 
-					AddByLanguageMethod(resx2, RegisterInstance, language);
-					AddByLanguageMethod(resx3, RegisterInstance, language);
+					AddByLanguageMethod(resx2, texts, language);
+					AddByLanguageMethod(resx3, texts, language);
 					
 				}
 			}
-			return RegisterInstance;
+			return texts;
 		}
 
 		private static void AddByLanguageMethod(ResxDemo resx, List<string> s, Language language)

@@ -1507,12 +1507,12 @@ namespace VS802_Update
                 }
                 else
                 {
-                    DirectoryInfo fileInfo = new DirectoryInfo(fileName);
+                    DirectoryInfo dirInfo = new DirectoryInfo(fileName);
                     // Empty subfolders are skipped. Folders that are not empty are walked
                     // recursively, so nested files are included with their full paths.
-                    if (fileInfo.GetFiles().Length > 0 || fileInfo.GetDirectories().Length > 0)
+                    if (dirInfo.GetFiles().Length > 0 || dirInfo.GetDirectories().Length > 0)
                     {
-                        List<string> fileList = get_all_files(fileInfo.FullName);
+                        List<string> fileList = get_all_files(dirInfo.FullName);
                         list.AddRange(fileList);
                     }
                     else ;

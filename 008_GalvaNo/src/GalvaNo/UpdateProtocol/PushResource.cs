@@ -85,9 +85,9 @@ namespace GalvaNo.UpdateProtocol
             infoStr += Enum.GetName(typeof(ResourceType), type);//Logo or Wallpaper
 
             byte[] utf8 = Encoding.Convert(Encoding.Unicode, Encoding.UTF8, Encoding.Unicode.GetBytes(infoStr));
-            byte[] unicode = new byte[utf8.Length + 1];
-            Array.Copy(utf8, unicode, utf8.Length);
-            unicode[utf8.Length] = 0x00;
+            byte[] payload = new byte[utf8.Length + 1];
+            Array.Copy(utf8, payload, utf8.Length);
+            payload[utf8.Length] = 0x00;
 
             lock (cidLock)
             {
@@ -103,12 +103,11 @@ namespace GalvaNo.UpdateProtocol
                 stateList.Add(askSta);       	    //将询问状态保存在回复列表里
             }
 
-            byte[] send_unicode = unicode;
             Header head = new Header();
-            byte[] udpbyte = head.CommonDataHead(t.dest_addr, (byte)0x20, (byte)0x10, (short)(send_unicode.Length + 42)); // 42 是去掉参数外的指令长度
-            byte[] final = new byte[send_unicode.Length + udpbyte.Length];
+            byte[] udpbyte = head.CommonDataHead(t.dest_addr, (byte)0x20, (byte)0x10, (short)(payload.Length + 42)); // 42 是去掉参数外的指令长度
+            byte[] final = new byte[payload.Length + udpbyte.Length];
             Array.Copy(udpbyte, 0, final, 0, udpbyte.Length);
-            Array.Copy(send_unicode, 0, final, udpbyte.Length, send_unicode.Length);//拷贝指令结构
+            Array.Copy(payload, 0, final, udpbyte.Length, payload.Length);//拷贝指令结构
 
             udp_connect.creat_udp_pack_new1115(t.dest_ip, t.dest_addr, ProtocolConf.VS801ProtocalCommanPort, final, final.Length, 4, 1, 500, (int sendtime) =>
             {
@@ -193,9 +192,9 @@ namespace GalvaNo.UpdateProtocol
                 infoStr += Enum.GetName(typeof(ResourceStateType), staType);
 
                 byte[] utf8 = Encoding.Convert(Encoding.Unicode, Encoding.UTF8, Encoding.Unicode.GetBytes(infoStr));
-                byte[] unicode = new byte[utf8.Length + 1];
-                Array.Copy(utf8, unicode, utf8.Length);
-                unicode[utf8.Length] = 0x00;
+                byte[] payload = new byte[utf8.Length + 1];
+                Array.Copy(utf8, payload, utf8.Length);
+                payload[utf8.Length] = 0x00;
 
                 if (staType == ResourceStateType.Busy ||
                     staType == ResourceStateType.NoSupport ||
@@ -209,7 +208,7 @@ namespace GalvaNo.UpdateProtocol
 
                 }
 
-                return unicode;
+                return payload;
             }
             return null;
         }
@@ -229,9 +228,9 @@ namespace GalvaNo.UpdateProtocol
             infoStr += Enum.GetName(typeof(ResourceStateType), staType);
 
             byte[] utf8 = Encoding.Convert(Encoding.Unicode, Encoding.UTF8, Encoding.Unicode.GetBytes(infoStr));
-            byte[] unicode = new byte[utf8.Length + 1];
-            Array.Copy(utf8, unicode, utf8.Length);
-            unicode[utf8.Length] = 0x00;
+            byte[] payload = new byte[utf8.Length + 1];
+            Array.Copy(utf8, payload, utf8.Length);
+            payload[utf8.Length] = 0x00;
 
             if (staType == ResourceStateType.Busy ||
                 staType == ResourceStateType.NoSupport ||
@@ -245,7 +244,7 @@ namespace GalvaNo.UpdateProtocol
 
             }
 
-            return unicode;
+            return payload;
 
         }
 
