@@ -70,7 +70,7 @@ namespace PrivaLor
             viewModel.Title = message.ToString();
             viewModel.Note = note;
             // The view model keeps max as the divisor used by setProgress.
-            viewModel.ProProgressMaximumgress = max;
+            viewModel.ProgressMaximum = max;
 
             // Set last so bindings read the fully filled view model once.
             this.DataContext = viewModel;
@@ -192,12 +192,12 @@ namespace PrivaLor
         /// </summary>
         public void setProgress(int v)
         {
-            this.viewModel.Progress = (v * 100) / this.viewModel.ProProgressMaximumgress;
+            this.viewModel.Progress = (v * 100) / this.viewModel.ProgressMaximum;
         }
 
-        public void setProgressMaximumgress(int max)
+        public void setProgressMaximum(int max)
         {
-            this.viewModel.ProProgressMaximumgress = max;
+            this.viewModel.ProgressMaximum = max;
         }
 
         public void SetTitle(String str)

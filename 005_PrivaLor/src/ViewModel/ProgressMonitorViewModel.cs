@@ -49,13 +49,13 @@ namespace PrivaLor.ViewModel
         /// Bindings must use this property name exactly as written, because it is also the name the
         /// event carries.
         /// </summary>
-        public int ProProgressMaximumgress
+        public int ProgressMaximum
         {
             get { return progressMaximum; }
             set
             {
                 progressMaximum = value;
-                OnPropertyChanged(new PropertyChangedEventArgs("ProProgressMaximumgress"));
+                OnPropertyChanged(new PropertyChangedEventArgs("ProgressMaximum"));
             }
         }
 

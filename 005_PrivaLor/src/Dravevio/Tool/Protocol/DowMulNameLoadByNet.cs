@@ -97,7 +97,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                     if (nameCount>0)
                     {
                         dialog.SetTitle(ResxEdit.Lang.ReadResxBystrKey("msgBeingProcessedImages"));
-                        dialog.setProgressMaximumgress(nameCount);
+                        dialog.setProgressMaximum(nameCount);
                         dialog.setProgress(0);
                         int dealCount = 0;
                         foreach (var item in Threadtable)
@@ -180,7 +180,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                     using (FileStream fs = new FileStream(filename_name_listCnf, FileMode.Open, FileAccess.Read))
                     {
                         dialog.SetTitle(ResxEdit.Lang.ReadResxBystrKey("msgBeingDownNameList"));
-                        dialog.setProgressMaximumgress((int)fs.Length);
+                        dialog.setProgressMaximum((int)fs.Length);
                         dialog.setProgress(0);
                         var log = "Transfer stat. TotalBytes: " + (int)fs.Length;
                         LogWrite.Add_log_common(log);
@@ -222,7 +222,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
             dialog.setNote("Transfer running. Progress: " + progress);
             dialog.setProgress((int)progress.TransferredBytes);
             // Note shows transferred bytes over total bytes, for example 4096/20480.
-            dialog.setNote(string.Format(Lang.ReadResxBystrKey("SysDownLoadingCompled") + "{1}/{0}", dialog.ViewModel.ProProgressMaximumgress, (int)progress.TransferredBytes));
+            dialog.setNote(string.Format(Lang.ReadResxBystrKey("SysDownLoadingCompled") + "{1}/{0}", dialog.ViewModel.ProgressMaximum, (int)progress.TransferredBytes));
         }
 
         void transfer_OnError(ITftpTransfer transfer, TftpTransferError error)
@@ -265,7 +265,7 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                     using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
                     {
                         dialog.SetTitle(ResxEdit.Lang.ReadResxBystrKey("2023121903"));
-                        dialog.setProgressMaximumgress((int)fs.Length);
+                        dialog.setProgressMaximum((int)fs.Length);
                         dialog.setProgress(0);
                         var log = "Transfer stat. TotalBytes: " + (int)fs.Length;
                         LogWrite.Add_log_common(log);
