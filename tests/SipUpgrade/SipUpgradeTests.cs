@@ -5,6 +5,7 @@ using lib_sip_upgrade.Server.BaseUpgrade;
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -121,6 +122,40 @@ namespace Intercom.Tests.SipUpgrade
             Assert.Equal(EnumTransferResult.Success, Upgrade("fw-second.bin"));
             Assert.Equal(second, device.Received);
             Assert.Equal(1, progress);
+        }
+
+        [Fact]
+        public void FileServerServesEachNewAddressAtOnce()
+        {
+            File.WriteAllText("fw-http.bin", "firmware");
+            var http = new HttpService();
+            for (int i = 0; i < 10; i++)
+            {
+                string ip = "127.0.0." + (4 + i % 2);
+                Assert.True(http.HttpUpdateService(ip, 8501, "fw-http.bin"));
+                var get = new WebClient().DownloadStringTaskAsync("http://" + ip + ":8501/fw-http.bin");
+                Assert.True(get.Wait(2000), "not served on " + ip);
+            }
+        }
+
+        [Fact]
+        public void StartRetriedOnAnotherAddressSearchesAndServesTheFileThere()
+        {
+            Firmware("fw-move.bin", 1000, 7);
+            Assert.Equal(EnumTransferResult.Success, Upgrade("fw-move.bin"));   // the file server runs on 127.0.0.1
+            using (var other = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true })
+            {
+                other.Bind(new IPEndPoint(IPAddress.Parse("127.0.0.4"), 8500));   // another program holds the port
+                Assert.ThrowsAny<Exception>(() => server.StartUdp("127.0.0.4", "801801").Wait());
+            }
+            server.StartUdp("127.0.0.4", "801801").Wait();
+            var found = new BlockingCollection<SearchDeviceModel>();
+            Action<SearchDeviceModel> onFound = found.Add;
+            server.SearchReceived += onFound;
+            server.Search("801801", "VI2F-PIT5WF");
+            Assert.True(found.TryTake(out _, 5000), "no search answer");
+            server.SearchReceived -= onFound;
+            Assert.Equal(EnumTransferResult.Success, Upgrade("fw-move.bin"));   // and now on 127.0.0.4
         }
     }
 }

@@ -51,12 +51,9 @@ namespace lib_sip_upgrade.Server.BaseUpgrade
                 listener.IgnoreWriteExceptions = true;
                 currentIp = ip;
                 currentPort = port;
-                // The running loop reads the static listener on each pass, so it picks up the
-                // replacement without a restart.
-                if (listenTask == null || listenTask.IsCompleted)
-                {
-                    listenTask = Task.Run(ListenerUpgrateService);
-                }
+                // A running loop ends when its listener is closed above, so the new listener gets
+                // a loop of its own.
+                listenTask = Task.Run(ListenerUpgrateService);
 
                 return true;
             }

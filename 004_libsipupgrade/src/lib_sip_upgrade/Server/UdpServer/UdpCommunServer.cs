@@ -74,10 +74,10 @@ namespace lib_sip_upgrade.Server.UdpServer
         public async Task InitiateUdpCommun(string ip)
         {
             // IP没变化，不处理
-            if (ip == Constant.LocalIp)
+            if (ip == Constant.LocalIp && sipBaseUdp != null && resourceUdp != null)
             {
                 // Calling again with the same IP keeps the current sockets and listener thread
-                // untouched.
+                // untouched; after a failed bind on that IP both are bound again.
                 return;
             }
 
