@@ -1,5 +1,5 @@
 // Stand-in for an intercom device (VIIP-PE7T_ panel) as 005 PrivaLor talks to it; no device can be had here.
-// UDP 8300, 42-byte head (public head, dst, src, random, cipher, cmd 38/39, length 40/41), reply = cmd | 0x80:
+// UDP 8300, 42-byte head (public head, dst, src, random, cipher, cmd 38/39, body length 40/41), reply = cmd | 0x80:
 //   0x04/0x04 clear cards; 0x04/REGISTER register cards (reply: seq, type, count, one code per card, 1 = ok);
 //   0x04/0x10 read cards (13-byte records), 0x04/0x13 read name list (zip of name_list/), 0x20/0x15 read IP camera list:
 //   after the reply the device pushes the file: 0x20/0x02 start (sequence, length, count, file name; "2002" in
@@ -55,7 +55,7 @@ namespace IntercomDevice
                 try { b = udp.Receive(ref ep); } catch { if (closed) return; continue; }
                 if (Mute || b.Length < 42 || Encoding.ASCII.GetString(b, 0, 6) != "GVSGVS"
                     || Enumerable.Range(0, 8).Any(i => b[30 + i] != (byte)((b[22 + i] << 1) ^ Factory[7 - i]))) continue;
-                try { Handle(b, b.Skip(42).ToArray(), ep); } catch (Exception e) { Log(e.Message); }
+                try { Handle(b, b.Skip(42).Take(b[40] | b[41] << 8).ToArray(), ep); } catch (Exception e) { Log(e.Message); }
             }
         }
 
@@ -76,6 +76,7 @@ namespace IntercomDevice
             Log($"cmd 0x{fun:X2}/0x{cmd:X2}, {body.Length} bytes from {from}");
             if (fun == 0x04 && cmd == 0x04)
             {
+                Log($"clear cards of type {body[2]}");
                 Cards.Clear();
                 Send(b, from, fun, 0x84, new byte[] { 1 });
             }

@@ -15,10 +15,10 @@ namespace PrivaLor.Server
         public async Task<bool> CardEmptyAsync(int cardType, string remoteIp, int timeout = 3000)
         {
             // The payload is 3 bytes at offset 42: two fixed bytes then the card type, so 45 bytes
-            // in total are sent. The header length argument is 0.
+            // in total are sent, and the header declares those 3.
             byte[] CommonHead = new byte[42];
             byte[] sendBuff = new byte[1520];
-            CommonHead = Header.header.CommonDataHead(remoteIp, 0x04, 0x04, 0);
+            CommonHead = Header.header.CommonDataHead(remoteIp, 0x04, 0x04, 3);
             Array.Copy(CommonHead, sendBuff, 42);
             sendBuff[42] = Convert.ToByte(0x01);
             sendBuff[43] = Convert.ToByte(0x00);
