@@ -248,7 +248,9 @@ public class UdpConfig_Connect
 
                         get_nextpack();
                         next_timerval = send_list.First<UdpConfig_Pack>().timemap - send_list.First<UdpConfig_Pack>().timecount;
-                        timer.Interval = next_timerval;
+                        // A pack whose wait ran out before the tick was handled has zero or less
+                        // left, so the interval is kept at 1 ms or more, as at the tick.
+                        timer.Interval = next_timerval < 1 ? 1 : next_timerval;
                         timer.Start();
                         stopwatch.Reset();
                         stopwatch.Start();
@@ -298,7 +300,7 @@ public class UdpConfig_Connect
 
                     get_nextpack();
                     next_timerval = send_list.First<UdpConfig_Pack>().timemap - send_list.First<UdpConfig_Pack>().timecount;
-                    timer.Interval = next_timerval;
+                    timer.Interval = next_timerval < 1 ? 1 : next_timerval;
                     timer.Start();
                     stopwatch.Reset();
                     stopwatch.Start();
@@ -360,7 +362,7 @@ public class UdpConfig_Connect
 
                     get_nextpack();
                     next_timerval = send_list.First<UdpConfig_Pack>().timemap - send_list.First<UdpConfig_Pack>().timecount;
-                    timer.Interval = next_timerval;
+                    timer.Interval = next_timerval < 1 ? 1 : next_timerval;
                     timer.Start();
                     stopwatch.Reset();
                     stopwatch.Start();
@@ -407,7 +409,7 @@ public class UdpConfig_Connect
                 //重新安排发送时间
                 get_nextpack();
                 next_timerval = send_list.First<UdpConfig_Pack>().timemap - send_list.First<UdpConfig_Pack>().timecount;
-                timer.Interval = next_timerval;
+                timer.Interval = next_timerval < 1 ? 1 : next_timerval;
                 timer.Start();
                 stopwatch.Reset();
                 stopwatch.Start();
@@ -451,7 +453,7 @@ public class UdpConfig_Connect
                 //重新安排发送时间
                 get_nextpack();
                 next_timerval = send_list.First<UdpConfig_Pack>().timemap - send_list.First<UdpConfig_Pack>().timecount;
-                timer.Interval = next_timerval;
+                timer.Interval = next_timerval < 1 ? 1 : next_timerval;
                 timer.Start();
                 stopwatch.Reset();
                 stopwatch.Start();
@@ -703,19 +705,27 @@ public class UdpConfig_Connect
         while (open_flag)
         {
             // Packets go out one per loop in the order they were queued. The head is removed only
-            // after it was sent.
+            // after it was sent, or after its send failed.
             if (instant_send_list.Count > 0)
             {
-                //调用udp发送数据
-                IPAddress ip = IPAddress.Parse(instant_send_list[0].destip);
-                IPEndPoint endpoint = new IPEndPoint(ip, instant_send_list[0].port);
-
-                lock (server_locker)
+                // A destination that is not an IP address, or a send that fails, loses only this
+                // packet: it has no retry, and the thread goes on with the next one.
+                try
                 {
-                    if (server != null)
+                    //调用udp发送数据
+                    IPAddress ip = IPAddress.Parse(instant_send_list[0].destip);
+                    IPEndPoint endpoint = new IPEndPoint(ip, instant_send_list[0].port);
+
+                    lock (server_locker)
                     {
-                        server.Send(instant_send_list[0].buff, instant_send_list[0].length, endpoint);
+                        if (server != null)
+                        {
+                            server.Send(instant_send_list[0].buff, instant_send_list[0].length, endpoint);
+                        }
                     }
+                }
+                catch (Exception)
+                {
                 }
 
                 lock (instant_send_locker)

@@ -2,6 +2,8 @@ using PrivaLor.Service;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -87,6 +89,20 @@ namespace Intercom.Tests.PrivaLorDevice
                 Assert.Equal(new[] { "ID(xx):05", "Lock1Time(1~600s):100" }, dev.Received);
                 // encoding 1 is GBK whatever the system code page (here UTF-8)
                 Assert.Equal(Encoding.GetEncoding("GBK").GetBytes("开门"), t.Svc.creat_custom_pack(t.Cid, "开门", 1).Skip(7).Take(4));
+            }
+        }
+
+        [Fact]
+        public void InstantPacketToAHostNameIsDroppedAndTheNextOneGoesOut()
+        {
+            using (var t = new Tool())
+            using (var dev = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 10000)))
+            {
+                dev.Client.ReceiveTimeout = 3000;
+                t.Udp.creat_udp_pack("localhost", 10000, new byte[] { 1 }, 1);
+                t.Udp.creat_udp_pack("127.0.0.2", 10000, new byte[] { 2 }, 1);
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                Assert.Equal(new byte[] { 2 }, dev.Receive(ref from));
             }
         }
 
