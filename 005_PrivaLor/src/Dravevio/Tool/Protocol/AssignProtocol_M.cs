@@ -62,7 +62,10 @@ namespace PrivaLor.Dravevio.Tool.Protocol
 
         public void start()
         {
-            RecvQueue.Clear();
+            lock (RecvQueue)
+            {
+                RecvQueue.Clear();
+            }
             mythread = new Thread(new ThreadStart(run));
             mythread.Start();
         }
@@ -209,7 +212,10 @@ namespace PrivaLor.Dravevio.Tool.Protocol
 
 
                 LogWrite.Add_log_common(recvstrserice);
-                RecvQueue.Enqueue(code);
+                lock (RecvQueue)
+                {
+                    RecvQueue.Enqueue(code);
+                }
                 notify();
             }
             code = null;
@@ -239,7 +245,10 @@ namespace PrivaLor.Dravevio.Tool.Protocol
 
 
                 LogWrite.Add_log_common(recvstrserice);
-                RecvQueue.Enqueue(code);
+                lock (RecvQueue)
+                {
+                    RecvQueue.Enqueue(code);
+                }
                 notify();
             }
             code = null;
@@ -248,6 +257,10 @@ namespace PrivaLor.Dravevio.Tool.Protocol
         public CodeStruct popCode()
         {
             CodeStruct code = null;
+            // Every SerialOperate starts a reader of this shared queue, so another reader may take
+            // the frame first; the frame is taken under the lock, and the loop waits again then.
+            while (code == null)
+            {
                 // Blocks until a frame is queued. One signal can cover several frames, so a signal
                 // can be left over when the queue is already empty; the loop waits again then.
                 while (RecvQueue.Count == 0)
@@ -261,7 +274,11 @@ namespace PrivaLor.Dravevio.Tool.Protocol
                     }
                 }
 
-                code = RecvQueue.Dequeue();
+                lock (RecvQueue)
+                {
+                    code = RecvQueue.Count > 0 ? RecvQueue.Dequeue() : null;
+                }
+            }
 
             return code;
 
