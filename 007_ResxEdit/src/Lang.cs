@@ -79,8 +79,14 @@ namespace ResxEdit
 
 
                 //切换语言，将所有已有缓存清空
-                DcBykey.Clear();
-                DcByCn.Clear();
+                lock (KeyLock)
+                {
+                    DcBykey.Clear();
+                }
+                lock (CnLock)
+                {
+                    DcByCn.Clear();
+                }
 
             }
         }
@@ -179,25 +185,22 @@ namespace ResxEdit
         /// </summary>
         public static string ReadResxBystrCommentOfCN(string strComment)
         {
-            // This is a double-checked cache. The first check has no lock, so a read can race with
-            // a writer holding CnLock.
-            if (!DcByCn.ContainsKey(strComment))
+            // The cache is read and filled under CnLock, as a Dictionary read during an Add on
+            // another thread can fail or hang.
+            //线程锁加锁操作
+            lock (CnLock)
             {
-                //线程锁加锁操作
-                lock (CnLock)
+                if (!DcByCn.ContainsKey(strComment))
                 {
-                    if (!DcByCn.ContainsKey(strComment))
-                    {
-                        // The lookup searches file 1's values for this wording and returns the
-                        // current language's value for the same key. A miss yields "not find
-                        // content", and that text is cached as well.
-                        string stemp = ResxDemo.ReadResxBystrComment(resx_file1, resx_current, strComment);
-                        DcByCn.Add(strComment, stemp);
-                    }
+                    // The lookup searches file 1's values for this wording and returns the
+                    // current language's value for the same key. A miss yields "not find
+                    // content", and that text is cached as well.
+                    string stemp = ResxDemo.ReadResxBystrComment(resx_file1, resx_current, strComment);
+                    DcByCn.Add(strComment, stemp);
                 }
-            }
 
-            return DcByCn[strComment];
+                return DcByCn[strComment];
+            }
         }
 
         /// <summary>
@@ -221,25 +224,21 @@ namespace ResxEdit
 
         public static string ReadResxBystrKey(string strKey)
         {
-            // This follows the same double-checked pattern as the wording lookup, under its own
-            // lock.
-            if (!DcBykey.ContainsKey(strKey))
+            // This reads and fills its cache under its own lock, as the wording lookup does.
+            //线程锁加锁操作
+            lock (KeyLock)
             {
-                //线程锁加锁操作
-                lock (KeyLock)
+                if (!DcBykey.ContainsKey(strKey))
                 {
-                    if (!DcBykey.ContainsKey(strKey))
-                    {
-                        Language lanresult = resx_current.ReadResx(strKey);
-                        // A missing key caches a visible marker such as "not find strKey=Title"
-                        // rather than null, so callers never get null back.
-                        string stemp2 = lanresult == null ? string.Format("not find strKey={0}", strKey) : lanresult.strValue;
-                        DcBykey.Add(strKey, stemp2);
-                    }
+                    Language lanresult = resx_current.ReadResx(strKey);
+                    // A missing key caches a visible marker such as "not find strKey=Title"
+                    // rather than null, so callers never get null back.
+                    string stemp2 = lanresult == null ? string.Format("not find strKey={0}", strKey) : lanresult.strValue;
+                    DcBykey.Add(strKey, stemp2);
                 }
-            }
 
-            return DcBykey[strKey];
+                return DcBykey[strKey];
+            }
         }
 	}
 
