@@ -313,7 +313,7 @@ namespace GalvaNo.UpdateProtocol
         private byte[] GetUdpPackArray(SendPackage sendPackage)
         {
             CommandHead head = new CommandHead();
-            head.PublicHead = publicHead;       //设置头
+            head.PublicHead = ManagerCenter.Header.PublicHead;       //设置头
 
             //打包
             head.srcAddr = sendPackage.SrcAddr;
