@@ -7,7 +7,7 @@ namespace MyORM
     {
         /// <summary>
         /// Runs a stored procedure and discards its result; any failure, including a bad connection
-        /// string, is swallowed, so the caller cannot tell whether it ran.
+        /// string, closes the connection and reaches the caller.
         /// </summary>
         public static void  RunDemand(string ConnString,string strStoredProcedure,params SqlParameter[] commandParameters)
 		{
@@ -53,7 +53,7 @@ namespace MyORM
 				}				
 			}
 			catch(Exception)
-			{if(conn!=null) conn.Close();}
+			{if(conn!=null) conn.Close(); throw;}
 		}	
 		public static void  RunDemand(string ConnString,string strStoredProcedure)
 		{
@@ -77,13 +77,12 @@ namespace MyORM
 				}				
 			}
 			catch(Exception)
-			{if(conn!=null) conn.Close();}
+			{if(conn!=null) conn.Close(); throw;}
 		}
 
 		/// <summary>
-		/// Returns rows from StartIndex for up to PageSize rows, or an empty DataTable on any
-		/// error. A negative StartIndex or PageSize makes Fill throw, which also yields the empty
-		/// table.
+		/// Returns rows from StartIndex for up to PageSize rows; an error reaches the caller. A
+		/// negative StartIndex or PageSize makes Fill throw as well.
 		/// </summary>
 		public static DataTable GetTable(string ConnString,int StartIndex,int PageSize,string strStoredProcedure,params SqlParameter[] commandParameters)
 		{
@@ -136,7 +135,7 @@ namespace MyORM
 			catch(Exception)
 			{
 				if(conn!=null) conn.Close();
-				return new DataTable();
+				throw;
 			}
 		}
 		public static DataTable GetTable(string ConnString,int StartIndex,int PageSize,string strStoredProcedure)
@@ -171,13 +170,12 @@ namespace MyORM
 			catch(Exception)
 			{
 				if(conn!=null) conn.Close();
-				return new DataTable();
+				throw;
 			}
 		}
 		
 		/// <summary>
-		/// Returns all rows of the first result set as "MyTable", or an empty DataTable on any
-		/// error.
+		/// Returns all rows of the first result set as "MyTable"; an error reaches the caller.
 		/// </summary>
 		public static DataTable GetTable(string ConnString,string strStoredProcedure,params SqlParameter[] commandParameters)
 		{
@@ -223,7 +221,7 @@ namespace MyORM
 			catch(Exception)
 			{
 				if(conn!=null) conn.Close();
-				return new DataTable();
+				throw;
 			}
 		}
 		public static DataTable GetTable(string ConnString,string strStoredProcedure)
@@ -259,7 +257,7 @@ namespace MyORM
 			catch(Exception)
 			{
 				if(conn!=null) conn.Close();
-				return new DataTable();
+				throw;
 			}
 		}
 		public static SqlDataReader  GetDataReader(string ConnString,string strStoredProcedure)
@@ -310,8 +308,8 @@ namespace MyORM
 				}
 				Tempobj=cmd.ExecuteScalar();
 				// A procedure that returns no rows gives null, and a NULL first column gives
-				// DBNull; both leave the result at 0. A value that does not fit in Int32 throws
-				// and also returns 0, so 0 cannot be told apart from failure.
+				// DBNull; both leave the result at 0. A value that does not fit in Int32 throws,
+				// and that error reaches the caller as any other does.
 				if(Tempobj!=null&&Tempobj!=DBNull.Value)
 				{result=Convert.ToInt32(Tempobj);}
 				if(Conn_Open==true)
@@ -321,7 +319,7 @@ namespace MyORM
 				return result;
 			}
 			catch(Exception)
-			{if(conn!=null) conn.Close(); return 0;}
+			{if(conn!=null) conn.Close(); throw;}
 		}	
 		
 		public static int RunDemandReturnInt(string ConnString,string strStoredProcedure,params SqlParameter[] commandParameters)
@@ -361,7 +359,7 @@ namespace MyORM
 				return result;
 			}
 			catch(Exception)
-			{if(conn!=null) conn.Close(); return 0;}
+			{if(conn!=null) conn.Close(); throw;}
 		}	
 		public static string RunDemandReturnString(string ConnString,string strStoredProcedure,params SqlParameter[] commandParameters)
 		{
@@ -391,8 +389,7 @@ namespace MyORM
 					Conn_Open=true;
 				}
 				Tempobj=cmd.ExecuteScalar();
-				// No rows or a NULL value leave the empty string, which is also what an error
-				// returns.
+				// No rows or a NULL value leave the empty string; an error reaches the caller.
 				if(Tempobj!=null&&Tempobj!=DBNull.Value)
 				{result=Tempobj.ToString();}
 				if(Conn_Open==true)
@@ -402,7 +399,7 @@ namespace MyORM
 				return result;
 			}
 			catch(Exception)
-			{if(conn!=null) conn.Close(); return "";}
+			{if(conn!=null) conn.Close(); throw;}
 		}
 		/// <summary>
 		/// Type and size are inferred from Value. A null Value becomes DBNull.Value when the

@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.Linq;
 using MyORM;
 using MySql.Data.MySqlClient;
@@ -72,6 +73,22 @@ namespace Intercom.Tests.MyORM
         {
             var orm = new OperateWithCon("server=127.0.0.1;port=1;database=intelligent;user id=root;password=YOUR_PASSWORD");
             Assert.Throws<MySqlException>(() => orm.SelectMethod<DB_Employees>());
+        }
+
+        [Fact]
+        public void SqlHelperPassesEveryFailureOn()
+        {
+            const string bad = "not a connection string";
+            SqlParameter[] none = new SqlParameter[0];
+            Assert.Throws<ArgumentException>(() => SqlHelper.RunDemand(bad, "p"));
+            Assert.Throws<ArgumentException>(() => SqlHelper.RunDemand(bad, "p", none));
+            Assert.Throws<ArgumentException>(() => SqlHelper.GetTable(bad, 0, 10, "p"));
+            Assert.Throws<ArgumentException>(() => SqlHelper.GetTable(bad, 0, 10, "p", none));
+            Assert.Throws<ArgumentException>(() => SqlHelper.GetTable(bad, "p"));
+            Assert.Throws<ArgumentException>(() => SqlHelper.GetTable(bad, "p", none));
+            Assert.Throws<ArgumentException>(() => SqlHelper.RunDemandReturnInt(bad, "p"));
+            Assert.Throws<ArgumentException>(() => SqlHelper.RunDemandReturnInt(bad, "p", none));
+            Assert.Throws<ArgumentException>(() => SqlHelper.RunDemandReturnString(bad, "p", none));
         }
     }
 }
