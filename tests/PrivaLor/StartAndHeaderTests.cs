@@ -61,6 +61,12 @@ namespace Intercom.Tests.PrivaLor
             Assert.Equal(new byte[] { 0x04, 0x10, 0x01, 0x00 }, head.Skip(38));
         }
 
+        [Fact]
+        public void SubstringEndsBeforeItsEndIndex()
+        {
+            Assert.Equal("BC", global::PrivaLor.Dravevio.Tool.Common.GlobalUtil.substring("ABCDEF", 1, 3));
+        }
+
         /// <summary>A device known only by its IP (SIP or KC2153 search) goes into updatelist.bin with that IP.</summary>
         [Fact]
         public void DeviceMadeFromIpCarriesItIntoUpdateList()

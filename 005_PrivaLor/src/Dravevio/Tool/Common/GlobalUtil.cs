@@ -42,10 +42,9 @@ namespace PrivaLor.Dravevio.Tool.Common
             string rtStr = "";
             try
             {
-                // The third argument reaches Substring as a length, not an end position:
-                // substring("ABCDEF", 1, 3) gives "BCD". A null string or an out-of-range value
-                // gives "".
-                rtStr = scr.Substring(beginIndex, endIndex);
+                // The end index is exclusive: substring("ABCDEF", 1, 3) gives "BC". A null string
+                // or an out-of-range value gives "".
+                rtStr = scr.Substring(beginIndex, endIndex - beginIndex);
             }
             catch (Exception)
             {
