@@ -293,7 +293,7 @@ namespace MyORM
             }
             catch (System.Exception)
             {
-                return new DataTable();
+                throw;
             }
         }
         public static DataTable GetTable(string ConnString, int StartIndex, int PageSize, string strStoredProcedure)
@@ -321,7 +321,7 @@ namespace MyORM
             }
             catch (System.Exception)
             {
-                return new DataTable();
+                throw;
             }
         }
         /// <summary>
@@ -365,7 +365,7 @@ namespace MyORM
             }
             catch (System.Exception)
             {
-                return new DataTable();
+                throw;
             }
         }
         public static DataTable GetTable(string ConnString, string strStoredProcedure)
@@ -394,12 +394,12 @@ namespace MyORM
             }
             catch (System.Exception)
             {
-                return new DataTable();
+                throw;
             }
         }
         /// <summary>
-        /// Unlike the other helpers this one has no try/catch, so connection and command errors
-        /// reach the caller.
+        /// This one has no try/catch; connection and command errors reach the caller, as in the
+        /// other helpers.
         /// </summary>
         public static MySqlDataReader GetDataReader(string ConnString, string strStoredProcedure)
         {
@@ -453,7 +453,7 @@ namespace MyORM
                 else
                 {
                     // Convert.ToInt32 throws for values that are not numeric or do not fit in an
-                    // Int32; the catch below then turns that into 0 as well.
+                    // Int32; that error reaches the caller as any other does.
                     i = Convert.ToInt32(se);
                 }
                 if (mustCloseConnection)
@@ -464,7 +464,7 @@ namespace MyORM
             }
             catch (System.Exception)
             {
-                return 0;
+                throw;
             }
         }
         /// <summary>
@@ -512,7 +512,7 @@ namespace MyORM
             }
             catch (System.Exception)
             {
-                return 0;
+                throw;
             }
         }
         /// <summary>
@@ -545,8 +545,7 @@ namespace MyORM
                     mustCloseConnection = true;
                 }
                 object se = mycmd.ExecuteScalar();
-                // No row or a NULL value yields the empty string, the same value returned on
-                // error.
+                // No row or a NULL value yields the empty string; an error reaches the caller.
                 if (se == null || se == DBNull.Value)
                 {
                 }
@@ -562,7 +561,7 @@ namespace MyORM
             }
             catch (System.Exception)
             {
-                return "";
+                throw;
             }
         }
         /// <summary>

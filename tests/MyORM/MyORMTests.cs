@@ -76,10 +76,18 @@ namespace Intercom.Tests.MyORM
         }
 
         [Fact]
-        public void SqlHelperPassesEveryFailureOn()
+        public void StoredProcedureHelpersPassEveryFailureOn()
         {
             const string bad = "not a connection string";
             SqlParameter[] none = new SqlParameter[0];
+            MySqlParameter[] noParams = new MySqlParameter[0];
+            Assert.Throws<ArgumentException>(() => global::MyORM.MySqlHelper.GetTable(bad, 0, 10, "p"));
+            Assert.Throws<ArgumentException>(() => global::MyORM.MySqlHelper.GetTable(bad, 0, 10, "p", noParams));
+            Assert.Throws<ArgumentException>(() => global::MyORM.MySqlHelper.GetTable(bad, "p"));
+            Assert.Throws<ArgumentException>(() => global::MyORM.MySqlHelper.GetTable(bad, "p", noParams));
+            Assert.Throws<ArgumentException>(() => global::MyORM.MySqlHelper.RunDemandReturnInt(bad, "p"));
+            Assert.Throws<ArgumentException>(() => global::MyORM.MySqlHelper.RunDemandReturnInt(bad, "p", noParams));
+            Assert.Throws<ArgumentException>(() => global::MyORM.MySqlHelper.RunDemandReturnString(bad, "p", noParams));
             Assert.Throws<ArgumentException>(() => SqlHelper.RunDemand(bad, "p"));
             Assert.Throws<ArgumentException>(() => SqlHelper.RunDemand(bad, "p", none));
             Assert.Throws<ArgumentException>(() => SqlHelper.GetTable(bad, 0, 10, "p"));
