@@ -824,19 +824,27 @@ public class UdpConfig_Connect
         // creat_udp_pack without blocking.
         for (int i = 0; i < send_clone_list.Count; i++)
         {
-            //调用udp发送数据
-            ip = IPAddress.Parse(send_clone_list[i].destip);
-            endpoint = new IPEndPoint(ip, send_clone_list[i].port);
-
             //发送数据
             if (send_clone_list[i].sendcount < send_clone_list[i].sendtime)
             {
-                lock (server_locker)
+                // A destination that is not an IP address, or a send that fails, skips this send
+                // only: the delegate still runs, and so do the other packs of this tick.
+                try
                 {
-                    if (server != null)
+                    //调用udp发送数据
+                    ip = IPAddress.Parse(send_clone_list[i].destip);
+                    endpoint = new IPEndPoint(ip, send_clone_list[i].port);
+
+                    lock (server_locker)
                     {
-                        server.Send(send_clone_list[i].buff, send_clone_list[i].length, endpoint);
+                        if (server != null)
+                        {
+                            server.Send(send_clone_list[i].buff, send_clone_list[i].length, endpoint);
+                        }
                     }
+                }
+                catch (Exception)
+                {
                 }
                 send_clone_list[i].udp_pack_deal();
             }

@@ -93,16 +93,20 @@ namespace Intercom.Tests.PrivaLorDevice
         }
 
         [Fact]
-        public void InstantPacketToAHostNameIsDroppedAndTheNextOneGoesOut()
+        public void PacketToAHostNameIsDroppedAndTheRestGoOn()
         {
             using (var t = new Tool())
             using (var dev = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 10000)))
+            using (var last = new ManualResetEvent(false))
             {
                 dev.Client.ReceiveTimeout = 3000;
                 t.Udp.creat_udp_pack("localhost", 10000, new byte[] { 1 }, 1);
                 t.Udp.creat_udp_pack("127.0.0.2", 10000, new byte[] { 2 }, 1);
                 var from = new IPEndPoint(IPAddress.Any, 0);
                 Assert.Equal(new byte[] { 2 }, dev.Receive(ref from));
+                // a timed pack still reports its last tick, which its sender takes as the timeout
+                t.Udp.creat_udp_pack("localhost", 10000, new byte[] { 3 }, 1, 2, 1, 100, n => { if (n == 2) last.Set(); }, "x");
+                Assert.True(last.WaitOne(2000));
             }
         }
 
